@@ -7,6 +7,11 @@ namespace Alrinor.Scanning
     public enum Face
     {
         /// <summary>
+        /// No face given.
+        /// </summary>
+        Undefined = 0x00,
+
+        /// <summary>
         /// Face I is normal position.
         /// </summary>
         I = 0x01,

@@ -4,8 +4,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-using Alrinor.Scanning.Utilities.Diagnostics;
-using Alrinor.Scanning.Utilities.Extensions;
 
 namespace Alrinor.Scanning.Algorithm
 {

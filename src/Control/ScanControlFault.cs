@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Alrinor.Scanning.Mathematics;
 
 namespace Alrinor.Scanning.Control
 {

@@ -1,18 +1,11 @@
 namespace Alrinor.Scanning.Data
 {
-    using Alrinor.Scanning.Data.Configurations;
-    using Alrinor.Scanning.Measurement.Data.Coordinates;
-    using Alrinor.Scanning.Measurement.Data.MeasureJob;
-    using Alrinor.Scanning.Measurement.Data.MeasureJob.Factory;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.Serialization;
     using System.Linq;
-    using Alrinor.Scanning.Measurement.Data.CoordinateSystems;
-    using Alrinor.Scanning.Measurement.Data.Coordinates.Performance;
-    using Alrinor.Scanning.Measurement.Formatting;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
     using System.Runtime.CompilerServices;

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Alrinor.Scanning;
-using Alrinor.Scanning.Common;
-using Alrinor.Scanning.Hardware;
-using Alrinor.Scanning.Mathematics;
 using Alrinor.Scanning.Data;
-using Alrinor.Scanning.Processing;
 
 namespace Alrinor.Scanning.Data
 {
@@ -122,7 +118,7 @@ namespace Alrinor.Scanning.Data
             caAResult.TwoFaceDeviationInElevation = Math.Abs(direction1.El - direction2.El);
             // Only the elevation deviation decides this flag. The limit is 60 arcsec, about
             // 2.909e-4 rad.
-            caAResult.IsTwoFaceDeviationInRanage = caAResult.TwoFaceDeviationInElevation.GetValueOrDefault() < AngleFunctions.ArcSec2Rad(60) && caAResult.TwoFaceDeviationInElevation.HasValue;
+            caAResult.IsTwoFaceDeviationInRanage = caAResult.TwoFaceDeviationInElevation.GetValueOrDefault() < AngleHelper.ArcSec2Rad(60) && caAResult.TwoFaceDeviationInElevation.HasValue;
             // Straight-line distance between the two measured centres. For example, (0,0,0) and
             // (3,4,0) give 5.
             caAResult.TwoFaceDeviationInDistance = Math.Sqrt(Math.Pow(result.MeasuredCenterFaceI.X - result.MeasuredCenterFaceII.X, 2) + Math.Pow(result.MeasuredCenterFaceI.Y - result.MeasuredCenterFaceII.Y, 2) + Math.Pow(result.MeasuredCenterFaceI.Z - result.MeasuredCenterFaceII.Z, 2));

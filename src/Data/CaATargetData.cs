@@ -1,5 +1,4 @@
 using Alrinor.Scanning;
-using Alrinor.Scanning.Hardware;
 
 namespace Alrinor.Scanning.Data
 {

@@ -1,7 +1,6 @@
 namespace Alrinor.Scanning.Data
 {
   using Alrinor.Scanning.Measurement;
-  using Alrinor.Scanning.Measurement.Formatting.ImportExport;
   using System;
   using System.Diagnostics.CodeAnalysis;
   using System.Linq;

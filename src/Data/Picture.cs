@@ -1,9 +1,3 @@
-using Alrinor.Common;
-using Alrinor.Common.ComponentModel;
-using Alrinor.Common.Math;
-using Alrinor.Common.NumericsExtensions;
-using Alrinor.Scanning.Common;
-using Alrinor.Scanning.Services;
 using System;
 using System.Runtime.Serialization;
 using System.Runtime.CompilerServices;

@@ -42,7 +42,7 @@ namespace Alrinor.Scanning.Data
 		/// </summary>
 		private Matrix GetRotationMatrix()
 		{
-			var eulerAngles = Vector.FromValues(RotationOmega, RotationPhi, RotationKappa);
+			var eulerAngles = Mathematics.Vector.FromValues(RotationOmega, RotationPhi, RotationKappa);
 			var rotationMatrix = Matrix.RotationMatrixFromEulerAngles(eulerAngles);
 			return rotationMatrix;
 		}

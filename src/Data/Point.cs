@@ -11,7 +11,6 @@ namespace Alrinor.Scanning.Data
     using System.Runtime.CompilerServices;
     using System.Runtime.Serialization;
     using Alrinor.Scanning;
-    using Alrinor.Scanning.Services;
 
     #endregion
 

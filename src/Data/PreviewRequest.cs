@@ -1,6 +1,5 @@
 #region --- Using ---
 using System;
-using Alrinor.Scanning.Drawing;
 #endregion 
 
 namespace Alrinor.Scanning.Data

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using Alrinor.Scanning.Data;
-using Alrinor.Scanning.Mathematics;
 using Alrinor.Scanning.Measurement;
 
 namespace Alrinor.Scanning.Data
@@ -28,7 +27,7 @@ namespace Alrinor.Scanning.Data
         /// One degree in radians. When the window reaches half a turn, both halves are widened by
         /// this angle so they overlap.
         /// </summary>
-        readonly double overlapAngle = AngleFunctions.Deg2Rad(1.0);
+        readonly double overlapAngle = AngleHelper.Deg2Rad(1.0);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal ScanResult(Guid resultId, Guid executionContext, Guid projectId, Guid setupId, Guid activityId, DateTime begin)

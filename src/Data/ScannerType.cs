@@ -32,7 +32,8 @@ namespace Alrinor.Scanning.Data
         Resection = 1020,
         CheckBacksight = 1030,
         QuickOrientation = 1040,
-        Resection6Parameter = 1050
+        Resection6Parameter = 1050,
+        GpsBase = 1060
     }
     /// <summary>
     /// Every aborted state lies at or above 1010, so a state above Finished means the result did

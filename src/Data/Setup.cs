@@ -7,7 +7,7 @@ namespace Alrinor.Scanning.Data
     using System.Runtime.Serialization;
     using System.ServiceModel;
     using Alrinor.Scanning.Control;
-    using Alrinor.Scanning.Mathematics;
+    using Matrix = Alrinor.Scanning.Mathematics.Matrix;
     using System.Runtime.CompilerServices;
     using MathVector = Alrinor.Scanning.Mathematics.Vector;
 
@@ -317,7 +317,7 @@ namespace Alrinor.Scanning.Data
                 throw new ArgumentNullException("window");
             }
 
-            SensorVector centralVector = this.Transform(window.Center);
+            SensorDirection centralVector = this.Transform(window.Center);
             // Only the window centre is transformed; DeltaAz and DeltaEl are copied unchanged, so
             // they are assumed to mean the same in both frames.
             return new SensorWindow(centralVector, window.DeltaAz, window.DeltaEl);
@@ -531,7 +531,7 @@ namespace Alrinor.Scanning.Data
 
             // Method is assigned before the count check, so an early return changes Method but
             // leaves position and angles as they were.
-            this.Method = (use6ParameterMethod ? SetupMethod.Resection6Parameter : SetupMethod.Resection3Parameter);
+            this.Method = (use6ParameterMethod ? SetupMethod.Resection6Parameter : SetupMethod.Resection);
 
             var allVectors = sensorVectors.Count;
             // The 3-parameter solution needs at least two usable targets and the 6-parameter

@@ -1,7 +1,5 @@
 namespace Alrinor.Scanning.Data
 {
-    using Alrinor.Scanning.Data.Common;
-    using Alrinor.Scanning.Utility;
     using System.Collections.Generic;
     using System.Linq;
 

@@ -1,10 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using Alrinor.Scanning.Containers;
 using Alrinor.Scanning.Data;
-using Alrinor.Scanning.Extensions;
-using Alrinor.Scanning.Utility.Message;
 
 namespace Alrinor.Scanning.Measurement
 {

@@ -561,7 +561,7 @@ namespace Alrinor.Scanning.Measurement
         /// -------
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void DrawRectangleBorder(byte[] bmpData, int x, int y, int width, int height, int lineWidth, Color color)
+        public static void DrawRectangleBorder(byte[] bmpData, int x, int y, int width, int height, int lineWidth, System.Drawing.Color color)
         {
             if (bmpData == null) return;
 
@@ -592,7 +592,7 @@ namespace Alrinor.Scanning.Measurement
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        static void ColorRectangle(byte[] bmpData, int x, int y, int width, int height, Color color)
+        static void ColorRectangle(byte[] bmpData, int x, int y, int width, int height, System.Drawing.Color color)
         {
             if (bmpData == null) return;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Diagnostics.Contracts;
-using Alrinor.Scanning.Evaluation;
 using System.Threading;
 
 namespace Alrinor.Scanning.Measurement

@@ -1,7 +1,3 @@
-using Alrinor.Foundation.Framework;
-using Alrinor.Foundation.Framework.Hardware;
-using Alrinor.Foundation.Framework.Services;
-using Alrinor.Scanning.Measurement.Parsers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

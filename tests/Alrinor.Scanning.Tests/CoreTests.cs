@@ -1,0 +1,53 @@
+using System;
+using Alrinor.Scanning;
+using Alrinor.Scanning.Mathematics;
+using Xunit;
+using Vector = Alrinor.Scanning.Vector;
+using MathVector = Alrinor.Scanning.Mathematics.Vector;
+
+namespace Alrinor.Scanning.Tests
+{
+    public class CoreTests
+    {
+        [Fact]
+        public void VectorFromDirectionAndDistanceGivesBackTheDirection()
+        {
+            var v = Vector.FromDirDist(new Direction(1.0, 0.3), 5.0);
+            var back = Vector.FromXYZ(v.X, v.Y, v.Z);
+            Assert.Equal(1.0, back.Direction.Az, 9);
+            Assert.Equal(0.3, back.Direction.El, 9);
+            Assert.Equal(5.0, back.Distance, 9);
+        }
+
+        [Fact]
+        public void SensorDirectionFoldsFaceTwoIntoTheSamePointingDirection()
+        {
+            var d = new SensorDirection(0.5, 2.0);
+            Assert.Equal(Math.PI - 2.0, d.El, 8);
+            Assert.Equal(0.5 + Math.PI - 2 * Math.PI, d.Az, 8);
+            // the sensor vector still points where the raw face II angles point
+            var v = SensorVector.FromAzElDist(0.5, 2.0, 1.0);
+            Assert.Equal(Math.Sin(0.5) * Math.Cos(2.0), v.X, 8);
+            Assert.Equal(Math.Cos(0.5) * Math.Cos(2.0), v.Y, 8);
+            Assert.Equal(Math.Sin(2.0), v.Z, 8);
+            // face I directions are kept as they are
+            var f1 = new SensorDirection(-0.4, 0.2);
+            Assert.Equal(-0.4, f1.Az, 8);
+            Assert.Equal(0.2, f1.El, 8);
+        }
+
+        [Fact]
+        public void KappaRotationTurnsTheAzimuthAndTransposeTurnsItBack()
+        {
+            var r = Matrix.RotationMatrixFromEulerAngles(MathVector.FromValues(0, 0, 0.3));
+            var s = Vector.FromAzElDist(0.7, 0.1, 1);
+            var p = r * MathVector.FromValues(s.X, s.Y, s.Z);
+            var projected = Vector.FromXYZ(p[1], p[2], p[3]);
+            Assert.Equal(1.0, projected.Direction.Az, 9);
+            Assert.Equal(0.1, projected.Direction.El, 9);
+            var back = r.Transpose() * p;
+            Assert.Equal(s.X, back[1], 9);
+            Assert.Equal(s.Z, back[3], 9);
+        }
+    }
+}
