@@ -62,7 +62,7 @@ namespace Alrinor.Scanning.Data
       // An absolute guess is rebuilt from its direction and distance before printing; a zero
       // distance is replaced by 1, so a guess with direction d and distance 0 prints as d at
       // distance 1.
-      if ((guess != null) && (guess.VectorOrigin == VectorOrigin.Absolute))
+      if ((guess != null) && (guess.VectorOrigin == DataOrigin.Polar))
       {
         guess = Vector.FromDirDist(guess.Direction, guess.Distance == 0d ? 1d : guess.Distance);
       }

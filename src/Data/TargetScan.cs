@@ -66,7 +66,7 @@ namespace Alrinor.Scanning.Data
       this.Target = target;
       this.GuessCenter = guessCenter;
       // Extended range modes are reduced to plain Range; other modes are stored unchanged.
-      this.RangeScanMode = rangeScanMode.IsExtendedMode() ? RangeScanMode.Range : rangeScanMode;
+      this.RangeScanMode = rangeScanMode.IsExtendedMode() ? Alrinor.Scanning.Measurement.RangeScanMode.Range : rangeScanMode;
       this.EnvironmentalCorrection = environmentalCorrection != null && environmentalCorrection.IsSignificant ? environmentalCorrection.CloneT() : null;
     }
 
