@@ -71,7 +71,7 @@ namespace Alrinor.Scanning.Data
             var activityId = Guid.NewGuid();
             var sensorDataId = Guid.Empty;
             var begin = DateTime.Now;
-            var result1 = new CaACalculateSetupResult(id, activityId, setup, sensorDataId, begin, result) { State = ResultState.Finished, Setup = setup };
+            var result1 = new CaACalculateSetupResult(id, sensorDataId, setup, activityId, begin, result) { State = ResultState.Finished, Setup = setup, Name = name };
             return result1;
         }
 

@@ -108,7 +108,8 @@ namespace Alrinor.Scanning.Data {
 			var station = Setup.StationPoint.CurrentCoordinate;
 
 			for (int i = 0; i < Backsights.Length; i++) {
-				Backsights[i].Update(backsightScans[i].Target, station, orgCoordinates[i],
+				// Set azimuth may be given fewer coordinates than backsights; those get none.
+				Backsights[i].Update(backsightScans[i].Target, station, i < orgCoordinates.Length ? orgCoordinates[i] : null,
 					backsightScans[i].Center);
 			}
 		}

@@ -168,6 +168,19 @@ namespace Alrinor.Scanning.Data
             }
         }
 
+        /// <summary>
+        /// Scales a raw range to the real range in meters, like the measured center in
+        /// EnvironmentalCorrectionExtension: the atmospheric factor always, the geometric one for
+        /// target scans and, when ApplyToScans is set, for other scans. A correction that is not
+        /// significant leaves the range as it is.
+        /// </summary>
+        public float CalculateRealRangeMeter(float range, bool isTargetScan)
+        {
+            if (!IsSignificant)
+                return range;
+            return (isTargetScan || ApplyToScans) ? range * AtmosphericScaleFactor * GeometricScaleFactor : range * AtmosphericScaleFactor;
+        }
+
         public override bool Equals(object obj)
         {
             if (ReferenceEquals(null, obj))

@@ -552,8 +552,12 @@ namespace Alrinor.Scanning.Data
         {
             // Neither Distance nor any change event is updated. RemoveAt uses the list position,
             // which matches StationIdx while setups are appended in order and only the last one is
-            // removed.
-            _currentStationIdx--;
+            // removed. After a move there is no setup at the current index, so the last one goes;
+            // either way the traverse is left moved, ready for a new setup at the current index.
+            if (IsMoved)
+            {
+                _currentStationIdx--;
+            }
             _traverseSetups.RemoveAt(_currentStationIdx);
         }
     }
