@@ -355,8 +355,9 @@ namespace Alrinor.Scanning.Data
 
             this.UserDefinedOrientation = userDefinedOrientation;
             // The orientation is the offset from measured to user azimuth. Example: user 1.5 and
-            // measured 0.4 give Orientation 1.1.
-            this.Orientation = userDefinedOrientation - (backsightScanResult.MeasuredCenter.Direction.Az);
+            // measured 0.4 give Orientation 1.1. Upside down (Phi = pi) mirrors the azimuth, so the
+            // user azimuth is negated as in the known-backsight calculation.
+            this.Orientation = (backsightScanResult.UpsideDown ? -userDefinedOrientation : userDefinedOrientation) - (backsightScanResult.MeasuredCenter.Direction.Az);
             if (backsightScanResult.UpsideDown)
             {
                 this.Phi = Math.PI;

@@ -158,7 +158,9 @@ namespace Alrinor.Scanning.Data
                 // Revert the station points
                 ts.StationPoint.RevertToUnadjusted();
 
-                if (ts.IsLastStation && ts.Foresight != null)
+                // Adjust moves only a foresight that is no control point, so only that one has an
+                // unadjusted version to go back to.
+                if (ts.IsLastStation && ts.Foresight != null && !ts.IsTraverseControlPoint)
                 {
                     ts.Foresight.RevertToUnadjusted();
                 }
