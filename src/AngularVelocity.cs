@@ -10,9 +10,9 @@ namespace Alrinor.Scanning
 	[DataContract]
 	public class AngularVelocity
 	{
-		private readonly Angle _angularVelocity;
-		private readonly double _hz;
-		private readonly double _rpm;
+		private Angle _angularVelocity;
+		private double _hz;
+		private double _rpm;
 
 		/// <summary>
 		/// For example, 90° over 0.5 s gives 180°/s, which is 0.5 Hz or 30 rpm.
@@ -91,7 +91,12 @@ namespace Alrinor.Scanning
 		#endregion // Operators
 
 		[DataMember]
-		public Angle Velocity { get { return this._angularVelocity; } }
+		public Angle Velocity
+		{
+			get { return this._angularVelocity; }
+			// Used by deserialization; Hz and Rpm are derived again as in the constructor.
+			private set { this._angularVelocity = value; this._hz = value.Degree / 360.0; this._rpm = this._hz * 60.0; }
+		}
 		
 		public double Rpm { get { return this._rpm; } }
 		

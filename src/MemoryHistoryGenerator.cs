@@ -374,7 +374,7 @@ namespace Alrinor.Scanning
             switch (color)
             {
                 case Color.Yellow:
-                    image.DrawPixel(x, y, 0, 255, 255);
+                    image.DrawPixel(x, y, 255, 255, 0);
                     break;
                 case Color.Grey:
                     image.DrawPixel(x, y, 176, 224, 230);

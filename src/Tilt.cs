@@ -91,7 +91,7 @@ namespace Alrinor.Scanning
             double newLenCompValue = this.Length * cosZero - this.Cross * sinZero;
             double newCrossCompValue = this.Length * sinZero + this.Cross * cosZero;
 
-            return new Tilt(this.Status, this.TimeStamp, newLenCompValue, newCrossCompValue, azimuth.Radian);
+            return new Tilt(this.Status, this.TimeStamp, newLenCompValue, newCrossCompValue, this.Azimuth + azimuth.Radian);
         }
 
         /// <summary>
