@@ -77,7 +77,7 @@ namespace Alrinor.Scanning
       for (int index = 0; index < this.TotalProgress; index++)
       {
         Tracer.TraceInformation("Simulate formatting drive {0}, progress: {1} %", this.Drive, index);
-        this.OnProgressChanged(new ProgressEventArgs(index, this.TotalProgress, index, this.TotalProgress));
+        this.OnProgressChanged(new ProgressEventArgs(index, this.TotalProgress, index, this.TotalProgress, null));
         Thread.Sleep(10);
       }
 

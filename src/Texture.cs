@@ -187,7 +187,7 @@ namespace Alrinor.Scanning
         /// <summary>
         /// Calculates number of bytes per pixel.
         /// </summary>
-        [DebuggerStepHidden]
+        [DebuggerStepThrough]
         private int GetBytesPerPixel()
         {
             switch (PixelFormat)
