@@ -19,6 +19,12 @@ namespace Alrinor.Scanning.Remote
         private static readonly DataContractSerializer Serializer = new DataContractSerializer(typeof(SystemInfo));
 
         /// <summary>
+        /// Address the magic message is sent to: the broadcast address, unless set to one machine
+        /// (for example 127.0.0.1).
+        /// </summary>
+        public static IPAddress DiscoveryAddress { get; set; } = IPAddress.Broadcast;
+
+        /// <summary>
         /// This method sends a UDP magic message to the broadcast address on the UDPDISCOVERYPORT
         /// and collects all answers in the given time
         /// </summary>
@@ -44,7 +50,7 @@ namespace Alrinor.Scanning.Remote
 
             Dictionary<SystemInfo, IPEndPoint> deviceList = new Dictionary<SystemInfo, IPEndPoint>();
             byte[] sendbuf = Encoding.ASCII.GetBytes("hello");
-            IPEndPoint ep = new IPEndPoint(IPAddress.Broadcast, 51778); // broadcast
+            IPEndPoint ep = new IPEndPoint(DiscoveryAddress, 51778); // broadcast
             foreach (IPAddress host in localhosts)
             {
                 if (host.AddressFamily != AddressFamily.InterNetworkV6)
