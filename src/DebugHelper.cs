@@ -53,9 +53,16 @@ namespace Alrinor.Scanning
         /// </summary>
         private static Dictionary<string, object> GetFreeMem()
         {
-            foreach (var queryObj in SysMemSearcher.Get())
+            try
             {
-                return queryObj.Properties.OfType<PropertyData>().ToDictionary(a => a.Name, a => a.Value);
+                foreach (var queryObj in SysMemSearcher.Get())
+                {
+                    return queryObj.Properties.OfType<PropertyData>().ToDictionary(a => a.Name, a => a.Value);
+                }
+            }
+            catch (NotImplementedException)
+            {
+                // A platform without WMI (Mono) cannot run the query: that counts as no row.
             }
             return new Dictionary<string, object>();
         }

@@ -426,6 +426,51 @@ namespace Alrinor.Scanning.Algorithm
             return img;
         }
 
+        /// <summary>
+        /// Encodes the 48-bit texture into output at the cached Quality; numberofOutputBytes gives
+        /// the JPEG XR bytes written.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Encode(Texture img, byte[] output, out int numberofOutputBytes)
+        {
+            Int32[] imgSize = new[] { img.Width, img.Height, img.Channels };
+
+            GCHandle pixelsHandle = new GCHandle();
+            GCHandle encodedimageHandle = new GCHandle();
+            GCHandle sizeHandle = new GCHandle();
+
+            try
+            {
+                pixelsHandle = GCHandle.Alloc(img.PixelStorage, GCHandleType.Pinned);
+                encodedimageHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+                sizeHandle = GCHandle.Alloc(imgSize, GCHandleType.Pinned);
+
+                int pixelsBytes = img.PixelStorage.Length;
+                // The output capacity goes in, the number of bytes written comes back.
+                numberofOutputBytes = output.Length;
+
+                int retVal = EncodeImgAuto(pixelsHandle.AddrOfPinnedObject(), ref pixelsBytes, encodedimageHandle.AddrOfPinnedObject(), sizeHandle.AddrOfPinnedObject(), ref numberofOutputBytes);
+
+                if (retVal != 0)
+                {
+                    if (retVal == -101)
+                    {
+                        throw new OutOfMemoryException("Encode jpegXR: " + retVal);
+                    }
+                    else
+                    {
+                        throw new Exception("Encode jpegXR: " + retVal);
+                    }
+                }
+            }
+            finally
+            {
+                FreeHandle(ref pixelsHandle);
+                FreeHandle(ref encodedimageHandle);
+                FreeHandle(ref sizeHandle);
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Int32 SetEncoderQuality(ref float quality)
         {

@@ -3,6 +3,21 @@ using System.Runtime.InteropServices;
 
 namespace Alrinor.Scanning.Measurement
 {
+    /// <summary>
+    /// The image exchanged with openjpeg-dotnet; the native struct has the same sequential layout.
+    /// encoded holds length bytes of codestream, decoded the width*height*components planar bytes.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct MarshalledImage
+    {
+        public IntPtr encoded;
+        public int length;
+        public IntPtr decoded;
+        public int width;
+        public int height;
+        public int components;
+    }
+
     public class OpenJpeg
     {
         [DllImport("openjpeg-dotnet.dll", EntryPoint = "DotNetEncode", CallingConvention = CallingConvention.Cdecl)]
