@@ -77,7 +77,16 @@ namespace Alrinor.Scanning
         public static void GcAll(int waitMili = 100)
         {
             GC.Collect();
-            var status = GC.WaitForFullGCComplete(waitMili);
+            GCNotificationStatus status;
+            try
+            {
+                status = GC.WaitForFullGCComplete(waitMili);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no full GC notification: reported like a missing registration.
+                status = GCNotificationStatus.NotApplicable;
+            }
             if (status != GCNotificationStatus.Succeeded)
             {
                 TraceSource.TraceInformation("Can't Collect Memory: " + status);
