@@ -10,7 +10,7 @@ namespace Alrinor.Scanning.Measurement {
     /// Represents a scanner line with P20 specific properties
     /// </summary>
     [System.Reflection.Obfuscation(Feature = "controlflow", Exclude = true)]
-    internal class P20DecompressedLine : IP20DecompressedLine {
+    internal class P20DecompressedLine : IP20DecompressedLine, ILineDecompressor {
         public float[][] Coordinates {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get;
@@ -83,6 +83,7 @@ namespace Alrinor.Scanning.Measurement {
             _firstPointTimeStamp = other.FirstPointTimeStamp;
             _lastPointTimeStamp = other.LastPointTimeStamp;
             ppsOutTimeStamp = other.PpsOutTimeStamp;
+            ppsInTimeStamps = other.PpsInTimeStamps;
 
             Coordinates = new float[3][];
             Coordinates[0] = other.Coordinates[0];
