@@ -14,6 +14,10 @@ namespace Alrinor.Scanning.Measurement.C10Format
         LineBegin = 8,
         DirectionUp = 16,
         ScanError = 32,
-        TiltValid = 64
+        TiltValid = 64,
+        /// <summary>Mask of the bits that make a point invalid; a valid point has none of them.</summary>
+        Valid = IgnorePoint | ScanError,
+        /// <summary>Front-scan lines run upward.</summary>
+        FrontLine = DirectionUp
     }
 }
