@@ -58,7 +58,7 @@ namespace Alrinor.Scanning.Measurement
                     throw new Exception("Invalid archive");
                 }
 
-                ArchiveFormat.ReadMetaDataBlockContent(this, out m_sCurrentStreamName);
+                ArchiveFormat.ReadMetaDataBlockContent(this, ref m_sCurrentStreamName);
                 // The whole object is buffered in memory, so its size is limited by available
                 // memory.
                 m_pCurrentStream = new MemoryStream();

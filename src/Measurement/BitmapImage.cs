@@ -249,10 +249,9 @@ namespace Alrinor.Scanning.Measurement
 
             for (int j = 0; j < width; j++)
             {
-                // The offset is scaled as a byte offset, not a pixel index, so it can land part
-                // way through a pixel when widthRatio is not a whole number. For ratio 1.5 and j =
-                // 1 it gives 4, not 3.
-                columnOffsets[j] = (int)(3 * j * widthRatio);
+                // Nearest-neighbour columns: the source pixel index is truncated before it
+                // becomes a byte offset, so the offset always starts at a whole pixel.
+                columnOffsets[j] = 3 * (int)(j * widthRatio);
             }
 
             int headerSize = (int)BitmapImage.CalculateImageHeaderSize();

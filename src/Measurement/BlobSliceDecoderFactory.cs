@@ -1,8 +1,6 @@
 namespace Alrinor.Scanning.Measurement
 {
   using System.IO;
-  using Alrinor.Scanning.Measurement.Formatting.ImportExport;
-  using Alrinor.Scanning.Measurement.Formatting;
   using System.Runtime.CompilerServices;
 
   /// <summary>Factory for blob slice decoder.</summary>

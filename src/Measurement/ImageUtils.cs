@@ -561,7 +561,7 @@ namespace Alrinor.Scanning.Measurement
         /// -------
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void DrawRectangleBorder(byte[] bmpData, int x, int y, int width, int height, int lineWidth, Color color)
+        public static void DrawRectangleBorder(byte[] bmpData, int x, int y, int width, int height, int lineWidth, System.Drawing.Color color)
         {
             if (bmpData == null) return;
 
@@ -592,7 +592,7 @@ namespace Alrinor.Scanning.Measurement
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        static void ColorRectangle(byte[] bmpData, int x, int y, int width, int height, Color color)
+        static void ColorRectangle(byte[] bmpData, int x, int y, int width, int height, System.Drawing.Color color)
         {
             if (bmpData == null) return;
 
@@ -719,7 +719,7 @@ namespace Alrinor.Scanning.Measurement
         /// Converts the pseudo colors of the given intensity map back to gray scale using a lookup table
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void PseudoColorsToScaleLookup(byte[] bmpData, Data.IntensityColorMap intensityColorMap = Data.IntensityColorMap.Default)
+        public static void PseudoColorsToScaleLookup(byte[] bmpData, Alrinor.Scanning.Data.IntensityColorMap intensityColorMap = Alrinor.Scanning.Data.IntensityColorMap.Default)
         {
             if ((null == bmpData) || (0 == bmpData.Length)) return;
 
@@ -727,7 +727,7 @@ namespace Alrinor.Scanning.Measurement
             // Any map value other than Cyclone falls back to the default table.
             switch (intensityColorMap)
             {
-                case Data.IntensityColorMap.Cyclone:
+                case Alrinor.Scanning.Data.IntensityColorMap.Cyclone:
                     lookup = CycloneIntensityMapAllLookup;
                     break;
                 default:
@@ -819,11 +819,12 @@ namespace Alrinor.Scanning.Measurement
                 RenderHorizontalGrid(canvas_array, hzSpacing);
             }
 
-            // Pixels that fall past the end of either array are caught and logged one by one, so
-            // the copy continues with the rest.
-            int copyWidth = Math.Min(canvasWidth, imgright);
+            // Only the part of the image that lies inside the canvas is copied; a negative
+            // (top-down) image height counts by its size.
+            int copyWidth = Math.Min(canvasWidth - left_canvas, imgright - left_image);
+            int copyHeight = Math.Min(canvasHeight - top_canvas, Math.Abs(imgheight) - top_image);
 
-            for (int iLine = 0; iLine < imgheight; iLine++)
+            for (int iLine = 0; iLine < copyHeight; iLine++)
             {
                 // Both positions use the top-down line numbering from GetCalculatePosition,
                 // whatever order the rows are stored in.

@@ -1,7 +1,3 @@
-using Alrinor.Foundation.Framework;
-using Alrinor.Foundation.Framework.Hardware;
-using Alrinor.Foundation.Framework.Services;
-using Alrinor.Scanning.Measurement.Parsers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -158,9 +154,8 @@ namespace Alrinor.Scanning.Measurement
                             KillPictureStream();
                             return retStream;
                         }
-                    // ExtCamImage is not listed here, so for it this method returns the 1x1
-                    // fallback JPEG.
                     case BinaryType.P20ImageCompressed:
+                    case BinaryType.ExtCamImage:
                     case BinaryType.P20ImageHdrCompressed:
                         {
                             Stream save = pictureStream;
@@ -359,8 +354,8 @@ namespace Alrinor.Scanning.Measurement
                 jxrTexture = null;
                 bmpMemStream.Dispose();
                 // Runs after every decode, on success and on failure alike.
-                DebugHelper.PrintMemInfo(useLogger: false);
-                DebugHelper.GcAll(sleepTimeMs: 100);
+                DebugHelper.PrintMemInfo(false);
+                DebugHelper.GcAll(100);
             }
         }
 
@@ -449,8 +444,8 @@ namespace Alrinor.Scanning.Measurement
                 }
                 // Runs even if decoding throws, so a failed decode also uses up the stream.
                 KillPictureStream();
-                DebugHelper.PrintMemInfo(useLogger: false);
-                DebugHelper.GcAll(sleepTimeMs: 100);
+                DebugHelper.PrintMemInfo(false);
+                DebugHelper.GcAll(100);
             }
         }
 

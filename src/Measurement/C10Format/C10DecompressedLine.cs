@@ -191,7 +191,8 @@ namespace Alrinor.Scanning.Measurement.C10Format
             // finalizer from running after an explicit Dispose.
             if (!disposed)
             {
-                LineBuffer.Dispose();
+                if (LineBuffer != null)
+                    LineBuffer.Dispose();
                 LineBuffer = null;
                 GC.SuppressFinalize(this);
                 disposed = true;

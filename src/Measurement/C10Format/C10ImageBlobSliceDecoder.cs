@@ -143,9 +143,7 @@ namespace Alrinor.Scanning.Measurement.C10Format
 
         public Stream GetJPEGStream()
         {
-            FromStream();
-
-            using ( Image image = new Bitmap( _reader.BaseStream ) )
+            using ( Image image = new Bitmap( new MemoryStream( Decode().BitmapArray ) ) )
             {
                 ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
                 ImageCodecInfo jpegEncoder = encoders.Where( @enum => @enum.MimeType == "image/jpeg" ).FirstOrDefault();

@@ -61,7 +61,7 @@ namespace Alrinor.Scanning.Measurement.C10Format
             bool is_pass1;
             int azTimeIndex = LinePosTransform.LineSpatialIndexToTimeIndex(lineNumber, Header.NumAz, backAzSize, out is_pass1);
             long newPos = 256L + (long)azTimeIndex * m_lineSize;
-            m_stream.BaseStream.Seek(newPos, SeekOrigin.Begin);
+            m_currentPosition = m_stream.BaseStream.Seek(newPos, SeekOrigin.Begin);
             return NextSegment();
         }
 

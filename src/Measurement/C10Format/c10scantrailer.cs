@@ -1,17 +1,8 @@
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Alrinor.Graphics.Util;
 using Alrinor.Scanning;
-using Alrinor.Scanning.Applications.SyncInterfaces;
 using Alrinor.Scanning.Measurement;
 using Alrinor.Scanning.Mathematics;
-using Alrinor.Scanning.Measurement.ApplicationImplementations.ScanProcessManager;
-using Alrinor.Scanning.Measurement.ApplicationImplementations.Dynamics;
-using Alrinor.Scanning.Measurement.ApplicationImplementations.ResourceManager;
-using Alrinor.Scanning.Measurement.MeasurementPrograms;
-using Alrinor.Scanning.Measurement.ProjectData;
-using Alrinor.Scanning.ApplicationImplementations.A3DInstruments;
-using Alrinor.Scanning.TCRMessages;
 
 namespace Alrinor.Scanning.Measurement.C10Format
 {

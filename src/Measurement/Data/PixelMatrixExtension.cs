@@ -1,6 +1,5 @@
 namespace Alrinor.Scanning.Measurement.Data
 {
-  using Alrinor.Scanning.Measurement.Formatting;
   using System;
   using System.Collections.Generic;
   using System.Diagnostics.CodeAnalysis;

@@ -85,9 +85,9 @@ namespace Alrinor.Scanning.Measurement.Decoders
             var match = regex.Match(filename);
             GroupCollection groups = match.Groups;
             // The whole and fractional digits are glued back with a dot, so "12mm5" reads as 12.5
-            // and "3mm1" as 3.1. An empty fraction gives "50." which still parses, but the parse
-            // follows the current culture's decimal separator.
-            double scanRes = double.Parse(String.Format("{0}.{1}", groups["mmRes"].Value, groups["fracRes"].Value));
+            // and "3mm1" as 3.1. An empty fraction gives "50." which still parses, whatever the
+            // current culture's decimal separator.
+            double scanRes = double.Parse(String.Format("{0}.{1}", groups["mmRes"].Value, groups["fracRes"].Value), System.Globalization.CultureInfo.InvariantCulture);
             var lwpoRes = int.Parse(groups["lwpoRes"].Value);
             var azStep = int.Parse(groups["azStep"].Value);
             // The temperature text must equal an enum name exactly, and the check is
