@@ -2,7 +2,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Alrinor.Scanning;
 using Alrinor.Scanning.Measurement;
-using Alrinor.Scanning.Mathematics;
 
 namespace Alrinor.Scanning.Measurement.C10Format
 {
