@@ -19,5 +19,17 @@ namespace Alrinor.Scanning.Control
         /// </summary>
         [EnumMember]
         Auto,
+
+        /// <summary>
+        /// Fixed exposure type: the given exposure time is used as is.
+        /// </summary>
+        [EnumMember]
+        Fixed,
+
+        /// <summary>
+        /// Semi-automatic exposure type: a setting built from a non-zero exposure time.
+        /// </summary>
+        [EnumMember]
+        SemiAuto,
     }
 }

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Alrinor.Scanning.Measurement.ObjectQualityProfile;
 namespace Alrinor.Scanning.Measurement {
     /// <summary>
     /// Resolution steps are taken from a fixed table ordered from coarse to fine, and each step is

@@ -16,7 +16,7 @@ namespace Alrinor.Scanning.Measurement
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public QualityType GetQualityType(int qualityIndex, Data.ResolutionType resolutionType, RangeScanMode rangeScanMode)
+        public QualityType GetQualityType(int qualityIndex, Alrinor.Scanning.Data.ResolutionType resolutionType, RangeScanMode rangeScanMode)
         {
             return P20QualityCalulations.GetQualityType(qualityIndex, resolutionType);
         }
@@ -30,7 +30,7 @@ namespace Alrinor.Scanning.Measurement
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public int GetQualityIndex(QualityType qualityType, Data.ResolutionType resolutionType, RangeScanMode rangeScanMode)
+        public int GetQualityIndex(QualityType qualityType, Alrinor.Scanning.Data.ResolutionType resolutionType, RangeScanMode rangeScanMode)
         {
             return P20QualityCalulations.GetQualityProfile(qualityType, resolutionType);
         }
@@ -51,7 +51,7 @@ namespace Alrinor.Scanning.Measurement
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public double GetResolution(Data.ResolutionType resolutionType)
+        public double GetResolution(Alrinor.Scanning.Data.ResolutionType resolutionType)
         {
             return P20QualityCalulations.GetResultion(resolutionType);
         }
@@ -64,7 +64,7 @@ namespace Alrinor.Scanning.Measurement
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public int GetQualityIndex(Data.RangeScan rangeScan)
+        public int GetQualityIndex(Alrinor.Scanning.Data.RangeScan rangeScan)
         {
             // Here the azimuth resolution is used, while the ScanSetting overload uses the
             // vertical resolution.
@@ -133,6 +133,33 @@ namespace Alrinor.Scanning.Measurement
             }
 
             throw new ArgumentOutOfRangeException("qualityType");
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool CheckParameters(QualityType qualityProfile, AngularResolution resolution, RangeScanMode rangeScanMode)
+        {
+            AngularResolution reprojected = resolution.ReprojectDistance(Distance.FromMeters(10));
+            int qualityIndex = GetQualityIndex(qualityProfile, reprojected.DistanceStep.Meters, rangeScanMode);
+            return GetQualityType(qualityIndex, reprojected, rangeScanMode) != QualityType.NotDefined;
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public QualityType RecommendQualityType(QualityType qualityProfile, AngularResolution resolution, RangeScanMode rangeScanMode)
+        {
+            AngularResolution reprojected = resolution.ReprojectDistance(Distance.FromMeters(10));
+            int qualityIndex = GetQualityIndex(qualityProfile, reprojected.DistanceStep.Meters, rangeScanMode);
+            // Steps down to lower quality profiles until one is defined for this resolution.
+            for (; qualityIndex >= 0; qualityIndex--)
+            {
+                QualityType qualityType = GetQualityType(qualityIndex, reprojected, rangeScanMode);
+                if (qualityType != QualityType.NotDefined)
+                {
+                    return qualityType;
+                }
+            }
+            return QualityType.NotDefined;
         }
     }
 }

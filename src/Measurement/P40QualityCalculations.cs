@@ -284,6 +284,7 @@ namespace Alrinor.Scanning.Measurement
                 case QualityType.SingleShotAuto:
                 case QualityType.NotDefined:
                 case QualityType.CameraCal:
+                case QualityType.Acc1_MovMean0_Tgt2:
                     return RangeScanMode.Speed;
                 case QualityType.Acc1_MovMean0_Range:
                 case QualityType.Acc2_MovMean0_Range:

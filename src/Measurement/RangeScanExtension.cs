@@ -183,16 +183,16 @@ namespace Alrinor.Scanning.Measurement
         public static void IncreaseWindow(this RangeScan rangeScan)
         {
             HxWindow window = rangeScan.Window;
-            // A window with fewer than two samples on an axis is widened to three resolution steps
-            // on that axis. For example, 0.001 rad gives a width of 0.003 rad.
+            // A window with fewer than two samples on an axis is widened to three angular steps
+            // on that axis. For example, 0.01 m at 10 m gives a width of about 0.003 rad.
             if (rangeScan.NumAz < 2)
             {
-                window.DeltaAz = rangeScan.AzResolution * 3;
+                window.DeltaAz = new AngularResolution(Distance.FromMeters(rangeScan.AzResolution), Distance.FromMeters(rangeScan.Distance)).AngleStep.Radian * 3;
             }
 
             if (rangeScan.NumEl < 2)
             {
-                window.DeltaEl = rangeScan.ElResolution * 3;
+                window.DeltaEl = new AngularResolution(Distance.FromMeters(rangeScan.ElResolution), Distance.FromMeters(rangeScan.Distance)).AngleStep.Radian * 3;
             }
 
             // The clamp runs after the widening step. So no window ends up narrower than one arc

@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.Runtime.Serialization;
 using Alrinor.Scanning.Control;
 using Alrinor.Scanning.Data;
-using Alrinor.Scanning.Metering;
-using Alrinor.Scanning.Positioning;
 
 namespace Alrinor.Scanning.Measurement
 {

@@ -399,6 +399,8 @@ namespace Alrinor.Scanning.Measurement
             // Activities are applied in list order, so a later activity of the same kind
             // overwrites the values an earlier one set.
             ScanParameter sp = new ScanParameter();
+            // Starts empty, so each activity adds its part of the task type.
+            sp.TaskType = TaskType.Empty;
             foreach (Activity activity in group.Activities)
             {
                 var rs = activity as RangeScan;
@@ -437,6 +439,7 @@ namespace Alrinor.Scanning.Measurement
                         // CreateImagingActivity passes the resolution as both width and height.
                         sp.ImageResolution = (ImageResolution)imageScan.PictureHeight;
                         sp.ImageWhiteBalance = imageScan.WhiteBalance;
+                        sp.TaskType = WithImaging(sp.TaskType);
                     }
                     else
                     {
@@ -446,12 +449,28 @@ namespace Alrinor.Scanning.Measurement
                             sp.FieldOfViewType = imageScanExtCam.FieldOfViewType;
                             sp.CameraType = CameraType.ExternalCamera;
                             sp.CameraSettingExternal = new Alrinor.Scanning.Control.CameraSetting(imageScanExtCam.IntegrationTime, Alrinor.Scanning.Control.ImagingMode.Normal);
+                            sp.TaskType = WithImaging(sp.TaskType);
                         }
                     }
                 }
 
             }
             return sp;
+        }
+
+        private static TaskType WithImaging(TaskType taskType)
+        {
+            switch (taskType)
+            {
+                case TaskType.Empty:
+                    return TaskType.Imaging;
+                case TaskType.RangeScan:
+                    return TaskType.RangeAndImaging;
+                case TaskType.DoubleScan:
+                    return TaskType.DoubleScanAndImaging;
+                default:
+                    return taskType;
+            }
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace Alrinor.Scanning.Measurement
         {
             // The quality treated as fastest for the scan mode. Once it is reached, resolution is
             // adjusted instead of quality.
-            var fixedQuality = rangeScanMode == RangeScanMode.LPM
+            var fixedQuality = rangeScanMode == RangeScanMode.LongRange
                 ? QualityType.Acc2_MovMean0_LongRange
                 : QualityType.ScanFixAPDVolt;
             // The azimuth step is widened by 1/cos(elevation) before validation. For example, at
@@ -149,7 +149,7 @@ namespace Alrinor.Scanning.Measurement
         /// </summary>
         /// <param name="rangeScan"></param>
         /// <returns></returns>
-        public bool GetValidRangeScanParameters(Data.RangeScan rangeScan, bool useAtObjectResolutionsTable = true)
+        public bool GetValidRangeScanParameters(RangeScan rangeScan, bool useAtObjectResolutionsTable = true)
         {
             // Up to 10 attempts. Each attempt applies one correction, with the flags checked in
             // the order below, so one round fixes one problem.
@@ -220,8 +220,8 @@ namespace Alrinor.Scanning.Measurement
             {
                 // Line counts are derived from the metric resolution at the given distance across
                 // the window extent.
-                int elCount = Data.RangeScan.GetLineCount(scanSetting.Distance, scanSetting.VerticalResolution, window.DeltaEl);
-                int azCount = Data.RangeScan.GetLineCount(scanSetting.Distance, scanSetting.HorizontalResolution, window.DeltaAz);
+                int elCount = RangeScan.GetLineCount(scanSetting.Distance, scanSetting.VerticalResolution, window.DeltaEl);
+                int azCount = RangeScan.GetLineCount(scanSetting.Distance, scanSetting.HorizontalResolution, window.DeltaAz);
 
                 Validate(azCount, elCount, ref status);
                 Validate(
@@ -234,7 +234,7 @@ namespace Alrinor.Scanning.Measurement
             }
             return status;
         }
-        public ValidationStatus ValidateActivity(Data.Activity activity)
+        public ValidationStatus ValidateActivity(Activity activity)
         {
             // A null activity is reported as a status flag and does not throw.
             if (activity == null)
@@ -247,20 +247,20 @@ namespace Alrinor.Scanning.Measurement
                 Log.TraceEvent(TraceEventType.Verbose, 0, "Validating Activity Parameters");
             }
 
-            if (activity is Data.RangeScan)
+            if (activity is RangeScan)
             {
-                return Validate(activity as Data.RangeScan);
+                return Validate(activity as RangeScan);
             }
-            else if (activity is Data.ImageScan)
+            else if (activity is ImageScan)
             {
-                var imageScan = activity as Data.ImageScan;
+                var imageScan = activity as ImageScan;
                 var validationResult = ValidationStatus.Valid;
                 Validate(imageScan.Window, ref validationResult);
                 return validationResult;
             }
-            else if (activity is Data.ImageScanExtCam)
+            else if (activity is ImageScanExtCam)
             {
-                var imageScanExtCam = activity as Data.ImageScanExtCam;
+                var imageScanExtCam = activity as ImageScanExtCam;
                 var validationResult = ValidationStatus.Valid;
                 Validate(imageScanExtCam.Window, ref validationResult);
                 return validationResult;
@@ -273,7 +273,7 @@ namespace Alrinor.Scanning.Measurement
             }
         }
 
-        private ValidationStatus Validate(Data.RangeScan activity)
+        private ValidationStatus Validate(RangeScan activity)
         {
             var action = activity;
             var validationResult = ValidationStatus.Valid;

@@ -39,7 +39,7 @@ namespace Alrinor.Scanning.Measurement
 			bool applyScaleFactor,
 			Face? face)
 		{
-			if (targetScanResult.TargetScanResultState != TargetScanResultState.Ok)
+			if (targetScanResult.TargetScanResultState != TargetScanResultState.OK)
 			{
 				return null;
 			}
@@ -51,17 +51,10 @@ namespace Alrinor.Scanning.Measurement
 				return targetScanResult.GetCenterNoScaleFactor(face);
 			}
 
-			// The setup is fetched only on the unscaled path. It is needed only for the
-			// station-based computation at the end.
+			// The setup is fetched only on the unscaled path. It is needed for the station-based
+			// computation, which removes a significant correction once.
 			var setup = scanStore.GetSetup(targetScanResult.ProjectId, targetScanResult.SetupId);
 
-			if (targetScanResult.EnvironmentalCorrection.IsSignificant)
-			{
-				return targetScanResult.GetCenterNoScaleFactor(face);
-			}
-
-			// Only reached when the correction is not significant, so the measured center used
-			// here is uncorrected.
 			return targetScanResult.GetCenter(setup, face);
 		}
 
@@ -71,7 +64,7 @@ namespace Alrinor.Scanning.Measurement
 		/// </summary>
 		private static Vector GetCenter(this TargetScanResult targetScanResult, Setup setup, Face? face)
 		{
-			var measuredCenterNoScaleFactor = targetScanResult.GetMeasuredCenterForCorrection(face);
+			var measuredCenterNoScaleFactor = targetScanResult.GetMeasuredCenterNoScaleFactor(face);
 
 			return setup.StationPoint.CurrentCoordinate
 				   + targetScanResult
@@ -83,11 +76,11 @@ namespace Alrinor.Scanning.Measurement
 			switch (face)
 			{
 				case Face.I:
-					return targetScanResult.CenterFaceI;
+					return targetScanResult.CenterFaceI == null ? null : (Vector)targetScanResult.CenterFaceI;
 				case Face.II:
-					return targetScanResult.CenterFaceII;
+					return targetScanResult.CenterFaceII == null ? null : (Vector)targetScanResult.CenterFaceII;
 				default:
-					return targetScanResult.Center;
+					return targetScanResult.Center == null ? null : (Vector)targetScanResult.Center;
 			}
 		}
 
@@ -119,7 +112,7 @@ namespace Alrinor.Scanning.Measurement
 			bool applyScaleFactor,
 			Face? face)
 		{
-			if (targetScanResult.TargetScanResultState != TargetScanResultState.Ok)
+			if (targetScanResult.TargetScanResultState != TargetScanResultState.OK)
 			{
 				return null;
 			}
@@ -129,13 +122,7 @@ namespace Alrinor.Scanning.Measurement
 				return targetScanResult.GetMeasuredCenterNoScaleFactor(face);
 			}
 
-			if (targetScanResult.EnvironmentalCorrection.IsSignificant)
-			{
-				return targetScanResult.GetMeasuredCenterNoScaleFactor(face);
-			}
-
-			// The correction is not significant here, so this yields the raw measured center of
-			// the chosen face.
+			// Removes a significant correction from the measured center of the chosen face.
 			return targetScanResult.GetMeasuredCenterForCorrection(face);
 		}
 
