@@ -121,6 +121,20 @@ namespace Alrinor.Scanning.Data
     }
 
     /// <summary>
+    /// Marker for every stored result (Result). It must not repeat IResultRel16's members.
+    /// </summary>
+    public interface IResult
+    {
+    }
+
+    /// <summary>
+    /// An image scan result; as an imaging result it can be asked for a preview.
+    /// </summary>
+    public interface IImageScanResult : IImagingResult
+    {
+    }
+
+    /// <summary>
     /// Extends both result contracts, so an imaging result can be handled through either interface.
     /// </summary>
     public interface IImagingResult : IResult, IResultRel16
