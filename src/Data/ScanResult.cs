@@ -28,7 +28,7 @@ namespace Alrinor.Scanning.Data
         /// One degree in radians. When the window reaches half a turn, both halves are widened by
         /// this angle so they overlap.
         /// </summary>
-        readonly double overlapAngle = AngleFunctions.Deg2Rad(1.0);
+        static readonly double overlapAngle = AngleFunctions.Deg2Rad(1.0);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal ScanResult(Guid resultId, Guid executionContext, Guid projectId, Guid setupId, Guid activityId, DateTime begin)

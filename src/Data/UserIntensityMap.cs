@@ -7,13 +7,13 @@ namespace Alrinor.Scanning.Data
     /// <summary>
     /// Maps an intensity through a piecewise-linear curve of three segments from (0,0) via (X1,Y1)
     /// and (X2,Y2) to (1,1); only Id and the four control values are data members, the section
-    /// tables are built in the constructor.
+    /// tables are built in the constructor and again after deserialization.
     /// </summary>
     [DataContract]
     public class UserIntensityMap
     {
-        private readonly float[,] _sectionPointsInvers;
-        private readonly float[,] _sectionPoints;
+        private float[,] _sectionPointsInvers;
+        private float[,] _sectionPoints;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public UserIntensityMap(Guid scanResultId, NamedIntensityMap theme)
@@ -64,6 +64,14 @@ namespace Alrinor.Scanning.Data
                     / (this._sectionPointsInvers[i + 1, 0] - this._sectionPointsInvers[i, 0]);
                 this._sectionPointsInvers[i, 2] = gradient;
             }
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            var map = new UserIntensityMap(Id, X1, Y1, X2, Y2);
+            this._sectionPoints = map._sectionPoints;
+            this._sectionPointsInvers = map._sectionPointsInvers;
         }
 
         [DataMember]
