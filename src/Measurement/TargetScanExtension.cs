@@ -65,6 +65,10 @@ namespace Alrinor.Scanning.Measurement
 		private static Vector GetCenter(this TargetScanResult targetScanResult, Setup setup, Face? face)
 		{
 			var measuredCenterNoScaleFactor = targetScanResult.GetMeasuredCenterNoScaleFactor(face);
+			if (measuredCenterNoScaleFactor == null)
+			{
+				return null;
+			}
 
 			return setup.StationPoint.CurrentCoordinate
 				   + targetScanResult
@@ -136,7 +140,7 @@ namespace Alrinor.Scanning.Measurement
 
 			// A null correction is tolerated here and treated like an insignificant one, returning
 			// the measured center unchanged.
-			if (environmentalCorrection != null && environmentalCorrection.IsSignificant)
+			if (measuredCenter != null && environmentalCorrection != null && environmentalCorrection.IsSignificant)
 			{
 				return environmentalCorrection.GetUnscaledMeasuredCenter(measuredCenter);
 			}
