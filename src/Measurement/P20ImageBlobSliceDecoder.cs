@@ -154,9 +154,8 @@ namespace Alrinor.Scanning.Measurement
                             KillPictureStream();
                             return retStream;
                         }
-                    // ExtCamImage is not listed here, so for it this method returns the 1x1
-                    // fallback JPEG.
                     case BinaryType.P20ImageCompressed:
+                    case BinaryType.ExtCamImage:
                     case BinaryType.P20ImageHdrCompressed:
                         {
                             Stream save = pictureStream;
@@ -355,8 +354,8 @@ namespace Alrinor.Scanning.Measurement
                 jxrTexture = null;
                 bmpMemStream.Dispose();
                 // Runs after every decode, on success and on failure alike.
-                DebugHelper.PrintMemInfo(useLogger: false);
-                DebugHelper.GcAll(sleepTimeMs: 100);
+                DebugHelper.PrintMemInfo(false);
+                DebugHelper.GcAll(100);
             }
         }
 
@@ -445,8 +444,8 @@ namespace Alrinor.Scanning.Measurement
                 }
                 // Runs even if decoding throws, so a failed decode also uses up the stream.
                 KillPictureStream();
-                DebugHelper.PrintMemInfo(useLogger: false);
-                DebugHelper.GcAll(sleepTimeMs: 100);
+                DebugHelper.PrintMemInfo(false);
+                DebugHelper.GcAll(100);
             }
         }
 
