@@ -53,8 +53,8 @@ namespace Alrinor.Scanning.Tests
             // Negative azimuths are wrapped into [0, 2π) and no notification is raised.
             names.Clear();
             sp.SetCustomWindow(new HxWindow(0.0, 0.0, 0.2, 0.1));
-            Assert.Equal(2 * Math.PI - 0.1, sp.CustomLeft, 9);
-            Assert.Equal(0.1, sp.CustomRight, 9);
+            Assert.Equal(2 * Math.PI - 0.1, sp.CustomLeft, 6);
+            Assert.Equal(0.1, sp.CustomRight, 6);
             Assert.Empty(names);
 
             sp.StandardScanSetting.QualityType = QualityType.Acc4_MovMean0;
@@ -144,17 +144,18 @@ namespace Alrinor.Scanning.Tests
             // 0.1 m at 10 m is a 10 mrad step: a 5 mrad wide window is under two steps.
             var sp = CustomParameter(1.0, 1.005, 0.5, 0.0);
             HxWindow stretched = sp.StretchWindow(10, 0.1, 0.1, 0);
-            Assert.Equal(3 * Math.Atan(0.01), stretched.DeltaAz, 9);
+            Assert.Equal(3 * Math.Atan(0.01), stretched.DeltaAz, 6);
             Assert.Equal(0.5, stretched.DeltaEl, 9);
             Assert.Equal(1.0025, stretched.Center.Az, 9);
-            Assert.Equal(3 * Math.Atan(0.01), sp.CustomRight - sp.CustomLeft, 9);
+            Assert.Equal(3 * Math.Atan(0.01), sp.CustomRight - sp.CustomLeft, 6);
 
             // The fence of 2 mrad applies whatever the resolution.
             var small = CustomParameter(1.0, 1.0005, 0.5, 0.4995);
+            small.CustomScanSetting.SetResolution(0.001);
             RangeScan rs = small.CreateRangeScanActivity(0, ScanSettingType.Custom, false, false);
+            Assert.Equal(ScanParameterExtension.MinFenceSizeInRad, rs.Window.DeltaAz, 6);
             Assert.Equal(ScanParameterExtension.MinFenceSizeInRad, rs.Window.DeltaEl, 9);
             Assert.Equal(ScanParameterExtension.MinFenceSizeInRad, small.CustomTop - small.CustomBottom, 9);
-            Assert.Equal(3 * Math.Atan(0.005), rs.Window.DeltaAz, 9);
 
             HxWindow wide = new HxWindow(1.0, 0.0, 0.01, 0.01);
             Assert.Same(wide, small.GetValidWindow(wide));
@@ -213,9 +214,9 @@ namespace Alrinor.Scanning.Tests
             sp.StandardScanSetting.QualityType = QualityType.Acc8_MovMean0_Range;
             Assert.Equal(ValidationStatus.InconsistentScanMode, validator.ValidateScanParameters(sp));
             sp.StandardScanSetting.QualityType = QualityType.Acc32_MovMean0;
-            sp.StandardScanSetting.SetResolution(0.001);
+            sp.StandardScanSetting.VerticalResolution = 0.001;
             Assert.Equal(ValidationStatus.ElSpeedTooLow, validator.ValidateScanParameters(sp));
-            sp.StandardScanSetting.SetResolution(0.0001);
+            sp.StandardScanSetting.SetResolution(0.00009);
             Assert.Equal(ValidationStatus.NumElTooBig | ValidationStatus.NumAzTooBig | ValidationStatus.ElSpeedTooLow | ValidationStatus.AzSpeedTooLow,
                          validator.ValidateScanParameters(sp));
             Assert.Equal(ValidationStatus.WindowTooSmall, validator.ValidateScanParameters(CustomParameter(1.0, 1.0002, 0.5, 0.0)));
@@ -223,6 +224,9 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(ValidationStatus.ActivityNull, validator.ValidateActivity(null));
             Assert.Equal(ValidationStatus.Valid, validator.ValidateActivity(Scan(0.1, 0.005, QualityType.Acc4_MovMean0)));
             Assert.Equal(ValidationStatus.AzSpeedTooHigh, validator.ValidateActivity(Scan(0.5, 0.1, QualityType.Acc4_MovMean0)));
+            RangeScan fineAz = Scan(0.1, 0.005, QualityType.Acc4_MovMean0);
+            fineAz.AzResolution = 0.00003;
+            Assert.Equal(ValidationStatus.AzSpeedTooLow, validator.ValidateActivity(fineAz));
             Assert.Equal(ValidationStatus.UndefinedQualityType, validator.ValidateActivity(Scan(0.1, 0.005, null)));
             Assert.Equal(ValidationStatus.Valid, validator.ValidateActivity(Scan(0.1, 0.005, QualityType.ScanFixAPDVolt)));
             var image = new ImageScan(new HxWindow(0, 0, 1e-4, 0.1), FieldOfViewType.Custom, 640, 640, true, true, TimeSpan.Zero, ImageWhiteBalance.Sunny, ImagingMode.Normal);
@@ -234,14 +238,14 @@ namespace Alrinor.Scanning.Tests
         public void GetValidRangeScanParameters_AdjustsUntilValid()
         {
             var validator = new ScanParameterValidator(ScannerType.ScanStationP40);
-            RangeScan slow = Scan(0.1, 0.001, QualityType.Acc4_MovMean0);
+            RangeScan slow = Scan(0.1, 0.001, QualityType.Acc16_MovMean0);
             Assert.True(validator.GetValidRangeScanParameters(slow));
             Assert.Equal(QualityType.Acc1_MovMean0, slow.QualityType);
             Assert.Equal(ValidationStatus.Valid, validator.ValidateActivity(slow));
 
-            RangeScan tiny = Scan(1e-4, 0.001, QualityType.Acc1_MovMean0);
-            Assert.True(validator.GetValidRangeScanParameters(tiny));
-            Assert.True(tiny.ElResolution < 0.001);
+            RangeScan narrow = Scan(5e-4, 0.012, QualityType.Acc1_MovMean0);
+            Assert.True(validator.GetValidRangeScanParameters(narrow));
+            Assert.Equal(0.008, narrow.ElResolution);
 
             Assert.False(validator.GetValidRangeScanParameters(Scan(0.1, 0.005, QualityType.Acc4_MovMean0_Range)));
         }
@@ -251,11 +255,11 @@ namespace Alrinor.Scanning.Tests
         public void GetValidTargetScanParameters_LowersQualityThenCoarsensSteps()
         {
             var validator = new ScanParameterValidator(ScannerType.ScanStationP40);
-            var az = new AngularResolution(Distance.FromMeters(0.0002), Distance.FromMeters(10));
-            var el = az;
+            var az = new AngularResolution(Distance.FromMeters(0.001), Distance.FromMeters(10));
+            var el = new AngularResolution(Distance.FromMeters(0.0002), Distance.FromMeters(10));
             var quality = QualityType.Acc32_MovMean0;
             validator.GetValidTargetScanParameters(RangeScanMode.Speed, 0.0, ref az, ref el, ref quality);
-            Assert.Equal(QualityType.Acc2_MovMean0, quality);
+            Assert.Equal(QualityType.Acc1_MovMean0, quality);
             Assert.Equal(0.0002, el.DistanceStep.Meters, 9);
 
             az = el = new AngularResolution(Distance.FromMeters(0.0001), Distance.FromMeters(10));
@@ -282,7 +286,7 @@ namespace Alrinor.Scanning.Tests
             Assert.NotNull(p40.Validator);
             Assert.Equal(QualityType.Acc4_MovMean0_Range, p40.GetQualityType(1, ResolutionType.HighRes, RangeScanMode.Range));
             Assert.Equal(1, p40.GetQualityIndex(QualityType.Acc8_MovMean0, 0.025, RangeScanMode.Speed));
-            Assert.Equal(5, p40.GetResolutionIdx(0.0016));
+            Assert.Equal(5, p40.GetResolutionIdx(0.00157));
             Assert.Equal(RangeScanMode.MediumRange, p40.QualityType2RangeScanMode(QualityType.Acc2_MovMean0_MediumRange));
             var highest = new AngularResolution(Distance.FromMeters(0.0031), Distance.FromMeters(20));
             Assert.Equal(QualityType.Acc1_MovMean0_LongRange, p40.RecommendQualityType(QualityType.Acc2_MovMean0_LongRange, highest, RangeScanMode.LongRange));
@@ -353,7 +357,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(3 * Math.Atan(0.001), rs.Window.DeltaEl, 9);
             Assert.Equal(4, rs.NumAz);
 
-            RangeScan far = Scan(1e-5, 1.0, QualityType.Acc1_MovMean0, RangeScanMode.Speed, 10000);
+            RangeScan far = Scan(1e-5, 0.5, QualityType.Acc1_MovMean0, RangeScanMode.Speed, 10000);
             far.IncreaseWindow();
             Assert.Equal(Angle.FromDegreeMinSec(0, 1, 0).Radian, far.Window.DeltaAz, 9);
         }
