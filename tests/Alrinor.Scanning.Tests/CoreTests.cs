@@ -49,5 +49,19 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(s.X, back[1], 9);
             Assert.Equal(s.Z, back[3], 9);
         }
+            [Fact]
+        public void MatrixRotationAgreesWithTheUntiltedSetupShortcut()
+        {
+            var station = new Alrinor.Scanning.Data.Point("S", Guid.NewGuid(), Alrinor.Scanning.Data.CoordinateType.Manual, 0, 0, 0);
+            var setup = new Alrinor.Scanning.Data.Setup("S", Alrinor.Scanning.Data.SetupMethod.SetAzimuth, station, "", "", "", orientation: 0.3);
+            var project = new Direction(1.0, 0.1);
+            var shortcut = setup.Transform(project);
+
+            var p = Vector.FromDirDist(project, 1);
+            var s = setup.GetRotationMatrix().Transpose() * MathVector.FromValues(p.X, p.Y, p.Z);
+            var viaMatrix = SensorVector.FromXYZ(s[1], s[2], s[3]).Direction;
+            Assert.Equal(shortcut.Az, viaMatrix.Az, 8);
+            Assert.Equal(shortcut.El, viaMatrix.El, 8);
+        }
     }
 }
