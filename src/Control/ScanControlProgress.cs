@@ -101,9 +101,9 @@ namespace Alrinor.Scanning.Control
         {
                 lock (this)
                 {
-                    // Folds the finished activity's share of progress into the total before a new
-                    // activity begins.
-                    _accumulatedProgress += GroupProgress;
+                    // GroupProgress already holds the accumulated progress plus the finished
+                    // activity's share, so it becomes the new total before a new activity begins.
+                    _accumulatedProgress = GroupProgress;
                     ActivityId = activityId;
 
                     // Widens the int end to long and keeps null as null.

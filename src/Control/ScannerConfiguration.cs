@@ -67,6 +67,7 @@ namespace Alrinor.Scanning.Control
             this.CancelScanWhenTiltOutOfRange = other.CancelScanWhenTiltOutOfRange;
             this.LaserPlummetOn = other.LaserPlummetOn;
             this.LaserPlummetIntensity = other.LaserPlummetIntensity;
+            this.BaseBoardAutoRun = other.BaseBoardAutoRun;
             this.CoolingFanOff = other.CoolingFanOff;
             // A null azimuth switch in the source becomes true, matching the default constructor,
             // so a copy never carries null here.

@@ -123,6 +123,7 @@ namespace Alrinor.Scanning.Measurement
             // release client resources
             if (this.cancelPulling != null)
                 this.cancelPulling.Cancel();
+            this.sessionHandle = 0;
         }
 
         #region PublicEvents
@@ -327,14 +328,16 @@ namespace Alrinor.Scanning.Measurement
         //----------------------------------------------------------------------
         void PullEventsLoop()
         {
+            // CloseSession resets the handle, so the loop keeps the one it pulls for.
+            long session = this.sessionHandle;
             // Runs until CloseSession cancels; the check happens only between PullEvents calls.
             while (!this.cancelPulling.IsCancellationRequested)
             {
                 // Blocks until the service returns a batch; a null result would throw on Length
                 // below.
-                EventData[] events = this.proxy.PullEvents(this.sessionHandle);
+                EventData[] events = this.proxy.PullEvents(session);
 
-                trace.TraceEvent(TraceEventType.Information, (int)this.sessionHandle,
+                trace.TraceEvent(TraceEventType.Information, (int)session,
                     "Received {0} events", events.Length);
 
                 foreach (var eventData in events)
@@ -386,7 +389,7 @@ namespace Alrinor.Scanning.Measurement
             }
 
             // The session is closed from this task after the loop ends, not from CloseSession.
-            this.proxy.CloseSession(this.sessionHandle);
+            this.proxy.CloseSession(session);
         }
         #endregion PullEvents
     }

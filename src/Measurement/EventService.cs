@@ -165,7 +165,7 @@ namespace Alrinor.Scanning.Measurement
             events.Add(eventData);
             // Drains everything queued right now into one batch. If three events are pending, one
             // call returns all three in the order they were queued.
-            while (queue.TryPop(out eventData))
+            while (queue.TryPop(ref eventData))
             {
                 events.Add(eventData);
             }

@@ -52,7 +52,8 @@ namespace Alrinor.Scanning.Measurement
         }
 
         /// <summary>
-        /// Returns false when the handle is not registered.
+        /// Returns false when the handle is not registered. A removed ITimeoutObject is notified, as
+        /// in Clear.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Unregister(long subscriptionHandle)
@@ -62,6 +63,11 @@ namespace Alrinor.Scanning.Measurement
                 TObject existing;
                 var wasRemoved = this._objects.TryGetValue(subscriptionHandle, out existing)
                                  && this._objects.Remove(subscriptionHandle);
+                var timeoutObject = existing as ITimeoutObject;
+                if (wasRemoved && timeoutObject != null)
+                {
+                    timeoutObject.OnSessionTimeout();
+                }
                 return wasRemoved;
             }
         }

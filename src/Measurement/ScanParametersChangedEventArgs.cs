@@ -1,4 +1,3 @@
-using Alrinor.Scanning.Communication.Messaging.Events;
 using System.Runtime.Serialization;
 using System;
 

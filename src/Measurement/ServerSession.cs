@@ -12,7 +12,7 @@ namespace Alrinor.Scanning.Measurement
         {
             // Holds at most queueSize events (200 by default); waits on the queue give up after
             // one second.
-            this.EventQueue = new EventQueue<EventData>(maxQueueSize: queueSize);
+            this.EventQueue = new EventQueue<EventData>(queueSize);
             this.EventQueue.SetWaitTimeout(TimeSpan.FromSeconds(1));
             this.Subscriptions = new ObjectRepository<ISubscription>();
         }
