@@ -127,8 +127,8 @@ namespace Alrinor.Scanning.Tests
                 using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)))
                     copy = (EventData)serializer.ReadObject(stream);
                 Assert.Equal(42, copy.SubscriptionHandle);
-                var rebuilt = Assert.IsType(args.GetType(), copy.EventArgs);
-                Assert.Equal(xml, Xml(((PxxEventArgs)rebuilt).CreateEventData(42)));
+                Assert.IsType(args.GetType(), copy.EventArgs);
+                Assert.Equal(xml, Xml(((PxxEventArgs)copy.EventArgs).CreateEventData(42)));
             }
         }
 
@@ -194,9 +194,11 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(SecurityMode.None, tcp.Security.Mode);
             Assert.Equal(SecurityMode.None, ((NetTcpBinding)EventServiceFactory.GetNetTcpBinding()).Security.Mode);
 
-            var control = ChannelFactory<IScanControl>.CreateChannel(tcp, new EndpointAddress(ScanControlFactory.GetServiceURL("127.0.0.1", tcp)));
+            // Mono connects a net.tcp channel when it is created; an http channel is created unconnected.
+            var http = new BasicHttpBinding();
+            var control = ChannelFactory<IScanControl>.CreateChannel(http, new EndpointAddress(ScanControlFactory.GetServiceURL("127.0.0.1", ScanControlFactory.GetRestBinding())));
             Assert.Equal(CommunicationState.Created, ((ICommunicationObject)control).State);
-            var events = ChannelFactory<IEventService>.CreateChannel(EventServiceFactory.GetNetTcpBinding(), new EndpointAddress(EventServiceFactory.GetServiceUrl("127.0.0.1", tcp)));
+            var events = ChannelFactory<IEventService>.CreateChannel(http, new EndpointAddress(EventServiceFactory.GetServiceUrl("127.0.0.1", EventServiceFactory.GetRestBinding())));
             Assert.Equal(CommunicationState.Created, ((ICommunicationObject)events).State);
         }
 
