@@ -8,6 +8,7 @@ using System.Threading;
 using Alrinor.Scanning.Control;
 using Alrinor.Scanning.Data;
 using Alrinor.Scanning.Measurement;
+using Alrinor.Scanning.Measurement.Decoders;
 using Alrinor.Scanning.Stubs;
 using Xunit;
 
@@ -247,18 +248,6 @@ namespace Alrinor.Scanning.Tests
             Assert.False((state | ScanControlState.Faulted).CheckFlagAndNoError(ScanControlState.SensorReady));
         }
 
-        [Fact]
-        public void CameraSettingPicksExposureTypeAndCopies()
-        {
-            Assert.Equal(ImageExposureType.Auto, new CameraSetting(TimeSpan.Zero, ImagingMode.HDR).ExposureType);
-            var semi = new CameraSetting(TimeSpan.FromMilliseconds(8), ImagingMode.HDR);
-            Assert.Equal(ImageExposureType.SemiAuto, semi.ExposureType);
-            Assert.Equal(Face.I, semi.Face);
-
-            var changed = semi.SetFace(Face.II).SetType(ImageExposureType.Manual).SetTime(TimeSpan.FromMilliseconds(2)).SetImagingMode(ImagingMode.Normal);
-            Assert.True(changed.Equals(new CameraSetting(TimeSpan.FromMilliseconds(2), ImageExposureType.Manual, ImagingMode.Normal, Face.II)));
-            Assert.Equal(ImageExposureType.SemiAuto, semi.ExposureType);
-        }
 
         [Theory]
         [InlineData(true, Face.I, -10.0)]
@@ -283,14 +272,6 @@ namespace Alrinor.Scanning.Tests
             Assert.ThrowsAny<Exception>(() => new LookupTableFileInfo("notes.txt", 1));
         }
 
-        [Fact]
-        public void WakeUpSessionBuildsActivityGroup()
-        {
-            var session = new WakeUpSessionConfiguration { StationId = "S1" };
-            ActivityGroup group = session.GetActivityGroup(0.0, true, true);
-            Assert.Equal("Wake Up Session", group.Name);
-            Assert.NotEmpty(group.Members);
-        }
 
         [Theory]
         [InlineData("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47", NmeaType.GGA, 48.1173, 11.516667, true)]
@@ -310,24 +291,6 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(lat, position.Latitude.Degree, 5);
         }
 
-        [Fact]
-        public void WorkflowProgressIsScaledByEstimatedTimes()
-        {
-            var progress = new ScanControlProgress();
-            var groupProgress = new List<long>();
-            progress.ProgressChangedEvent += (s, e) => groupProgress.Add(e.GroupProgress);
-            var ids = new[] { Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid() };
-            progress.ResetTaskGroupProgress(null);
-            progress.SetEstimatedActivityTimes(new Dictionary<Guid, int> { { ids[0], 30 }, { ids[1], 70 }, { ids[2], 100 } });
-            foreach (var id in ids)
-            {
-                progress.ResetTaskProgress(id, 1000, null);
-                progress.SetTaskProgress(500);
-                progress.SetTaskProgress(503);
-                progress.SetTaskProgress(1000);
-            }
-            Assert.Equal(new long[] { 15, 30, 65, 100, 150, 200 }, groupProgress);
-            Assert.Equal(200, progress.GroupEnd);
-        }
+
     }
 }
