@@ -354,6 +354,29 @@ namespace Alrinor.Scanning.Measurement
             }
         }
 
+        /// <summary>
+        /// The reverse of ConvertTo: copies the filtered range and intensity back onto the line and
+        /// maps the filter's flags as the software filters export them (mixed pixel or outlier into
+        /// MixedPixelFilterResult, the ambiguity filter's Evil into Ambiguity).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private unsafe void UpdateLine(AcFilters.ScanLine filteredLine, IP20DecompressedLine acLine)
+        {
+            switch (_scannerType)
+            {
+                case AcFilters.ScannerType.P20:
+                case AcFilters.ScannerType.P25:
+                    for (var i = 0; i < acLine.NumElevations; i++)
+                    {
+                        acLine.Range[i] = filteredLine.Range[i];
+                        acLine.Intensity[i] = filteredLine.Intensity[i];
+                        acLine.MixedPixelFilterResult[i] = filteredLine.Meta[i].MixedPixel != 0 || filteredLine.Meta[i].Outlier != 0;
+                        acLine.Ambiguity[i] = filteredLine.Meta[i].Evil != 0;
+                    }
+                    break;
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ThrowOnException(ulong handle)
         {

@@ -1,6 +1,6 @@
 /* Stand-in for acfilters.dll, the OpenCL filter engine (used by src/Measurement/Acfilters.cs,
  * AcFilterIterator.cs and AcFiltersHelper.cs), built as libacfilters.so. A plain stand-in: one
- * CPU device, API level 12, never an error. AcFilters_Run pulls each line through the registered
+ * CPU device, API level 12; its only error is a device index it does not have. AcFilters_Run pulls each line through the registered
  * hasNext/readNext callbacks into buffers of LineSize points and hands it unchanged to writeNext;
  * no filter runs, so SetDefaultParameters switches them all off. Structs are Pack=1 as declared
  * in Acfilters.cs; strings stay owned by this library. */
@@ -46,6 +46,7 @@ typedef struct {
     Parameters p;
     volatile int cancel;
     uint32_t lines;
+    const char *error;
     char stats[64];
 } Filters;
 
@@ -54,9 +55,9 @@ typedef struct {
 uint64_t AcFilters_New(void) { return (uint64_t)(uintptr_t)calloc(1, sizeof(Filters)); }
 Version AcFilters_GetVersion(void) { Version v = { 1, 0, 0, 0, 12 }; return v; }
 uint8_t AcFilters_Release(uint64_t h) { free(F(h)); return 1; }
-uint8_t AcFilters_ErrorOccured(uint64_t h) { return 0; }
-int AcFilters_ErrorCode(uint64_t h) { return 0; }
-const char *AcFilters_ErrorMessage(uint64_t h) { return ""; }
+uint8_t AcFilters_ErrorOccured(uint64_t h) { return F(h)->error != 0; }
+int AcFilters_ErrorCode(uint64_t h) { return F(h)->error ? 1 /* Initialization */ : 0; }
+const char *AcFilters_ErrorMessage(uint64_t h) { return F(h)->error ? F(h)->error : ""; }
 
 uint32_t AcFilters_DeviceCount(uint64_t h) { return 1; }
 const char *AcFilters_DeviceName(uint64_t h, uint32_t d) { return "CPU stand-in"; }
@@ -71,6 +72,8 @@ void AcFilters_SetLogger(uint64_t h, long ctx, void (*log)(uint64_t, int, const 
 
 void AcFilters_RegisterInputCallbacks(uint64_t h, uint64_t ctx, HasNext hasNext, LineCallback readNext)
 {
+    /* a new set-up, as for the next device to try, starts without the last error */
+    F(h)->error = 0;
     F(h)->inCtx = ctx; F(h)->hasNext = hasNext; F(h)->readNext = readNext;
 }
 
@@ -89,7 +92,11 @@ void AcFilters_SetDefaultParameters(Parameters *p)
     p->SmoothingFilter_FilterSaturatedPoints = p->SmoothingFilter_FilterArtefactPoints = 0;
 }
 
-void AcFilters_InitializeUsingDevice(uint64_t h, uint32_t device, Parameters p) { F(h)->p = p; }
+void AcFilters_InitializeUsingDevice(uint64_t h, uint32_t device, Parameters p)
+{
+    F(h)->error = device < AcFilters_DeviceCount(h) ? 0 : "Invalid device index";
+    if (!F(h)->error) F(h)->p = p;
+}
 
 void AcFilters_Run(uint64_t h)
 {
