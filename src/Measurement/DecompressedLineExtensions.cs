@@ -57,5 +57,43 @@ namespace Alrinor.Scanning.Measurement
 
             return result;
         }
+
+        /// <summary>Whether the point at the index holds a measurement (see P20DecompressedLine.DecodePoint).</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsPointValid(this IDecompressedLine decompressedLine, int index)
+        {
+            return decompressedLine.Intensity[index] >= P20DecompressedLine.MinimumValidIntensity;
+        }
+
+        /// <summary>Removes the point at the index by marking it invalid.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void RemovePointAtIndex(this IDecompressedLine decompressedLine, int index)
+        {
+            decompressedLine.Intensity[index] = P20DecompressedLine.InvalidIntensity;
+        }
+
+        private static readonly Random ElevationRandom = new Random();
+
+        /// <summary>
+        /// Shifts the elevations of the line by one normally distributed offset with a standard
+        /// deviation of deltaElFactor times deltaEl, so nearly all offsets stay within three deltaEl
+        /// times the factor; a factor of 0 leaves the line unchanged.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void RandomizeElevation(this IDecompressedLine decompressedLine, double deltaElFactor, double deltaEl)
+        {
+            double u1, u2;
+            lock (ElevationRandom)
+            {
+                u1 = 1.0 - ElevationRandom.NextDouble();
+                u2 = ElevationRandom.NextDouble();
+            }
+            // Box-Muller transform of two uniform numbers into a standard normal one.
+            var offset = (float)(deltaElFactor * deltaEl * Math.Sqrt(-2.0 * Math.Log(u1)) * Math.Cos(2.0 * Math.PI * u2));
+            for (int i = 0; i < decompressedLine.NumPointInLine; ++i)
+            {
+                decompressedLine.El[i] += offset;
+            }
+        }
     }
 }

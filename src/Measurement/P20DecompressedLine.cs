@@ -336,6 +336,25 @@ namespace Alrinor.Scanning.Measurement {
             }
         }
 
+        /// <summary>Index of the face the line belongs to, counted from 0.</summary>
+        public int FaceIndex { get; set; }
+
+        /// <summary>Marks the points with an ADC overflow (saturated) invalid.</summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void FilterMarkSaturatedPoints() {
+            for (int i = 0; i < NumPointInLine; i++) {
+                if (ADCOverflow[i]) { Intensity[i] = P20DecompressedLine.InvalidIntensity; }
+            }
+        }
+
+        /// <summary>Marks the points with a WFD flag (carried in ArtifactSNR on P20 lines) invalid.</summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void FilterMarkWfdFlaggedPoints() {
+            for (int i = 0; i < NumPointInLine; i++) {
+                if (ArtifactSNR[i]) { Intensity[i] = P20DecompressedLine.InvalidIntensity; }
+            }
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public virtual void DecodeLine(bool calculateStatistics = true) {
             if (-1 != LineSpatialIndex) { // line is already decoded
