@@ -38,5 +38,8 @@ namespace Alrinor.Scanning
 
         /// <summary>ScanStation P-Series.</summary>
         ScanStationP50 = 16,
+
+        /// <summary>HDS6000 phase scanner.</summary>
+        HDS6000 = 17,
     }
 }

@@ -93,6 +93,20 @@ namespace Alrinor.Scanning.Data
             return this.AdjustIntensity(intensity, this._sectionPointsInvers);
         }
 
+        /// <summary>
+        /// Corrects the intensities of a line in place, each through the inverse map and then the
+        /// map, as FilterIterators.UserIntensityMapTransformLight does. The ranges do not change the
+        /// result.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void CorrectIntensityLine(float[] intensity, System.Collections.Generic.IList<float> ranges)
+        {
+            for (var i = 0; i < intensity.Length; i++)
+            {
+                intensity[i] = this.AdjustIntensity(this.AdjustInverseIntensity(intensity[i]));
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private float AdjustIntensity(float intensity, float[,] sectionPoints)
         {

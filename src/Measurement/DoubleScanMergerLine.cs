@@ -162,6 +162,19 @@ namespace Alrinor.Scanning.Measurement
         /// <summary>
         /// Emptys this instance.
         /// </summary>
+        /// <summary>
+        /// Atomic compare-and-set of the state, as MixedPixelLine.Transit does for the base state:
+        /// switches to 'to' and returns true only when the state is 'from'.
+        /// </summary>
+        public bool ExactSwitchState(States from, States to)
+        {
+            lock( this )
+            {
+                if( this.state == from ) { this.state = to; return true; }
+                return false;
+            }
+        }
+
         public override void Empty()
         {
             // The base data is cleared before the lock is taken, so the lock covers only the state

@@ -40,7 +40,7 @@ namespace Alrinor.Scanning.Measurement
                     // that count is visited even as points are removed.
                     int numElevations = line.NumElevations;
                     // Use the artifact property based on the scanner family.
-                    bool[] wfdPoints = (marvinFilterScanningType == MarvinFilter.ScannerFamily.Phoenix) ?
+                    bool[] wfdPoints = (marvinFilterScanningType == MarvinFilter.ScannerFamily.P20Family) ?
                         ip20Line.ArtifactSNR : ip20Line.ArtifactDistanceOrMixedPixel;
 
                     for (int i = 0; i < numElevations; i++)

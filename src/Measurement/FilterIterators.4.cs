@@ -23,7 +23,7 @@ namespace Alrinor.Scanning.Measurement
             // Line flow: each BumpLine in T moves through its States one step per pass. Work that
             // needs neighbouring lines waits until getNext returns them, and a line is yielded
             // only once no other line depends on it.
-            traceSource.TraceEvent(TraceEventType.Verbose, 0, "BumpFilter: scanner {0}", MarvinFilter.ScanningScannerTypeToMarvinFilterScanningType(scannerType));
+            Trace.TraceEvent(TraceEventType.Verbose, 0, "BumpFilter: scanner {0}", MarvinFilter.ScanningScannerTypeToMarvinFilterScanningType(scannerType));
             uint writePtr = 0;
             object locker = new object(); //just to be able to use a Monitor as condition variable
             List<BumpLine> T = new List<BumpLine>(); //we want list access by index 0 .. T.Count-1
@@ -62,7 +62,24 @@ namespace Alrinor.Scanning.Measurement
                 }, TaskContinuationOptions.OnlyOnFaulted);
                 return t;
             };
-            Func<uint, uint, Func<BumpLine.States, bool>, BumpLine[]> getNext = (baseLineIndex, minLinesAfterBaseLine, stateFilter) => null;
+            // The lines within minLinesAfterBaseLine on both sides of the base line (clamped to 0 and
+            // the last line), each in the asked state or past the base line's; null while one lacks.
+            Func<uint, uint, Func<BumpLine.States, bool>, BumpLine[]> getNext = (baseLineIndex, minLinesAfterBaseLine, stateFilter) =>
+            {
+                var baseState = Tx[baseLineIndex].State;
+                var window = new List<BumpLine>();
+                for (var i = baseLineIndex > minLinesAfterBaseLine ? baseLineIndex - minLinesAfterBaseLine : 0; i <= Math.Min(baseLineIndex + minLinesAfterBaseLine, tplusd); i++)
+                {
+                    BumpLine x;
+                    if (!Tx.TryGetValue(i, out x) || !(stateFilter(x.State) || x.State > baseState))
+                    {
+                        return null;
+                    }
+                    window.Add(x);
+                }
+                return window.ToArray();
+            };
+            List<Task> tasks = new List<Task>();
 
             var enumerator = unfilteredLines.GetEnumerator();
             bool doneImportingUnfilteredLines = false;
@@ -106,22 +123,11 @@ namespace Alrinor.Scanning.Measurement
                             break;
                         case BumpLine.States.UnfilteredLineImported:
                             bl.State = BumpLine.States.MappingNoise;
-                            createObservedTask(() =>
+                            tasks.Add(createObservedTask(() =>
                             {
-                                bl.MapNoise(
-                                    3,
-                                    (lineSpatialIdxToLook, idxOffsetInCache) =>
-                                    {
-                                        // Neighbours not yet imported, or already exported and
-                                        // removed, give null. MapNoise must cope with that.
-                                        if (Tx.ContainsKey(lineSpatialIdxToLook))
-                                        {
-                                            return Tx[lineSpatialIdxToLook][idxOffsetInCache];
-                                        }
-                                        else return null;
-                                    }
-                                );
-                            });
+                                MarvinFilter.MapNoise(bl, scannerType);
+                                bl.State = BumpLine.States.NoiseMappingDone;
+                            }));
                             revertToMonitorWait = true;
                             break;
                         case BumpLine.States.NoiseMappingDone:
@@ -130,11 +136,11 @@ namespace Alrinor.Scanning.Measurement
                             if (n != null)
                             {
                                 bl.State = BumpLine.States.Smoothing;
-                                createObservedTask(() =>
+                                tasks.Add(createObservedTask(() =>
                                 {
-                                    Smoothing.SmoothNoiseMap(bl, n);
+                                    MarvinFilter.GaussianFilter(n, bl.LineSpatialIndex, minLinesAfterBaseLine, angleSpacing, scannerType);
                                     bl.State = BumpLine.States.SmoothingDone;
-                                });
+                                }));
                                 revertToMonitorWait = true;
                             }
                             break;
@@ -144,25 +150,11 @@ namespace Alrinor.Scanning.Measurement
                             if (n1st != null)
                             {
                                 bl.State = BumpLine.States.CalculatingFirstDerivatives;
-                                createObservedTask(() =>
+                                tasks.Add(createObservedTask(() =>
                                 {
-                                    var lNoises = new List<double>();
-                                    // The keys are taken twice in the same order, so trL[i] lands
-                                    // on the key its input came from.
-                                    foreach (var k in bl.RelativeInverseLineIndexToDistanceMappings.Keys.ToList())
-                                    {
-                                        lNoises.Add(bl.RelativeInverseLineIndexToDistanceMappings[k].SmoothedNoise);
-                                    }
-                                    var trL = BumpTools.CalculateFirstDerivatives(lNoises.ToArray(), 3, n1st.First().Noise, 21);
-                                    var i = 0;
-                                    // Same key order as above, so each derivative goes back to its
-                                    // own mapping.
-                                    foreach (var k in bl.RelativeInverseLineIndexToDistanceMappings.Keys.ToList())
-                                    {
-                                        bl.RelativeInverseLineIndexToDistanceMappings[k].NoiseFirstDerivative = trL[i++];
-                                    }
+                                    MarvinFilter.CalculateFirstDerivatives(n1st, bl.LineSpatialIndex, minLinesAfterBaseLine1st);
                                     bl.State = BumpLine.States.FirstDerivativesCalculated;
-                                });
+                                }));
                                 revertToMonitorWait = true;
                             }
                             break;
@@ -172,23 +164,11 @@ namespace Alrinor.Scanning.Measurement
                             if (nFA != null)
                             {
                                 bl.State = BumpLine.States.CalculatingFA;
-                                createObservedTask(() =>
+                                tasks.Add(createObservedTask(() =>
                                 {
-                                    var lFirstDs = new List<double>();
-                                    foreach (var k in bl.RelativeInverseLineIndexToDistanceMappings.Keys.ToList())
-                                    {
-                                        lFirstDs.Add(bl.RelativeInverseLineIndexToDistanceMappings[k].NoiseFirstDerivative);
-                                    }
-                                    var trFA = BumpTools.CalculateSlopeFeatureCategories(lFirstDs.ToArray(), 3, nFA.First().Noise, 7);
-                                    var i = 0;
-                                    // Same key order as the input loop, so trFA[i] goes back to
-                                    // the key it came from.
-                                    foreach (var k in bl.RelativeInverseLineIndexToDistanceMappings.Keys.ToList())
-                                    {
-                                        bl.RelativeInverseLineIndexToDistanceMappings[k].NoiseFirstDerivativeFa = (FeatureAttribute)trFA[i++];
-                                    }
+                                    MarvinFilter.CalculateFA(nFA, bl.LineSpatialIndex, minLinesAfterBaseLineFA);
                                     bl.State = BumpLine.States.FACalculated;
-                                });
+                                }));
                                 revertToMonitorWait = true;
                             }
                             break;
@@ -198,11 +178,11 @@ namespace Alrinor.Scanning.Measurement
                             if (nFAS != null)
                             {
                                 bl.State = BumpLine.States.SmoothingFA;
-                                createObservedTask(() =>
+                                tasks.Add(createObservedTask(() =>
                                 {
-                                    Smoothing.SmoothNoiseFAMap(bl, nFAS);
+                                    MarvinFilter.FASmoothing(nFAS, bl.LineSpatialIndex, minLinesAfterBaseLineFAS);
                                     bl.State = BumpLine.States.SmoothingFADone;
-                                });
+                                }));
                                 revertToMonitorWait = true;
                             }
                             break;
@@ -212,11 +192,11 @@ namespace Alrinor.Scanning.Measurement
                             if (n1stFAS != null)
                             {
                                 bl.State = BumpLine.States.FilteringBumps;
-                                createObservedTask(() =>
+                                tasks.Add(createObservedTask(() =>
                                 {
-                                    BumpTools.CalculateBumpConstraints(bl, n1stFAS);
+                                    MarvinFilter.BumpFilter(n1stFAS, bl.LineSpatialIndex, minLinesAfterBaseLine1stFAS, scannerType);
                                     bl.State = BumpLine.States.BumpsFiltered;
-                                });
+                                }));
                                 revertToMonitorWait = true;
                             }
                             break;
@@ -276,6 +256,13 @@ namespace Alrinor.Scanning.Measurement
                     }
                 }
 
+                // Without progress, the running stages are awaited before the cache grows or ends.
+                tasks.RemoveAll(t => t.IsCompleted);
+                if (!revertToMonitorWait && tasks.Count > 0)
+                {
+                    Task.WaitAny(tasks.ToArray());
+                    continue;
+                }
                 if (!revertToMonitorWait)
                 {
                     lock (locker)

@@ -50,7 +50,7 @@ namespace Alrinor.Scanning.Measurement
             Action filterAction = () =>
             {
                 var LineSpatialIndexList = new ConcurrentBag<int>();
-                var filter = new P20DataFilter(filterConfiguration.Item1, filterConfiguration.Item2, filterConfiguration.Item3, filterConfiguration.Item4);
+                var filter = new P20DataFilter(filterConfiguration);
                 bool generateEmptyIfNeeded = filterConfiguration.Item3;
                 // Each run reads a fresh batch and rebuilds the catalogue, so its result also
                 // decides whether the consumer loop keeps starting runs; false means the source is
@@ -163,8 +163,18 @@ namespace Alrinor.Scanning.Measurement
         }
 
         // Iterator, decompressed lines of both passes as input, merged decompressed lines as output.
+        /// <summary>
+        /// A double generate of two scans covering same range with different settings.
+        /// </summary>
+        /// <param name="firstPassLines">An Enumerable&lt;IDecompressedLine&gt; to act on.</param>
+        /// <param name="secondPassLines">The second pass lines.</param>
+        /// <param name="numAz">Number of azs.</param>
+        /// <param name="scannerType">Type of the scanner.</param>
+        /// <param name="azThreshold">Threshold for the az.</param>
+        /// <returns>Return IEnumerable&lt;IDecompressedLine&gt;.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IEnumerable<IDecompressedLine> DoubleScanMergerFilter(
-            IEnumerable<IDecompressedLine> firstPassLines,
+            this IEnumerable<IDecompressedLine> firstPassLines,
             IEnumerable<IDecompressedLine> secondPassLines,
             int numAz, ScannerType scannerType, float azThreshold)
         {
@@ -379,14 +389,12 @@ namespace Alrinor.Scanning.Measurement
                 }
             }
 
-            // This flushes the remaining pairs after input ends, exporting them regardless of
-            // dependency counters. The Where lambda is used for its side effect and keeps every
-            // pair.
+            // This flushes the pairs still filtered but not exported after input ends, regardless
+            // of dependency counters; empty pairs are left alone.
             foreach (var line in cache.Where(p =>
                 {
-                    p.Item1.ExactSwitchState(DoubleScanMergerLine.States.DoubleScanFiltered,
+                    return p.Item1.ExactSwitchState(DoubleScanMergerLine.States.DoubleScanFiltered,
                         DoubleScanMergerLine.States.Exporting);
-                    return true;
                 }))
             {
                 line.Item1.State = DoubleScanMergerLine.States.Exporting;

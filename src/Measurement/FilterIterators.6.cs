@@ -446,7 +446,7 @@ namespace Alrinor.Scanning.Measurement
 
                 // The line is declared inside the loop, so each routine below captures its own
                 // line.
-                var mixedPixelLine = new MixedPixelLine(p20Line.NumElevations, p20Line.NumReturns);
+                var mixedPixelLine = new MixedPixelLine();
 
                 noiseMappingRoutine = () =>
                 {
@@ -472,29 +472,8 @@ namespace Alrinor.Scanning.Measurement
                         .CartesianConversionDone;
                 };
 
-                mixedPixelLine.TimeStamp = p20Line.TimeStamp;
-                // The azimuth comes from the count of decompressed lines, not from the spatial
-                // index. The k-th such line (counting from 0) gets k * angleSpacing, with the sign
-                // set by direction().
-                mixedPixelLine.AzimuthAngle = Convert.ToSingle(direction(azimuthAngle, deviceType));
-                mixedPixelLine.LineSpatialIndex = p20Line.LineSpatialIndex;
-                mixedPixelLine.EncoderStatus = p20Line.EncoderStatus;
-
-                for (int eDx = 0; eDx < p20Line.NumElevations; ++eDx)
-                {
-                    mixedPixelLine.ElevationAngles[eDx] = Convert.ToSingle(elevation(p20Line.ElevationAngles[eDx],
-                        deviceType));
-                    mixedPixelLine.ElevationIndices[eDx] =
-                        p20Line.ElevationIndices[eDx];
-
-                    for (int rDx = 0; rDx < p20Line.NumReturns; ++rDx)
-                    {
-                        mixedPixelLine.RangeData[rDx, eDx] = p20Line.Ranges[rDx, eDx];
-                        mixedPixelLine.RangeQuality[rDx, eDx] = p20Line.RangeQuality[rDx, eDx];
-                        mixedPixelLine.Intensities[rDx, eDx] = p20Line.Intensities[rDx, eDx];
-                        mixedPixelLine.RangeFlag[rDx, eDx] = p20Line.PointFlags[rDx, eDx];
-                    }
-                }
+                // The line takes over the points, azimuths and elevations of the decompressed line.
+                mixedPixelLine.Import(p20Line, (uint)(numAz - 1), deviceType);
 
                 // Only decompressed lines are counted, and the count is compared with numAz for
                 // equality.
@@ -777,7 +756,7 @@ namespace Alrinor.Scanning.Measurement
                     // which keep their last reached state.
                     foreach (MixedPixelLine mp in mixedPixelLines)
                     {
-                        yield return mp;
+                        yield return mp.Export();
                     }
 
                     // Enumeration stops after numAz decompressed lines. Any remaining input,

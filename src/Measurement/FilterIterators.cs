@@ -6,6 +6,7 @@ namespace Alrinor.Scanning.Measurement
     using System.Reactive.Linq;
     using System.Threading.Tasks;
     using Alrinor.Scanning.Data;
+    using Alrinor.Scanning.Mathematics;
     using System.Runtime.CompilerServices;
     using System.Diagnostics;
 
@@ -14,6 +15,9 @@ namespace Alrinor.Scanning.Measurement
     /// </summary>
     public static partial class FilterIterators
     {
+        /// <summary>The trace source of the filter iterators.</summary>
+        private static readonly TraceSource Trace = new TraceSource("FilterIterators");
+
         /// <summary>
         /// An extension method that applies a scale factor.
         /// </summary>
@@ -28,13 +32,13 @@ namespace Alrinor.Scanning.Measurement
             bool isTargetScan)
         {
             // Ranges are replaced in place on the incoming line objects, only for indices below
-            // MaxIndex.
+            // NumPointInLine.
             foreach (var line in unfilteredLines)
             {
-                for (int i = 0; i < line.MaxIndex; ++i)
+                for (int i = 0; i < line.NumPointInLine; ++i)
                 {
-                    var r = line.Ranges[i];
-                    line.Ranges[i] = correction.CalculateRealRangeMeter(r, isTargetScan);
+                    var r = line.Range[i];
+                    line.Range[i] = correction.CalculateRealRangeMeter(r, isTargetScan);
                 }
 
                 yield return line;
@@ -67,7 +71,9 @@ namespace Alrinor.Scanning.Measurement
             int azimuthIndex = 0;
 
             int currLineId = 0;
-            var currLine = new P20DecompressedLine(firstLine.LineIndex, firstLine.MaxIndex)
+            // Line index of the input line the pending output line follows.
+            int lastLineIndex = firstLine.LineIndex;
+            var currLine = new P20DecompressedLine(firstLine.NumElevations, firstLine.NumReturns)
                         {
                             LineFace = firstLine.LineFace,
                             LineSpatialIndex = currLineId
@@ -89,7 +95,8 @@ namespace Alrinor.Scanning.Measurement
                     yield return currLine;
                     azimuthIndex = 0;
                     currLineId = 0;
-                    currLine = new P20DecompressedLine(line.LineIndex, line.MaxIndex)
+                    lastLineIndex = line.LineIndex;
+                    currLine = new P20DecompressedLine(line.NumElevations, line.NumReturns)
                             {
                                 LineFace = firstLine.LineFace,
                                 LineSpatialIndex = 0
@@ -105,23 +112,25 @@ namespace Alrinor.Scanning.Measurement
                 {
                     // A second settled line with the same LineIndex as the pending output line is
                     // skipped, so each line index is emitted at most once in a row.
-                    if (currLine.LineIndex == line.LineIndex)
+                    if (lastLineIndex == line.LineIndex)
                     {
                         // line already processed for this spatial line
                         continue;
                     }
 
-                    // line reached its target position
+                    // line reached its target position: the output line carries its points
+                    lastLineIndex = line.LineIndex;
+                    currLine = new P20DecompressedLine(profilerData) { LineFace = firstLine.LineFace, LineSpatialIndex = currLineId };
                     if (currLineId == 0)
                     {
                         // first line being yielded gets original line number
-                        currLine.LineIndex = line.DecompressedLineIndex;
+                        currLine.LineSpatialIndex = line.LineIndex;
                         currLine.FaceIndex = 0;
                     }
                     yield return currLine;
                     azimuthIndex = 0;
                     currLineId++;
-                    currLine = new P20DecompressedLine(line.LineIndex, line.MaxIndex)
+                    currLine = new P20DecompressedLine(line.NumElevations, line.NumReturns)
                                 {
                                     LineFace = firstLine.LineFace,
                                     LineSpatialIndex = currLineId
@@ -152,7 +161,7 @@ namespace Alrinor.Scanning.Measurement
             var sets = unfilteredLines.ToObservable<IDecompressedLine>().Buffer(2 + numAz, 2);
             // Each window becomes one AmbiguityLine. Null results are dropped, and every other
             // result is passed on whatever its State is.
-            var results = sets.Select(set => new AmbiguityLine(set.ToList(), numAz, scannerType, maxRange)).ToEnumerable().Where(IsAmbiguityLineNotNull);
+            var results = sets.Select(set => new AmbiguityLine(set.ToList(), numAz, scannerType, maxRange)).ToEnumerable().Where(IsAmbiguityLineNotNull).Select(line => line.Export());
             return results;
         }
 
@@ -199,7 +208,7 @@ namespace Alrinor.Scanning.Measurement
             var linesList = scanLines.ToList<IDecompressedLine>();
             foreach (var lineNumber in lineNumbers)
             {
-                var lineIndex = linesList.FindIndex(line => line.GetLineNumber() == lineNumber);
+                var lineIndex = linesList.FindIndex(line => line.LineSpatialIndex == lineNumber);
                 // Requested numbers with no matching line are skipped without a placeholder.
                 if (lineIndex < 0)
                 {
@@ -226,11 +235,105 @@ namespace Alrinor.Scanning.Measurement
             var linesList = scanLines.ToList<IDecompressedLine>();
             for (var lineNumber = 0; lineNumber < nrOfLines; lineNumber++)
             {
-                var line = linesList.FirstOrDefault(l => l.GetLineNumber() == lineNumber);
+                var line = linesList.FirstOrDefault(l => l.LineSpatialIndex == lineNumber);
                 if (null != line)
                 {
                     yield return line;
                 }
+            }
+        }
+
+        // An iterator-filter that makes adjacent lines of different faces adjacent in the input list:
+        public static IEnumerable<IDecompressedLine> SortScanLines2 (IEnumerable<IDecompressedLine> scanLines)
+        {
+            var forwardQueue = new PriorityQueue<QueuedLine> ();
+            var backwardQueue = new PriorityQueue<QueuedLine> ();
+            //
+            IDecompressedLine forwardLineOld = null;
+            IDecompressedLine backwardLineOld = null;
+            //
+            foreach (var line in scanLines) {
+                if (line.LineFace == Face.I) {
+                    forwardQueue.Enqueue (new QueuedLine (line));
+                    // Each face holds at most 100 lines back, so reordering reaches only that far;
+                    // a line arriving after a later one of its face has already been yielded comes
+                    // out behind it.
+                    if (forwardQueue.Count () > 100) {
+                        var forwardLine = forwardQueue.Dequeue ().Line;
+
+                        foreach (var forwardLineSoFar in SortScanLines2_Yield_Forward_Lines (forwardLine, forwardLineOld)) {
+                            yield return forwardLineSoFar;
+                        }
+                        forwardLineOld = forwardLine;
+                        yield return forwardLine;
+                    }
+                } else {
+                    backwardQueue.Enqueue (new QueuedLine (line));
+                    if (backwardQueue.Count () > 100) {
+                        var backwardLine = backwardQueue.Dequeue ().Line;
+
+                        foreach (var backwardLineSoFar in SortScanLines2_Yield_Forward_Lines (backwardLine, backwardLineOld)) {
+                            yield return backwardLineSoFar;
+                        }
+                        backwardLineOld = backwardLine;
+                        yield return backwardLine;
+                    }
+                }
+            }
+            while (forwardQueue.Count () > 0) {
+                var forwardLine = forwardQueue.Dequeue ().Line;
+                //
+                foreach (var forwardLineSoFar in SortScanLines2_Yield_Forward_Lines (forwardLine, forwardLineOld)) {
+                    yield return forwardLineSoFar;
+                }
+                forwardLineOld = forwardLine;
+                yield return forwardLine;
+            }
+            while (backwardQueue.Count () > 0) {
+                var backwardLine = backwardQueue.Dequeue ().Line;
+
+                foreach (var backwardLineSoFar in SortScanLines2_Yield_Forward_Lines (backwardLine, backwardLineOld)) {
+                    yield return backwardLineSoFar;
+                }
+                backwardLineOld = backwardLine;
+                yield return backwardLine;
+            }
+        }
+
+        // Yield placeholder lines for the gap between the previous line and the current one:
+        private static IEnumerable<IDecompressedLine> SortScanLines2_Yield_Forward_Lines (IDecompressedLine line, IDecompressedLine lineOld)
+        {
+            int n;
+            bool isOkay;
+            //
+            if (lineOld != null) {
+                // Gaps are filled only for 2 to 99 apart: indices 10 and 13 give placeholders 11
+                // and 12, while a step of 100 or more, or a backward step, gets none.
+                n = line.LineIndex - lineOld.LineIndex;
+                isOkay = 1 < n && n < 100;
+
+                if (isOkay) {
+                    // Forward line:
+                    for (n = lineOld.LineIndex + 1; n < line.LineIndex; n += 1) {
+                        // The placeholder copies the elevation count, return count and face of the
+                        // line that follows it.
+                        yield return new P20DecompressedInvalidLine (line.NumElevations, line.NumReturns, n) { LineFace = line.LineFace };
+                    }
+                }
+            }
+        }
+
+        // An iterator-filter that orders the lines by their line index and fills small gaps:
+        public static IEnumerable<IDecompressedLine> SortScanLines3 (IEnumerable<IDecompressedLine> scanLines)
+        {
+            IDecompressedLine lineOld = null;
+            //
+            foreach (var line in scanLines.OrderBy(GetLineIndex)) {
+                foreach (var lineSoFar in SortScanLines2_Yield_Forward_Lines (line, lineOld)) {
+                    yield return lineSoFar;
+                }
+                lineOld = line;
+                yield return line;
             }
         }
 
@@ -256,14 +359,14 @@ namespace Alrinor.Scanning.Measurement
                 // moves past it or at the end.
                 if (null == previousLin)
                 {
-                    previousNum = line.GetLineNumber();
+                    previousNum = line.LineSpatialIndex;
                     previousLin = line;
                     continue;
                 }
-                var number = line.GetLineNumber();
+                var number = line.LineSpatialIndex;
                 /////added correction to special case: if two adjacent packages are registered with same number, include both of them
                 if (number > previousNum
-                   || (line.MaxIndex != previousLin.MaxIndex && number == previousNum
+                   || (line.NumPointInLine != previousLin.NumPointInLine && number == previousNum
                    ))
                 {
                     // The held line is yielded at fillup == previousNum, and every number after it
@@ -276,27 +379,27 @@ namespace Alrinor.Scanning.Measurement
                         }
                         else
                         {
-                            yield return CreateEmptyCIgnoreLine(previousLin.MaxIndex, fillup);
+                            yield return CreateEmptyCIgnoreLine(previousLin.NumElevations, previousLin.NumReturns, fillup);
                         }
                     }
                     // For the same number with a different point count, the loop above runs zero
                     // times. The new line is emitted right away and the earlier line stays held,
                     // so both come out.
-                    if (line.MaxIndex != previousLin.MaxIndex && number == previousNum)
+                    if (line.NumPointInLine != previousLin.NumPointInLine && number == previousNum)
                     {   /// continue the special case again. it can happen an, if for example the line had to be copied to achieve the scanner speed or anything else
                         yield return line;
                     }
                     else
                     {
                         previousLin = line;
-                        previousNum = line.GetLineNumber();
+                        previousNum = line.LineSpatialIndex;
                     }
                 }
                 else
                 {
                     // Lines numbered below the held line, or equal to it with the same point
                     // count, are dropped.
-                    Debug.WriteLine("InlineSorter: ignoring " + line.GetLineNumber() + " while waiting for " + previousNum);
+                    Debug.WriteLine("InlineSorter: ignoring " + line.LineSpatialIndex + " while waiting for " + previousNum);
                 }
             }
             // Flushes the held line, which the loop itself never emits.
@@ -328,24 +431,24 @@ namespace Alrinor.Scanning.Measurement
                 // insert line with filled range = 0 and filled intensity = max. int value if missing line
                 { // add stub to satisfy code analysis
                     // This block only writes debug output and does not change any line.
-                    if (0 != currentLine.GetBitLength().RangeLength)
+                    if (0 != currentLine.Range.Length)
                     {
-                        var expRanges = currentLine.Ranges.Count(r => r != MathConstants.NullReminderInMeter);
-                        var existRanges = currentLine.Ranges.Count(r => r == MathConstants.NullReminderInMeter);
+                        var expRanges = currentLine.Range.Count(r => r != MathConstants.NullReminderInMeter);
+                        var existRanges = currentLine.Range.Count(r => r == MathConstants.NullReminderInMeter);
                         Debug.WriteLineIf(existRanges != expRanges, "line " + i + " unexpected " + existRanges + " with expted ranges " + expRanges);
                     }
                 } // end stub for code analysis 
 
-                while (previousLine.GetLineNumber() + 1 < currentLine.GetLineNumber())
+                while (previousLine.LineSpatialIndex + 1 < currentLine.LineSpatialIndex)
                 {
                     yield return previousLine;
-                    previousLine = CreateEmptyCIgnoreLine(currentLine.MaxIndex, previousLine.GetLineNumber() + 1);
+                    previousLine = CreateEmptyCIgnoreLine(currentLine.NumElevations, currentLine.NumReturns, previousLine.LineSpatialIndex + 1);
                 }
                 yield return previousLine;
                 // On a duplicate number, the next line takes the place of the line already yielded
                 // and the list is re-scanned at that position, so both duplicates are emitted in
                 // order.
-                if (previousLine.GetLineNumber() == currentLine.GetLineNumber())
+                if (previousLine.LineSpatialIndex == currentLine.LineSpatialIndex)
                 {
                     linesList[i - 1] = linesList[i];
                     linesList.RemoveAt(i);
@@ -366,10 +469,10 @@ namespace Alrinor.Scanning.Measurement
         /// <param name="fillLineNr">Line number to be used for the empty dummy line.</param>
         /// <returns>An IDecompressedLine which is empty.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static IDecompressedLine CreateEmptyCIgnoreLine(int numAzi, int fillLineNr)
+        private static IDecompressedLine CreateEmptyCIgnoreLine(int numElevations, int numReturns, int fillLineNr)
         {
             // Only the line number and point count are set. All points are marked invalid.
-            P20DecompressedLine ciLine = new P20DecompressedLine(fillLineNr, numAzi);
+            P20DecompressedLine ciLine = new P20DecompressedLine(numElevations, numReturns) { LineSpatialIndex = fillLineNr };
             ciLine.MarkAllPointsInvalid();
             return ciLine;
         }
@@ -383,11 +486,10 @@ namespace Alrinor.Scanning.Measurement
         /// <param name="spatialIndex">Spatial index of the dummy line.</param>
         /// <returns>An IDecompressedLine with all points invalid.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static IDecompressedLine CreateDummyLine(int lineNumber, int maxIndex, Face face, int spatialIndex)
+        private static IDecompressedLine CreateDummyLine(int lineNumber, int numElevations, int numReturns, Face face)
         {
-            // Unlike CreateEmptyCIgnoreLine, this copies face and spatial index from the line it
-            // stands in for.
-            P20DecompressedLine dummyLine = new P20DecompressedLine(lineNumber, maxIndex) { LineFace = face, LineSpatialIndex = spatialIndex };
+            // Unlike CreateEmptyCIgnoreLine, this copies the face from the line it stands in for.
+            P20DecompressedLine dummyLine = new P20DecompressedLine(numElevations, numReturns) { LineFace = face, LineSpatialIndex = lineNumber };
             dummyLine.MarkAllPointsInvalid();
             return dummyLine;
         }
@@ -417,10 +519,12 @@ namespace Alrinor.Scanning.Measurement
             // input order.
             return unfilteredLines.BufferedParallelIterator(10, (line) =>
             {
+                var p20Line = (IP20DecompressedLine)line;
+                var wfdPoints = MarvinFilter.ScanningScannerTypeToMarvinFilterScanningType(scanningScannerType) == MarvinFilter.ScannerFamily.P20Family ? p20Line.ArtifactSNR : p20Line.ArtifactDistanceOrMixedPixel;
                 // make all zero intensity points negative
-                if (scanningScannerType == ScannerType.P16)
+                if (scanningScannerType == ScannerType.ScanStationP16)
                 {
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
                         if (0 == line.Intensity[idx])
                         {
@@ -434,9 +538,9 @@ namespace Alrinor.Scanning.Measurement
                 if (filterOutSaturatedPoints)
                 {
                     // make all saturated points negative
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().IsIntensityInSaturatedRange(line.RangeBitCode[idx]))
+                        if (p20Line.ADCOverflow[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -446,9 +550,9 @@ namespace Alrinor.Scanning.Measurement
                 if (filterOutWfdFlaggedPoints)
                 {
                     // make all WFD flags points negative
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().TestMask(line.RangeBitCode[idx], BitMaskType.Flags))
+                        if (wfdPoints[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -458,9 +562,9 @@ namespace Alrinor.Scanning.Measurement
                 if (filterOutSwMixedPixelPoints)
                 {
                     // make all SW mixed pixel points negative
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().TestMask(line.RangeBitCode[idx], BitMaskType.SwMixedPixel))
+                        if (p20Line.MixedPixelFilterResult[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -470,9 +574,9 @@ namespace Alrinor.Scanning.Measurement
                 if (filterOutAmbiguityPoints)
                 {
                     // make all ambiguity points negative
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().TestMask(line.RangeBitCode[idx], BitMaskType.AmbiguityDetection))
+                        if (p20Line.Ambiguity[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -508,10 +612,12 @@ namespace Alrinor.Scanning.Measurement
             // time. numAz is not read.
             foreach (var line in unfilteredLines)
             {
+                var p20Line = (IP20DecompressedLine)line;
+                var wfdPoints = MarvinFilter.ScanningScannerTypeToMarvinFilterScanningType(scanningScannerType) == MarvinFilter.ScannerFamily.P20Family ? p20Line.ArtifactSNR : p20Line.ArtifactDistanceOrMixedPixel;
                 // make all zero intensity points negative
-                if (scanningScannerType == ScannerType.P16)
+                if (scanningScannerType == ScannerType.ScanStationP16)
                 {
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
                         if (0 == line.Intensity[idx])
                         {
@@ -523,9 +629,9 @@ namespace Alrinor.Scanning.Measurement
                 if (filterOutSaturatedPoints)
                 {
                     // make all saturated points negative
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().IsIntensityInSaturatedRange(line.RangeBitCode[idx]))
+                        if (p20Line.ADCOverflow[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -535,9 +641,9 @@ namespace Alrinor.Scanning.Measurement
                 if (filterOutWfdFlaggedPoints)
                 {
                     // make all WFD flags points negative
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().TestMask(line.RangeBitCode[idx], BitMaskType.Flags))
+                        if (wfdPoints[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -547,9 +653,9 @@ namespace Alrinor.Scanning.Measurement
                 if (filterOutSwMixedPixelPoints)
                 {
                     // make all SW mixed pixel points negative
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().TestMask(line.RangeBitCode[idx], BitMaskType.SwMixedPixel))
+                        if (p20Line.MixedPixelFilterResult[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -559,9 +665,9 @@ namespace Alrinor.Scanning.Measurement
                 if (filterOutAmbiguityPoints)
                 {
                     // make all ambiguity points negative
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().TestMask(line.RangeBitCode[idx], BitMaskType.AmbiguityDetection))
+                        if (p20Line.Ambiguity[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -584,15 +690,8 @@ namespace Alrinor.Scanning.Measurement
         public static IEnumerable<IDecompressedLine> BumpFilter(
             this IEnumerable<IDecompressedLine> unfilteredLines, int numAz, double angleSpacing, ScannerType scannerType)
         {
-            // 71st to filter out. 1st and 71st could either filter both out or none, no double point detection with 35 frontlines and 35 backlines.
-            const int numOfBackLines = 34;
-            const int numOfFrontLines = 0;
-            // The window slides by one line, so each line gets its own window: itself plus the
-            // next numAz + 1 lines. The shorter windows at the end of the source are passed to
-            // BumpLine too.
-            var sets = unfilteredLines.ToObservable<IDecompressedLine>().Buffer(2 + numAz, 1);
-            var results = sets.Select(set => new BumpLine(set.ToList(), numAz, angleSpacing, scannerType, numOfFrontLines, numOfBackLines)).ToEnumerable().Where(IsBumpLineNotNull);
-            return results;
+            // The same filter as IterateFilterP20BumpLines.
+            return IterateFilterP20BumpLines(unfilteredLines, numAz, angleSpacing, scannerType);
         }
 
         /// <summary>
@@ -608,6 +707,7 @@ namespace Alrinor.Scanning.Measurement
         public static IEnumerable<Result> BufferedParallelIterator<Source, Result>(this IEnumerable<Source> source, uint bufferSize, Func<Source, Result> conversion)
         {
             Queue<Task<Tuple<Result, Exception>>> queue = new Queue<Task<Tuple<Result, Exception>>>();
+            var enumerator = source.GetEnumerator();
             while (true)
             {
                 // Top up the queue before waiting, so that bufferSize conversions stay in flight
@@ -618,8 +718,11 @@ namespace Alrinor.Scanning.Measurement
                     try
                     {
                         // retrieve new input
-                        input = source.First();
-                        source = source.Skip(1);
+                        if (!enumerator.MoveNext())
+                        {
+                            break;
+                        }
+                        input = enumerator.Current;
                     }
                     catch (InvalidOperationException)
                     {
@@ -699,11 +802,13 @@ namespace Alrinor.Scanning.Measurement
             // -0.1.
             foreach (var line in unfilteredLines)
             {
+                var p20Line = (IP20DecompressedLine)line;
+                var wfdPoints = p20Line.ArtifactSNR;
                 if (filterConfiguration.Item1)
                 {
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().IsIntensityInSaturatedRange(line.RangeBitCode[idx]))
+                        if (p20Line.ADCOverflow[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -712,9 +817,9 @@ namespace Alrinor.Scanning.Measurement
 
                 if (filterConfiguration.Item2)
                 {
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().TestMask(line.RangeBitCode[idx], BitMaskType.Flags))
+                        if (wfdPoints[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -723,9 +828,9 @@ namespace Alrinor.Scanning.Measurement
 
                 if (filterConfiguration.Item3)
                 {
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.GetBitLength().TestMask(line.RangeBitCode[idx], BitMaskType.SwMixedPixel))
+                        if (p20Line.MixedPixelFilterResult[idx])
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -736,9 +841,9 @@ namespace Alrinor.Scanning.Measurement
                 // or less turns this check off.
                 if (filterConfiguration.Item4 > 0)
                 {
-                    for (var idx = 0; idx < line.MaxIndex; idx++)
+                    for (var idx = 0; idx < line.NumPointInLine; idx++)
                     {
-                        if (line.Ranges[idx] > filterConfiguration.Item4)
+                        if (line.Range[idx] > filterConfiguration.Item4)
                         {
                             line.Intensity[idx] = -0.1F;
                         }
@@ -747,34 +852,6 @@ namespace Alrinor.Scanning.Measurement
 
                 yield return line;
             }
-        }
-
-        /// <summary>
-        /// A double generate of two scans covering same range with different settings.
-        /// </summary>
-        /// <param name="firstPassLines">An Enumerable&lt;IDecompressedLine&gt; to act on.</param>
-        /// <param name="secondPassLines">The second pass lines.</param>
-        /// <param name="numAz">Number of azs.</param>
-        /// <param name="scannerType">Type of the scanner.</param>
-        /// <param name="azThreshold">Threshold for the az.</param>
-        /// <returns>Return IEnumerable&lt;IDecompressedLine&gt;.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static IEnumerable<IDecompressedLine> DoubleScanMergerFilter(
-            this IEnumerable<IDecompressedLine> firstPassLines,
-            IEnumerable<IDecompressedLine> secondPassLines,
-            int numAz,
-            ScannerType scannerType,
-            float azThreshold)
-        {
-            var bufferSize = 5u;
-            // Zip pairs the lines by position and stops at the shorter pass, so both passes must
-            // line up line for line.
-            var pairs = firstPassLines.Zip(secondPassLines, (a, b) => Tuple.Create<IDecompressedLine, IDecompressedLine>(a, b));
-            var results = pairs.BufferedParallelIterator(bufferSize, (pair) => DoubleScanMergerLine.Merge(pair.Item1, pair.Item2, numAz, scannerType, azThreshold));
-            // Only the pair's first element decides whether it is kept, and the merged output is
-            // that first element.
-            results = results.Where(IsMergerPairPending);
-            return from r in results select r.Item1;
         }
 
         /// <summary>
@@ -796,29 +873,19 @@ namespace Alrinor.Scanning.Measurement
                 {
                     if (0 == (cand % span) && cand <= maxLineNumber)
                     {
-                        yield return CreateDummyLine(cand, line.MaxIndex, line.LineFace, line.LineSpatialIndex);
+                        yield return CreateDummyLine(cand, line.NumElevations, line.NumReturns, line.LineFace);
                     }
                 }
                 prev = line.LineIndex;
                 yield return line;
-
-                // After each real line, missing multiples of span up to span lines ahead are
-                // filled straight away.
-                for (int cand = prev + 1; cand <= prev + span && cand <= maxLineNumber; ++cand)
-                {
-                    if (0 == (cand % span))
-                    {
-                        yield return CreateDummyLine(cand, line.MaxIndex, line.LineFace, line.LineSpatialIndex);
-                    }
-                }
             }
-            // The trailing dummies copy point count, face and spatial index from the first line of
-            // the unsorted source, which is enumerated again for each dummy.
-            for (int cand = prev + span; cand <= maxLineNumber; ++cand)
+            // The trailing dummies copy point count and face from the first line of the unsorted
+            // source, which is enumerated again for each dummy.
+            for (int cand = prev + 1; cand <= maxLineNumber; ++cand)
             {
                 if (0 == (cand % span))
                 {
-                    yield return CreateDummyLine(cand, lines.First().MaxIndex, lines.First().LineFace, lines.First().LineSpatialIndex);
+                    yield return CreateDummyLine(cand, lines.First().NumElevations, lines.First().NumReturns, lines.First().LineFace);
                 }
             }
         }
@@ -852,7 +919,7 @@ namespace Alrinor.Scanning.Measurement
             {
                 if (false == lineNumberSet.Contains(linenumber))
                 {
-                    yield return CreateDummyLine(linenumber, lines.First().MaxIndex, lines.First().LineFace, lines.First().LineSpatialIndex);
+                    yield return CreateDummyLine(linenumber, lines.First().NumElevations, lines.First().NumReturns, lines.First().LineFace);
                 }
             }
 
@@ -869,7 +936,7 @@ namespace Alrinor.Scanning.Measurement
             foreach (var line in lines)
             {
                 // Lines with no points are dropped.
-                if (0 < line.MaxIndex)
+                if (0 < line.NumPointInLine)
                 {
                     yield return line;
                 }
@@ -891,16 +958,8 @@ namespace Alrinor.Scanning.Measurement
             int numAz, 
             double angleSpacing)
         {
-            // Same sliding window as the bump and smoothing filters: 2 + numAz lines per window,
-            // moving forward one line at a time.
-            var sets = unfilteredLines.ToObservable<IDecompressedLine>().Buffer(2 + numAz, 1);
-            // 71st to filter out. 1st and 71st could either filter both out or none, no double point detection with 35 frontlines and 35 backlines.
-            const int numOfBackLines = 34;
-            const int numOfFrontLines = 0;
-            // The tuple items are handed to MixedPixelLine by position, and Item4 (the scanner
-            // type) goes in after angleSpacing.
-            var results = sets.Select(set => new MixedPixelLine(set.ToList(), filterConfiguration.Item1, filterConfiguration.Item2, filterConfiguration.Item3, numAz, angleSpacing, filterConfiguration.Item4, numOfFrontLines, numOfBackLines)).ToEnumerable().Where(result => result != null);
-            return results;
+            // The same filter as ToMixedPixelLineIterator.
+            return unfilteredLines.ToMixedPixelLineIterator(filterConfiguration, numAz, angleSpacing);
         }
 
         /// <summary>
@@ -917,35 +976,29 @@ namespace Alrinor.Scanning.Measurement
             // Millimetres to metres, for example 5 mm becomes 0.005 m, which is the cube edge used
             // below.
             double targetResolutionInMeter = targetResolutionInMillimeter * 0.001;
-            // This set is shared by every line. The first point to land in a cube claims it, and
-            // all later points in the same cube are thinned. Because tasks run in parallel, which
-            // point is first depends on task timing.
+            // This set is shared by every line, under a lock. The first point to land in a cube
+            // claims it, and all later points in the same cube are thinned. Because tasks run in
+            // parallel, which point is first depends on task timing.
             HashSet<Tuple<int, int, int>> setCubeIndexes = new HashSet<Tuple<int, int, int>>();
             return unfilteredLines.BufferedParallelIterator(10, (line) =>
             {
-                double targetElevation, targetAzimuth;
-                double scannedElevation, scannedAzimuth, scannedRange;
-
-                line.GetAngles(out targetElevation , out targetAzimuth, out scannedElevation, out scannedAzimuth, out scannedRange);
-
-                for (int i = 0; i < line.Ranges.Count; ++i)
+                for (int i = 0; i < line.NumPointInLine; ++i)
                 {
                     // Points carrying the null-reminder range have no position and take no part in
                     // thinning.
-                    if (line.Ranges[i] == MathConstants.NullReminderInMeter)
+                    if (line.Range[i] == MathConstants.NullReminderInMeter)
                     {
                         continue;
                     }
-                    // The per-point range and relative angles are offsets from the line's scanned
-                    // range and target angles.
-                    double range = scannedRange + line.Ranges[i];
-                    double azimuth = targetAzimuth + line.RelativeAzimuthInRad[i];
-                    double elevation = targetElevation + line.RelativeElevationInRad[i];
+                    double range = line.Range[i];
+                    double azimuth = line.Az[i];
+                    double elevation = line.El[i];
 
                     double x, y, z;
                     ConvertCoordinates(azimuth, elevation, range, out x, out y, out z);
 
                     var cube3d = PositionToCube3D(x, y, z, targetResolutionInMeter);
+                    lock (setCubeIndexes)
                     if (setCubeIndexes.Contains(cube3d))
                     {
                         // Negating the absolute value keeps points that are already invalid
@@ -982,26 +1035,22 @@ namespace Alrinor.Scanning.Measurement
             var firstPass = unfilteredLines.BufferedParallelIterator(10, 
                 (line) => 
                 {
-                    double targetElevation, targetAzimuth;
-                    double scannedElevation, scannedAzimuth, scannedRange;
-
-                    line.GetAngles(out targetElevation, out targetAzimuth, out scannedElevation, out scannedAzimuth, out scannedRange);
-
-                    for (int i = 0; i < line.Ranges.Count; ++i)
+                    for (int i = 0; i < line.NumPointInLine; ++i)
                     {
-                        if (line.Ranges[i] == MathConstants.NullReminderInMeter)
+                        if (line.Range[i] == MathConstants.NullReminderInMeter)
                         {
                             continue;
                         }
-                        double range = scannedRange + line.Ranges[i];
-                        double azimuth = targetAzimuth + line.RelativeAzimuthInRad[i];
-                        double elevation = targetElevation + line.RelativeElevationInRad[i];
+                        double range = line.Range[i];
+                        double azimuth = line.Az[i];
+                        double elevation = line.El[i];
 
                         double x, y, z;
                         ConvertCoordinates(azimuth, elevation, range, out x, out y, out z);
 
                         var cube3d = PositionToCube3D(x, y, z, targetResolutionInMeter);
 
+                        lock (mapCube3dLineIndexToRangeIndex)
                         if (mapCube3dLineIndexToRangeIndex.ContainsKey(cube3d))
                         {
                             mapCube3dLineIndexToRangeIndex[cube3d].Add(new Tuple<int, int>(line.LineIndex, i));
@@ -1043,20 +1092,15 @@ namespace Alrinor.Scanning.Measurement
             var secondPass = unfilteredLines.BufferedParallelIterator(10, 
                 (line) =>
                 {
-                    double targetElevation, targetAzimuth;
-                    double scannedElevation, scannedAzimuth, scannedRange;
-
-                    line.GetAngles(out targetElevation, out targetAzimuth, out scannedElevation, out scannedAzimuth, out scannedRange);
-
-                    for (int i = 0; i < line.Ranges.Count; ++i)
+                    for (int i = 0; i < line.NumPointInLine; ++i)
                     {
-                        if (line.Ranges[i] == MathConstants.NullReminderInMeter)
+                        if (line.Range[i] == MathConstants.NullReminderInMeter)
                         {
                             continue;
                         }
-                        double range = scannedRange + line.Ranges[i];
-                        double azimuth = targetAzimuth + line.RelativeAzimuthInRad[i];
-                        double elevation = targetElevation + line.RelativeElevationInRad[i];
+                        double range = line.Range[i];
+                        double azimuth = line.Az[i];
+                        double elevation = line.El[i];
 
                         double x, y, z;
                         ConvertCoordinates(azimuth, elevation, range, out x, out y, out z);
@@ -1183,7 +1227,7 @@ namespace Alrinor.Scanning.Measurement
 
             // The tuple items are passed on by position, so their order must match the
             // SmoothingLine constructor's parameter order. Null results are dropped.
-            var o2 = results.Select(set => new SmoothingLine(set.ToList(), filterConfiguration.Item1, filterConfiguration.Item2, filterConfiguration.Item3, filterConfiguration.Item4, filterConfiguration.Item5, numAz, angleSpacing, gaussianSpotSizeFilter, gaussianSpotSizeParam, numOfFrontLines, numOfBackLines, gaussianSpotSizeParamSigmaFactor)).ToEnumerable().Where(result => result != null);
+            var o2 = results.Select(set => new SmoothingLine(set.ToList(), filterConfiguration.Item1, filterConfiguration.Item2, filterConfiguration.Item3, filterConfiguration.Item4, filterConfiguration.Item5, numAz, angleSpacing, gaussianSpotSizeFilter, gaussianSpotSizeParam, numOfFrontLines, numOfBackLines, gaussianSpotSizeParamSigmaFactor)).ToEnumerable().Where(result => result != null).Select(line => line.Export());
             return o2;
         }
 
@@ -1248,22 +1292,8 @@ namespace Alrinor.Scanning.Measurement
             int numOfOverlappingBackLines,
             bool keepOriginalLineNumbering)
         {
-            return lines.BufferedParallelIterator(10, (line) =>
-            {
-                // Discard overlapping lines at scan preparation stage
-                if (0 < numOfOverlappingFrontLines && 0 == line.LineOrderNumber)
-                {
-                    return null;
-                }
-                if (0 < numOfOverlappingBackLines && 0 == line.LineOrderNumber2)
-                {
-                    return null;
-                }
-
-                // Returning null inside the parallel step, with the Where below, drops the line
-                // while keeping the order of the others.
-                return line;
-            }).Where(line => line != null);
+            // The same filter as SeparateLinesForStreams.
+            return lines.SeparateLinesForStreams(numOfNonOverlappingFrontLines, numOfOverlappingFrontLines, numOfNonOverlappingBackLines, numOfOverlappingBackLines, keepOriginalLineNumbering);
         }
 
         /// <summary>
@@ -1280,7 +1310,7 @@ namespace Alrinor.Scanning.Measurement
             foreach (var line in lines)
             {
                 // Intensities are corrected in place, with the line's ranges as input.
-                userIntensityMap.CorrectIntensityLine(line.Intensity, line.Ranges);
+                userIntensityMap.CorrectIntensityLine(line.Intensity, line.Range);
                 yield return line;
             }
         }
@@ -1292,24 +1322,6 @@ namespace Alrinor.Scanning.Measurement
         {
             // Reading Exception marks a faulted task's exception as observed.
             _ = task.Exception;
-        }
-
-        /// <summary>Checks whether an ambiguity state has passed the first point transfer.</summary>
-        /// <param name="state">The state to check.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasAmbiguityFirstPointTransfer(AmbiguityLine.States state)
-        {
-            return state >= AmbiguityLine.States.FirstPointTransfer;
-        }
-
-        /// <summary>Checks whether an ambiguity state has passed the current line transfer.</summary>
-        /// <param name="state">The state to check.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasAmbiguityCurrentLineTransfer(AmbiguityLine.States state)
-        {
-            return state >= AmbiguityLine.States.CurrentLineTransfer;
         }
 
         /// <summary>Accepts every ambiguity state.</summary>
@@ -1330,15 +1342,6 @@ namespace Alrinor.Scanning.Measurement
             return line != null;
         }
 
-        /// <summary>Checks whether an ambiguity line is in use and not yet exported.</summary>
-        /// <param name="line">The line to check.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsAmbiguityLinePending(AmbiguityLine line)
-        {
-            return line.State != AmbiguityLine.States.None && line.State != AmbiguityLine.States.Exported;
-        }
-
         /// <summary>Gets the line index of a line.</summary>
         /// <param name="line">The line.</param>
         /// <returns>The line index.</returns>
@@ -1346,51 +1349,6 @@ namespace Alrinor.Scanning.Measurement
         private static int GetLineIndex(IDecompressedLine line)
         {
             return line.LineIndex;
-        }
-
-        /// <summary>Checks whether a bump state has passed the first point transfer.</summary>
-        /// <param name="state">The state to check.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasBumpFirstPointTransfer(BumpLine.States state)
-        {
-            return state >= BumpLine.States.FirstPointTransfer;
-        }
-
-        /// <summary>Checks whether a bump state has passed the current line transfer.</summary>
-        /// <param name="state">The state to check.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasBumpCurrentLineTransfer(BumpLine.States state)
-        {
-            return state >= BumpLine.States.CurrentLineTransfer;
-        }
-
-        /// <summary>Checks whether a bump state has passed the next line transfer.</summary>
-        /// <param name="state">The state to check.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasBumpNextLineTransfer(BumpLine.States state)
-        {
-            return state >= BumpLine.States.NextLineTransfer;
-        }
-
-        /// <summary>Checks whether a bump state has passed the left border check.</summary>
-        /// <param name="state">The state to check.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasBumpLeftBorder(BumpLine.States state)
-        {
-            return state >= BumpLine.States.LeftIsBorder;
-        }
-
-        /// <summary>Checks whether a bump state has passed the right border check.</summary>
-        /// <param name="state">The state to check.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasBumpRightBorder(BumpLine.States state)
-        {
-            return state >= BumpLine.States.RightIsBorder;
         }
 
         /// <summary>Accepts every bump state.</summary>
@@ -1411,116 +1369,10 @@ namespace Alrinor.Scanning.Measurement
             return line != null;
         }
 
-        /// <summary>Checks whether a bump line is in use and not yet exported.</summary>
-        /// <param name="line">The line to check.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsBumpLinePending(BumpLine line)
-        {
-            return line.State != BumpLine.States.None && line.State != BumpLine.States.Exported;
-        }
-
-        /// <summary>Traces the exception of a faulted buffered parallel task.</summary>
-        /// <typeparam name="TSource">Type of the source.</typeparam>
-        /// <typeparam name="TResult">Type of the result.</typeparam>
-        /// <param name="task">A Task to act on.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void TraceTaskError<TSource, TResult>(Task task)
-        {
-            if (task.Exception != null)
-            {
-                YV7K9ClMKD.TraceEvent(TraceEventType.Error, 0, task.Exception.ToString());
-            }
-        }
-
         /// <summary>Does nothing.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void DoNothing()
         {
-        }
-
-        /// <summary>Traces the reason why a task was aborted.</summary>
-        /// <param name="task">A Task to act on.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void TraceTaskAborted(Task task)
-        {
-            if (task.Exception != null)
-            {
-                YV7K9ClMKD.TraceInformation("Task aborded because of {0}", task.Exception.InnerException);
-            }
-        }
-
-        /// <summary>Checks whether a merged pair is in use and not yet exported.</summary>
-        /// <param name="pair">A Tuple&lt;DoubleScanMergerLine,DoubleScanMergerLine&gt; to act on.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsMergerPairPending(Tuple<DoubleScanMergerLine, DoubleScanMergerLine> pair)
-        {
-            // Only Item1's state is checked. Item2 has no effect on whether the pair is kept.
-            return pair.Item1.State != DoubleScanMergerLine.States.None && pair.Item1.State != DoubleScanMergerLine.States.Exported;
-        }
-
-        /// <summary>Checks whether a mixed pixel line has passed the first point transfer.</summary>
-        /// <param name="line">A MixedPixelLine to act on.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasMixedPixelFirstPointTransfer(MixedPixelLine line)
-        {
-            return line.State >= MixedPixelLine.States.FirstPointTransfer;
-        }
-
-        /// <summary>Checks whether a mixed pixel line has passed the current line transfer.</summary>
-        /// <param name="line">A MixedPixelLine to act on.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasMixedPixelCurrentLineTransfer(MixedPixelLine line)
-        {
-            return line.State >= MixedPixelLine.States.CurrentLineTransfer;
-        }
-
-        /// <summary>Checks whether a mixed pixel line has passed the left border check.</summary>
-        /// <param name="line">A MixedPixelLine to act on.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasMixedPixelLeftBorder(MixedPixelLine line)
-        {
-            return line.State >= MixedPixelLine.States.LeftIsBorder;
-        }
-
-        /// <summary>Checks whether a mixed pixel line has passed the right border check.</summary>
-        /// <param name="line">A MixedPixelLine to act on.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasMixedPixelRightBorder(MixedPixelLine line)
-        {
-            return line.State >= MixedPixelLine.States.RightIsBorder;
-        }
-
-        /// <summary>Checks whether a mixed pixel line has passed the comparability check.</summary>
-        /// <param name="line">A MixedPixelLine to act on.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsMixedPixelPointComparable(MixedPixelLine line)
-        {
-            return line.State >= MixedPixelLine.States.PointIsComparable;
-        }
-
-        /// <summary>Checks whether a mixed pixel line has passed the previous line transfer.</summary>
-        /// <param name="line">A MixedPixelLine to act on.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool HasMixedPixelPrevLineTransfer(MixedPixelLine line)
-        {
-            return line.State >= MixedPixelLine.States.PrevLineTransfer;
-        }
-
-        /// <summary>Checks whether a mixed pixel line has passed the mixed pixel detection.</summary>
-        /// <param name="line">A MixedPixelLine to act on.</param>
-        /// <returns>Return bool.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsMixedPixelDetected(MixedPixelLine line)
-        {
-            return line.State >= MixedPixelLine.States.MixedPixelDetected;
         }
 
         /// <summary>Accepts every mixed pixel line.</summary>
@@ -1530,6 +1382,22 @@ namespace Alrinor.Scanning.Measurement
         private static bool AcceptAnyMixedPixelLine(MixedPixelLine line)
         {
             return true;
+        }
+
+        /// <summary>A line in a <see cref="PriorityQueue{T}"/>, ordered by ascending line index.</summary>
+        private class QueuedLine : IComparable<QueuedLine>
+        {
+            public QueuedLine(IDecompressedLine line)
+            {
+                Line = line;
+            }
+
+            public IDecompressedLine Line { get; private set; }
+
+            public int CompareTo(QueuedLine other)
+            {
+                return Line.LineIndex.CompareTo(other.Line.LineIndex);
+            }
         }
     }
 }

@@ -387,7 +387,7 @@ namespace Alrinor.Scanning.Measurement
             // caller.
             const double paramN = 10;
 
-            Do(lines, lineNumberToBeFiltered, numAz, (a) => MixedPixelAlgoQ2Internal(a, paramN, threshFValue, filterOutSaturatedPixels, filterOutWfdMixedPixels));
+            Do(lines, lineNumberToBeFiltered, numAz, (a) => MixedPixelAlgoQ2Internal(a, threshFValue, paramN, filterOutWfdMixedPixels, filterOutSaturatedPixels));
 
         }
 

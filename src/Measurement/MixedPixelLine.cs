@@ -126,7 +126,7 @@ namespace Alrinor.Scanning.Measurement
                 // The source of Wfd and Ambiguity depends on the scanner family. P20 has no
                 // ambiguity channel, so every point is marked ambiguous. Any other family throws,
                 // leaving the line partly filled.
-                if( marvinScanningScannerType==MarvinFilter.ScannerFamily.P20 )
+                if( marvinScanningScannerType==MarvinFilter.ScannerFamily.P20Family )
                 {
                     Status[i].Wfd = _decompressedLine.ArtifactSNR[i];
                     Status[i].Ambiguity = true;     // set Ambiguity per default for P20

@@ -187,7 +187,7 @@ namespace Alrinor.Scanning.Measurement
                         scoreSum += this._mask[xs, ys];
                     }
                 }
-                result.Scores[x] = scoreSum;
+                result.qs[x] = scoreSum;
                 // A score of 1 means only the centre point was accepted. The range is then
                 // unchanged, and the point is not counted as filtered.
                 if (scoreSum != 1f)
