@@ -70,7 +70,7 @@ namespace Alrinor.Scanning.Measurement
                     MaxBufferSize = Buffer.Count;
             }
             //Clear the Buffer if something is left there.
-            while (Buffer.Any(ele => keySelector(ele).Equals(keys[counter])))
+            while (counter < keys.Count && Buffer.Any(ele => keySelector(ele).Equals(keys[counter])))
             {
                 TSource matchingTimeStamp = Buffer.First(ele => keySelector(ele).Equals(keys[counter]));
                 counter++;
