@@ -53,9 +53,16 @@ namespace Alrinor.Scanning
         /// </summary>
         private static Dictionary<string, object> GetFreeMem()
         {
-            foreach (var queryObj in SysMemSearcher.Get())
+            try
             {
-                return queryObj.Properties.OfType<PropertyData>().ToDictionary(a => a.Name, a => a.Value);
+                foreach (var queryObj in SysMemSearcher.Get())
+                {
+                    return queryObj.Properties.OfType<PropertyData>().ToDictionary(a => a.Name, a => a.Value);
+                }
+            }
+            catch (NotImplementedException)
+            {
+                // A platform without WMI (Mono) cannot run the query: that counts as no row.
             }
             return new Dictionary<string, object>();
         }
@@ -70,7 +77,16 @@ namespace Alrinor.Scanning
         public static void GcAll(int waitMili = 100)
         {
             GC.Collect();
-            var status = GC.WaitForFullGCComplete(waitMili);
+            GCNotificationStatus status;
+            try
+            {
+                status = GC.WaitForFullGCComplete(waitMili);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no full GC notification: reported like a missing registration.
+                status = GCNotificationStatus.NotApplicable;
+            }
             if (status != GCNotificationStatus.Succeeded)
             {
                 TraceSource.TraceInformation("Can't Collect Memory: " + status);
