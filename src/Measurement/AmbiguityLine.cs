@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace Alrinor.Scanning.Measurement
@@ -27,7 +29,11 @@ namespace Alrinor.Scanning.Measurement
             SkyCleared2,
             DependencyCountersDecreased,
             Exporting,
-            Exported
+            Exported,
+            // Named by FilterIterators' state helpers.
+            None = Empty,
+            FirstPointTransfer,
+            CurrentLineTransfer
         }
 
         public const uint DependencySpan = 1;
@@ -42,6 +48,27 @@ namespace Alrinor.Scanning.Measurement
         public AmbiguityLine()
         {
             State = States.Empty;
+        }
+
+        /// <summary>
+        /// Filters the middle line of a window of lines: every line of the window is imported and
+        /// noise mapped, then the ambiguity and clear sky filters run twice over the window.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AmbiguityLine(List<IDecompressedLine> lines, int numAz, ScannerType scannerType, int maxRange) : this()
+        {
+            var window = Enumerable.Range(0, lines.Count).Select(i => i == lines.Count / 2 ? this : new AmbiguityLine()).ToArray();
+            for (int i = 0; i < window.Length; ++i)
+            {
+                window[i].Import((IP20DecompressedLine)lines[i], int.MaxValue, scannerType);
+                MarvinFilter.MapNoise(window[i], scannerType);
+            }
+            for (int pass = 0; pass < 2; ++pass)
+            {
+                MarvinFilter.AmbiguityFilter(window, LineSpatialIndex, (uint)numAz, scannerType, maxRange);
+                MarvinFilter.ClearSky(window, LineSpatialIndex, (uint)numAz);
+            }
+            State = States.SkyCleared2;
         }
 
 

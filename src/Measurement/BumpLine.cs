@@ -30,7 +30,14 @@ namespace Alrinor.Scanning.Measurement
             BumpsFiltered,
             DependencyCountersDecreased,
             Exporting,
-            Exported
+            Exported,
+            // Named by FilterIterators' state helpers.
+            None = Empty,
+            FirstPointTransfer,
+            CurrentLineTransfer,
+            NextLineTransfer,
+            LeftIsBorder,
+            RightIsBorder
         }
 
         public const uint DependencySpan = 50;

@@ -160,9 +160,6 @@ namespace Alrinor.Scanning.Measurement
         }
 
         /// <summary>
-        /// Emptys this instance.
-        /// </summary>
-        /// <summary>
         /// Atomic compare-and-set of the state, as MixedPixelLine.Transit does for the base state:
         /// switches to 'to' and returns true only when the state is 'from'.
         /// </summary>
@@ -175,6 +172,9 @@ namespace Alrinor.Scanning.Measurement
             }
         }
 
+        /// <summary>
+        /// Emptys this instance.
+        /// </summary>
         public override void Empty()
         {
             // The base data is cleared before the lock is taken, so the lock covers only the state
@@ -241,7 +241,12 @@ namespace Alrinor.Scanning.Measurement
             /// <summary>
             /// Exported state i.e. it can be reset to be used again
             /// </summary>
-            Exported
+            Exported,
+
+            /// <summary>
+            /// None state, the same as Empty (named by FilterIterators' state helpers)
+            /// </summary>
+            None = Empty
         };
 
         /// <summary>

@@ -1324,6 +1324,24 @@ namespace Alrinor.Scanning.Measurement
             _ = task.Exception;
         }
 
+        /// <summary>Checks whether an ambiguity state has passed the first point transfer.</summary>
+        /// <param name="state">The state to check.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasAmbiguityFirstPointTransfer(AmbiguityLine.States state)
+        {
+            return state >= AmbiguityLine.States.FirstPointTransfer;
+        }
+
+        /// <summary>Checks whether an ambiguity state has passed the current line transfer.</summary>
+        /// <param name="state">The state to check.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasAmbiguityCurrentLineTransfer(AmbiguityLine.States state)
+        {
+            return state >= AmbiguityLine.States.CurrentLineTransfer;
+        }
+
         /// <summary>Accepts every ambiguity state.</summary>
         /// <param name="state">The state to check.</param>
         /// <returns>Always true.</returns>
@@ -1342,6 +1360,15 @@ namespace Alrinor.Scanning.Measurement
             return line != null;
         }
 
+        /// <summary>Checks whether an ambiguity line is in use and not yet exported.</summary>
+        /// <param name="line">The line to check.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsAmbiguityLinePending(AmbiguityLine line)
+        {
+            return line.State != AmbiguityLine.States.None && line.State != AmbiguityLine.States.Exported;
+        }
+
         /// <summary>Gets the line index of a line.</summary>
         /// <param name="line">The line.</param>
         /// <returns>The line index.</returns>
@@ -1349,6 +1376,51 @@ namespace Alrinor.Scanning.Measurement
         private static int GetLineIndex(IDecompressedLine line)
         {
             return line.LineIndex;
+        }
+
+        /// <summary>Checks whether a bump state has passed the first point transfer.</summary>
+        /// <param name="state">The state to check.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasBumpFirstPointTransfer(BumpLine.States state)
+        {
+            return state >= BumpLine.States.FirstPointTransfer;
+        }
+
+        /// <summary>Checks whether a bump state has passed the current line transfer.</summary>
+        /// <param name="state">The state to check.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasBumpCurrentLineTransfer(BumpLine.States state)
+        {
+            return state >= BumpLine.States.CurrentLineTransfer;
+        }
+
+        /// <summary>Checks whether a bump state has passed the next line transfer.</summary>
+        /// <param name="state">The state to check.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasBumpNextLineTransfer(BumpLine.States state)
+        {
+            return state >= BumpLine.States.NextLineTransfer;
+        }
+
+        /// <summary>Checks whether a bump state has passed the left border check.</summary>
+        /// <param name="state">The state to check.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasBumpLeftBorder(BumpLine.States state)
+        {
+            return state >= BumpLine.States.LeftIsBorder;
+        }
+
+        /// <summary>Checks whether a bump state has passed the right border check.</summary>
+        /// <param name="state">The state to check.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasBumpRightBorder(BumpLine.States state)
+        {
+            return state >= BumpLine.States.RightIsBorder;
         }
 
         /// <summary>Accepts every bump state.</summary>
@@ -1369,10 +1441,116 @@ namespace Alrinor.Scanning.Measurement
             return line != null;
         }
 
+        /// <summary>Checks whether a bump line is in use and not yet exported.</summary>
+        /// <param name="line">The line to check.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsBumpLinePending(BumpLine line)
+        {
+            return line.State != BumpLine.States.None && line.State != BumpLine.States.Exported;
+        }
+
+        /// <summary>Traces the exception of a faulted buffered parallel task.</summary>
+        /// <typeparam name="TSource">Type of the source.</typeparam>
+        /// <typeparam name="TResult">Type of the result.</typeparam>
+        /// <param name="task">A Task to act on.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void TraceTaskError<TSource, TResult>(Task task)
+        {
+            if (task.Exception != null)
+            {
+                Trace.TraceEvent(TraceEventType.Error, 0, task.Exception.ToString());
+            }
+        }
+
         /// <summary>Does nothing.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void DoNothing()
         {
+        }
+
+        /// <summary>Traces the reason why a task was aborted.</summary>
+        /// <param name="task">A Task to act on.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void TraceTaskAborted(Task task)
+        {
+            if (task.Exception != null)
+            {
+                Trace.TraceInformation("Task aborded because of {0}", task.Exception.InnerException);
+            }
+        }
+
+        /// <summary>Checks whether a merged pair is in use and not yet exported.</summary>
+        /// <param name="pair">A Tuple&lt;DoubleScanMergerLine,DoubleScanMergerLine&gt; to act on.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsMergerPairPending(Tuple<DoubleScanMergerLine, DoubleScanMergerLine> pair)
+        {
+            // Only Item1's state is checked. Item2 has no effect on whether the pair is kept.
+            return pair.Item1.State != DoubleScanMergerLine.States.None && pair.Item1.State != DoubleScanMergerLine.States.Exported;
+        }
+
+        /// <summary>Checks whether a mixed pixel line has passed the first point transfer.</summary>
+        /// <param name="line">A MixedPixelLine to act on.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasMixedPixelFirstPointTransfer(MixedPixelLine line)
+        {
+            return line.State >= MixedPixelLine.States.FirstPointTransfer;
+        }
+
+        /// <summary>Checks whether a mixed pixel line has passed the current line transfer.</summary>
+        /// <param name="line">A MixedPixelLine to act on.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasMixedPixelCurrentLineTransfer(MixedPixelLine line)
+        {
+            return line.State >= MixedPixelLine.States.CurrentLineTransfer;
+        }
+
+        /// <summary>Checks whether a mixed pixel line has passed the left border check.</summary>
+        /// <param name="line">A MixedPixelLine to act on.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasMixedPixelLeftBorder(MixedPixelLine line)
+        {
+            return line.State >= MixedPixelLine.States.LeftIsBorder;
+        }
+
+        /// <summary>Checks whether a mixed pixel line has passed the right border check.</summary>
+        /// <param name="line">A MixedPixelLine to act on.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasMixedPixelRightBorder(MixedPixelLine line)
+        {
+            return line.State >= MixedPixelLine.States.RightIsBorder;
+        }
+
+        /// <summary>Checks whether a mixed pixel line has passed the comparability check.</summary>
+        /// <param name="line">A MixedPixelLine to act on.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsMixedPixelPointComparable(MixedPixelLine line)
+        {
+            return line.State >= MixedPixelLine.States.PointIsComparable;
+        }
+
+        /// <summary>Checks whether a mixed pixel line has passed the previous line transfer.</summary>
+        /// <param name="line">A MixedPixelLine to act on.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasMixedPixelPrevLineTransfer(MixedPixelLine line)
+        {
+            return line.State >= MixedPixelLine.States.PrevLineTransfer;
+        }
+
+        /// <summary>Checks whether a mixed pixel line has passed the mixed pixel detection.</summary>
+        /// <param name="line">A MixedPixelLine to act on.</param>
+        /// <returns>Return bool.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsMixedPixelDetected(MixedPixelLine line)
+        {
+            return line.State >= MixedPixelLine.States.MixedPixelDetected;
         }
 
         /// <summary>Accepts every mixed pixel line.</summary>

@@ -414,7 +414,16 @@ namespace Alrinor.Scanning.Measurement
             DependencyCountersDecreased = 23,
 
             Exporting = 24,
-            Exported = 25
+            Exported = 25,
+
+            // Named by FilterIterators' state helpers.
+            FirstPointTransfer,
+            CurrentLineTransfer,
+            LeftIsBorder,
+            RightIsBorder,
+            PointIsComparable,
+            PrevLineTransfer,
+            MixedPixelDetected
         }
         #endregion
     }

@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace Alrinor.Scanning.Measurement
@@ -28,6 +31,31 @@ namespace Alrinor.Scanning.Measurement
         public SmoothingLine()
         {
             State = States.Empty;
+        }
+
+        /// <summary>
+        /// Smooths the line numOfFrontLines into a window of lines, with numOfBackLines lines behind
+        /// it: every line of the window is imported and noise mapped, then the gaussian spot size
+        /// filter (gaussianSpotSizeFilter) or the adaptive smoothing runs over the window.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public SmoothingLine(List<IDecompressedLine> lines, bool xAll, bool xAllInd, bool compensateDueToDilate, float angleDifferenceThreshold, ScannerType scannerType, int numAz, double angleSpacing, bool gaussianSpotSizeFilter, double gaussianSpotSizeParam, int numOfFrontLines, int numOfBackLines, double gaussianSpotSizeParamSigmaFactor) : this()
+        {
+            var window = lines.Take(numOfFrontLines + 1 + numOfBackLines).Select((l, i) => i == numOfFrontLines ? this : new SmoothingLine()).ToArray();
+            for (int i = 0; i < window.Length; ++i)
+            {
+                window[i].Import((IP20DecompressedLine)lines[i], int.MaxValue, scannerType);
+                MarvinFilter.MapNoise(window[i], scannerType);
+            }
+            if (gaussianSpotSizeFilter)
+            {
+                MarvinFilter.GaussianFilterSpotSize(window, LineSpatialIndex, (uint)numAz, angleSpacing, gaussianSpotSizeParam, gaussianSpotSizeParamSigmaFactor, scannerType);
+            }
+            else
+            {
+                MarvinFilter.SmoothingAdaptive(window, LineSpatialIndex, (uint)numAz, angleSpacing, Tuple.Create(xAll, xAllInd, compensateDueToDilate, angleDifferenceThreshold, scannerType));
+            }
+            State = States.SmoothingDone;
         }
 
         public override uint DependencySpanProp
