@@ -271,4 +271,93 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(20, calls.Count);
         }
     }
+
+    // Issue 9: the filters that run through the native Marvin filter stand-in.
+    public class MarvinFilterTests
+    {
+        private static List<IDecompressedLine> Lines(int count)
+        {
+            return Enumerable.Range(0, count).Select(i =>
+            {
+                var line = FilterTests.Line(i);
+                line.MixedPixelFilterResult[0] = true;
+                line.Ambiguity[1] = true;
+                return (IDecompressedLine)line;
+            }).ToList();
+        }
+
+        [Fact]
+        public void MixedPixelFilter_ExportsEveryLineWithItsFlags()
+        {
+            // The stand-in flags nothing, so the exported result clears the flags set beforehand.
+            var config = Tuple.Create(true, true, 0.01, ScannerType.ScanStationP20);
+            var compressed = new P20CompressedLine(4) { LineSpatialIndex = 99 };
+            var input = Lines(5);
+            input.Insert(2, compressed);
+            var output = input.ToMixedPixelLineIterator(config, 5, 0.01).ToList();
+            Assert.Equal(new[] { 99, 0, 1, 2, 3, 4 }, output.Select(l => l.LineSpatialIndex).OrderBy(i => i == 99 ? -1 : i));
+            Assert.True(compressed.Filtered);
+            Assert.All(output.Where(l => l != compressed), l => Assert.False(((IP20DecompressedLine)l).MixedPixelFilterResult[0]));
+            Assert.Equal(5, Lines(5).MixedPixelFilter(config, 5, 0.01).Count());
+        }
+
+        [Fact]
+        public void DoubleScanMerger_YieldsTheFirstPassLines()
+        {
+            var first = Lines(12);
+            var merged = first.DoubleScanMergerFilter(Lines(12), 12, ScannerType.ScanStationP40, 0.1f).ToList();
+            Assert.Equal(Enumerable.Range(0, 12), merged.Select(l => l.LineSpatialIndex).OrderBy(i => i));
+            // The merged status comes back on the lines: P40 ambiguity from the line data.
+            Assert.All(merged, l => Assert.True(((IP20DecompressedLine)l).Ambiguity[1]));
+
+            var run = new Measurement.Filters.Iterators.DoubleScanFilterIterator(1).Run(Lines(3), Lines(2), 0).ToList();
+            Assert.Equal(new[] { 0, 1 }, run.Select(l => l.LineSpatialIndex));
+        }
+
+        [Fact]
+        public void BumpFilter_ExportsEveryLine()
+        {
+            var bumped = FilterIterators.IterateFilterP20BumpLines(Lines(6), 6, 0.01, ScannerType.ScanStationP20).ToList();
+            Assert.Equal(Enumerable.Range(0, 6), bumped.Select(l => l.LineSpatialIndex).OrderBy(i => i));
+            Assert.All(bumped, l => Assert.Equal(new[] { 10f, 11f, 12f, 13f }, l.Range));
+            Assert.Equal(6, Lines(6).BumpFilter(6, 0.01, ScannerType.ScanStationP20).Count());
+        }
+
+        [Fact]
+        public void AmbiguityAndSmoothing_FilterOneLinePerWindow()
+        {
+            // Windows of 2 + 3 lines stepping by 2 over 6 lines: 0-4, 2-5, 4-5 and their middles.
+            var ambiguity = Lines(6).AmbiguityFilter(3, ScannerType.ScanStationP20, 100).ToList();
+            Assert.Equal(new[] { 2, 4, 5 }, ambiguity.Select(l => l.LineSpatialIndex));
+            // The stand-in marks nothing evil, so no point stays ambiguous.
+            Assert.All(ambiguity, l => Assert.DoesNotContain(true, ((IP20DecompressedLine)l).Ambiguity));
+
+            var config = Tuple.Create(true, false, false, 1f, ScannerType.ScanStationP20);
+            foreach (var gauss in new[] { false, true })
+            {
+                var smoothed = Lines(4).SmoothingFilter(config, 3, 0.01, gauss, 1.0, 1.0).ToList();
+                Assert.Equal(new[] { 0, 1, 2, 3 }, smoothed.Select(l => l.LineSpatialIndex));
+                Assert.All(smoothed, l => Assert.Equal(new[] { 10f, 11f, 12f, 13f }, l.Range));
+            }
+        }
+
+        [Fact]
+        public void NativeWrappers_ReachTheStandInWithTheLineData()
+        {
+            Assert.StartsWith("MarvinFilter", MarvinFilter.GetFilterVersion().Item1);
+            var lines = Lines(3).Select(l =>
+            {
+                var m = new MixedPixelLine();
+                m.Import((IP20DecompressedLine)l, 2, ScannerType.ScanStationP20);
+                return m;
+            }).ToArray();
+            // Azimuth 0.01 rad, elevation 0 and range 10: x = 10 sin(0.01), y = 10 cos(0.01).
+            MarvinFilter.SphericalToCartesianHds(lines[1]);
+            Assert.Equal(10 * Math.Sin(0.01), lines[1].X[0], 4);
+            Assert.Equal(10 * Math.Cos(0.01), lines[1].Y[0], 4);
+            // A window with an empty edge slot; every line is unpinned afterwards.
+            MarvinFilter.OutlierDetection(new[] { null, lines[0], lines[1] }, 0, 1, ScannerType.ScanStationP20);
+            lines[0].Empty();
+        }
+    }
 }
