@@ -160,6 +160,19 @@ namespace Alrinor.Scanning.Measurement
         }
 
         /// <summary>
+        /// Atomic compare-and-set of the state, as MixedPixelLine.Transit does for the base state:
+        /// switches to 'to' and returns true only when the state is 'from'.
+        /// </summary>
+        public bool ExactSwitchState(States from, States to)
+        {
+            lock( this )
+            {
+                if( this.state == from ) { this.state = to; return true; }
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Emptys this instance.
         /// </summary>
         public override void Empty()
@@ -228,7 +241,12 @@ namespace Alrinor.Scanning.Measurement
             /// <summary>
             /// Exported state i.e. it can be reset to be used again
             /// </summary>
-            Exported
+            Exported,
+
+            /// <summary>
+            /// None state, the same as Empty (named by FilterIterators' state helpers)
+            /// </summary>
+            None = Empty
         };
 
         /// <summary>

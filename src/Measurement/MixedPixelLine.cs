@@ -126,7 +126,7 @@ namespace Alrinor.Scanning.Measurement
                 // The source of Wfd and Ambiguity depends on the scanner family. P20 has no
                 // ambiguity channel, so every point is marked ambiguous. Any other family throws,
                 // leaving the line partly filled.
-                if( marvinScanningScannerType==MarvinFilter.ScannerFamily.P20 )
+                if( marvinScanningScannerType==MarvinFilter.ScannerFamily.P20Family )
                 {
                     Status[i].Wfd = _decompressedLine.ArtifactSNR[i];
                     Status[i].Ambiguity = true;     // set Ambiguity per default for P20
@@ -414,7 +414,16 @@ namespace Alrinor.Scanning.Measurement
             DependencyCountersDecreased = 23,
 
             Exporting = 24,
-            Exported = 25
+            Exported = 25,
+
+            // Named by FilterIterators' state helpers.
+            FirstPointTransfer,
+            CurrentLineTransfer,
+            LeftIsBorder,
+            RightIsBorder,
+            PointIsComparable,
+            PrevLineTransfer,
+            MixedPixelDetected
         }
         #endregion
     }
