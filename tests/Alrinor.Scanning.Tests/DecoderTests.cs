@@ -204,6 +204,43 @@ namespace Alrinor.Scanning.Tests
             line.Dispose();
         }
 
+        [Fact]
+        public void E57Export_WritesDecodedPoints()
+        {
+            var line = ReadP20(Plain(P20Payload(0, new[] { 0f, 0f, 3f, 0.5f, 0 })));
+            line.DecodeLine();
+            string path = Path.GetTempFileName();
+            try
+            {
+                ulong handle = E57Writer.New(path);
+                Assert.NotEqual(0UL, handle);
+                int scan = E57Writer.WriteScanHeader(handle, new E57Writer.ScanMetaData
+                {
+                    Name = "scan", ScanGuid = "g1", AcquisitionTime = E57Writer.GetSecondsSinceEpoch(new DateTime(1970, 1, 2)),
+                    Rotation = new E57Writer.Quaternion { w = 1 }, NumAz = 1, NumEl = 1,
+                });
+                Assert.True(E57Writer.WriteScanLineData(handle, line.LineSpatialIndex, 1, line.X(), line.Y(), line.Z(), line.Intensity));
+                Assert.True(E57Writer.FinalizeScanLineData(handle, scan));
+                int image = E57Writer.WriteImageHeader(handle, E57Writer.Image2DProjection.Spherical,
+                    new E57Writer.ImageMetaData { Name = "pic", ScanGuid = "g1", ImageSize = 2, Width = 1, Height = 1 });
+                Assert.True(E57Writer.WriteImageData(handle, E57Writer.Image2DProjection.Spherical, image, 2, new byte[] { 65, 66 }));
+                Assert.True(E57Writer.Release(handle));
+
+                string[] text = File.ReadAllLines(path);
+                Assert.StartsWith("scan 0 name=scan", text[1]);
+                Assert.Contains("time=86400", text[1]);
+                Assert.Equal("line 0 1", text[2]);
+                Assert.StartsWith("0 3 0 0.9", text[3]);
+                Assert.Equal("endscan 0", text[4]);
+                Assert.StartsWith("image 0 projection=3 name=pic", text[5]);
+                Assert.Equal(new[] { "imagedata 3 0 2", "AB", "end" }, text.Skip(6).ToArray());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         // ---- bitmaps ----
 
         [Fact]
