@@ -12,16 +12,6 @@ namespace Alrinor.Scanning.Tests
 {
     public class DataStoreTests
     {
-        static T RoundTrip<T>(T value)
-        {
-            var s = new DataContractSerializer(typeof(T));
-            using (var ms = new MemoryStream())
-            {
-                s.WriteObject(ms, value);
-                ms.Position = 0;
-                return (T)s.ReadObject(ms);
-            }
-        }
 
         // WCF transports cannot carry a call under Mono: channels are created, never called.
         // Mono's net.tcp channel connects when it is created, so a listener stands for the store.
@@ -83,7 +73,7 @@ namespace Alrinor.Scanning.Tests
                 new ImageScanExtCam(new[] { new Direction(0, 0.2), new Direction(1, -0.4) }, TimeSpan.Zero),
                 new WarmUpActivity(), new AdjustWhiteBalance());
 
-            var back = RoundTrip(group);
+            var back = Serialization.RoundTrip(group);
             Assert.Equal(group, back);
             Assert.Equal("Custom", back.Members[0].Name);
             var r = (RangeScan)back.Members[0].Activity;
@@ -104,7 +94,7 @@ namespace Alrinor.Scanning.Tests
             {
                 Window = new SensorWindow(0, 0, deltaAz, 1), NumAz = numAz, NumOfBackScanLines = backLines
             };
-            return RoundTrip(result);
+            return Serialization.RoundTrip(result);
         }
 
         [Fact]
@@ -134,7 +124,7 @@ namespace Alrinor.Scanning.Tests
         [Fact]
         public void IntensityMapsAdjustAlsoWhenReceivedAndNamedMapsGoThroughAFile()
         {
-            var map = RoundTrip(new UserIntensityMap(Guid.NewGuid(), 0.2f, 0.5f, 0.8f, 0.9f));
+            var map = Serialization.RoundTrip(new UserIntensityMap(Guid.NewGuid(), 0.2f, 0.5f, 0.8f, 0.9f));
             Assert.Equal(0.25f, map.AdjustIntensity(0.1f), 5);
             Assert.Equal(0.5f + 0.3f * (0.4f / 0.6f), map.AdjustIntensity(0.5f), 5);
             Assert.Equal(-0.3f, map.AdjustIntensity(-0.3f));
@@ -259,7 +249,7 @@ namespace Alrinor.Scanning.Tests
         {
             var disk = new DiskInfo { Available = true, TotalBytes = 2147483648, BytesFree = 1 };
             Assert.Equal(2.0, disk.TotalGBytes);
-            Assert.True(disk == RoundTrip(disk));
+            Assert.True(disk == Serialization.RoundTrip(disk));
             Assert.False(disk == new DiskInfo { Available = true, TotalBytes = 2147483648 });
 
             Assert.Equal("1.235 x", string.Format(new DoubleFormatter(), "{0} x", 1.23456));
@@ -268,8 +258,8 @@ namespace Alrinor.Scanning.Tests
             var c = new ScanStoreConnection("store").CloneT();
             Assert.Equal(ScanStoreConnection.DefaultNetTcpPort, c.NetTcpPort);
             Assert.Equal(ScanStoreConnection.DefaultBinaryRpcPort, c.BinaryRpcPort);
-            Assert.Equal(ScanStoreFault.FaultType.NotFound, RoundTrip(new ScanStoreFault(ScanStoreFault.FaultType.NotFound, "x")).Type);
-            Assert.Equal(3, RoundTrip(new BlobData(new byte[] { 1, 2, 3, 4 }, 3)).Length);
+            Assert.Equal(ScanStoreFault.FaultType.NotFound, Serialization.RoundTrip(new ScanStoreFault(ScanStoreFault.FaultType.NotFound, "x")).Type);
+            Assert.Equal(3, Serialization.RoundTrip(new BlobData(new byte[] { 1, 2, 3, 4 }, 3)).Length);
         }
     }
 }

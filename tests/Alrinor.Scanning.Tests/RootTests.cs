@@ -18,16 +18,6 @@ namespace Alrinor.Scanning.Tests
 {
     public class RootTests
     {
-        static T RoundTrip<T>(T value)
-        {
-            var serializer = new DataContractSerializer(typeof(T));
-            using (var stream = new MemoryStream())
-            {
-                serializer.WriteObject(stream, value);
-                stream.Position = 0;
-                return (T)serializer.ReadObject(stream);
-            }
-        }
 
         static double Deg(double degree) { return degree * Math.PI / 180.0; }
 
@@ -77,11 +67,11 @@ namespace Alrinor.Scanning.Tests
         [Fact]
         public void Units_DataContractRoundTrip()
         {
-            Assert.Equal(Angle.FromDegree(12.5), RoundTrip(Angle.FromDegree(12.5)));
-            Assert.Equal(Distance.FromMeters(3.25), RoundTrip(Distance.FromMeters(3.25)));
-            var resolution = RoundTrip(new AngularResolution(Distance.FromMilliMeters(6), Distance.FromMeters(10)));
+            Assert.Equal(Angle.FromDegree(12.5), Serialization.RoundTrip(Angle.FromDegree(12.5)));
+            Assert.Equal(Distance.FromMeters(3.25), Serialization.RoundTrip(Distance.FromMeters(3.25)));
+            var resolution = Serialization.RoundTrip(new AngularResolution(Distance.FromMilliMeters(6), Distance.FromMeters(10)));
             Assert.Equal(Distance.FromMilliMeters(6), resolution.DistanceStep);
-            var velocity = RoundTrip(AngularVelocity.FromHz(2));
+            var velocity = Serialization.RoundTrip(AngularVelocity.FromHz(2));
             Assert.Equal(AngularVelocity.FromHz(2), velocity);
             Assert.Equal(2.0, velocity.Hz, 6);
         }
@@ -344,7 +334,7 @@ namespace Alrinor.Scanning.Tests
             progress.SetTaskProgress(4);
             progress.SetControlFlags(Progress.ControlFlags.CanCancel | Progress.ControlFlags.CanResume);
             progress.SetInfo("scanning");
-            var copy = RoundTrip(progress);
+            var copy = Serialization.RoundTrip(progress);
             Assert.Equal(new object[] { 4L, 10L, true, false, true, "scanning" },
                 new object[] { copy.TaskProgress, copy.TaskEnd, copy.CanCancel, copy.CanSuspend, copy.CanResume, copy.Info });
 

@@ -571,16 +571,6 @@ namespace Alrinor.Scanning.Tests
             Assert.NotEqual(ec, copy);
         }
 
-        static T RoundTrip<T>(T value)
-        {
-            var serializer = new DataContractSerializer(typeof(T));
-            using (var stream = new MemoryStream())
-            {
-                serializer.WriteObject(stream, value);
-                stream.Position = 0;
-                return (T)serializer.ReadObject(stream);
-            }
-        }
 
         [Fact]
         public void ExternalCameraOrientationDataTravelsAsDataContracts()
@@ -590,7 +580,7 @@ namespace Alrinor.Scanning.Tests
             {
                 FitError = new ExtCameraOrientFitError(3, 5, 3, 4)
             };
-            var request = RoundTrip(new ExtCamFieldOrientReCalculation(new List<ExtCameraOrientFitMatch> { match }, new VCamera()));
+            var request = Serialization.RoundTrip(new ExtCamFieldOrientReCalculation(new List<ExtCameraOrientFitMatch> { match }, new VCamera()));
             var m = request.Matches.Single();
             Assert.NotNull(request.Orientation);
             Assert.Equal(match, m);
@@ -604,7 +594,7 @@ namespace Alrinor.Scanning.Tests
             {
                 Orientation = new VCamera(), Matches = new List<ExtCamFieldOrientMatchWithThumbnail> { new ExtCamFieldOrientMatchWithThumbnail(thumb, match) }
             };
-            var back = RoundTrip(result);
+            var back = Serialization.RoundTrip(result);
             Assert.Equal(7, back.Matches.Single().Thumbnail[0]);
             Assert.Equal(3, back.Matches.Single().TargetIndex);
 
