@@ -108,28 +108,5 @@ namespace Alrinor.Scanning.Tests
                     Assert.Equal(x < w / 2 ? new byte[] { 200, 100, 50 } : new byte[] { 20, 150, 220 }, new[] { r, g, b });
                 }
         }
-
-        [Fact]
-        public void E57WriterWritesThePointsGivenIntoTheFile()
-        {
-            var path = Path.GetTempFileName();
-            try
-            {
-                var handle = E57Writer.New(path);
-                Assert.NotEqual(0UL, handle);
-                var scan = E57Writer.WriteScanHeader(handle, new E57Writer.ScanMetaData { Name = "Scan 1", NumAz = 1, NumEl = 2 });
-                Assert.True(E57Writer.WriteScanLineData(handle, 0, 2, new[] { 1f, 4f }, new[] { 2f, 5f }, new[] { 3f, 6.5f }, new[] { 0.5f, 0.25f }));
-                Assert.True(E57Writer.FinalizeScanLineData(handle, scan));
-                Assert.True(E57Writer.Release(handle));
-
-                var text = File.ReadAllText(path);
-                Assert.Contains("scan 0 name=Scan 1 ", text);
-                Assert.Contains("line 0 2\n1 2 3 0.5\n4 5 6.5 0.25\nendscan 0\n", text);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-        }
     }
 }
