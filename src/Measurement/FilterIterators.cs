@@ -17,6 +17,7 @@ namespace Alrinor.Scanning.Measurement
     {
         /// <summary>The trace source of the filter iterators.</summary>
         private static readonly TraceSource Trace = new TraceSource("FilterIterators");
+        private static TraceSource YV7K9ClMKD { get { return Trace; } }
 
         /// <summary>
         /// An extension method that applies a scale factor.
@@ -1459,7 +1460,7 @@ namespace Alrinor.Scanning.Measurement
         {
             if (task.Exception != null)
             {
-                Trace.TraceEvent(TraceEventType.Error, 0, task.Exception.ToString());
+                YV7K9ClMKD.TraceEvent(TraceEventType.Error, 0, task.Exception.ToString());
             }
         }
 
@@ -1476,7 +1477,7 @@ namespace Alrinor.Scanning.Measurement
         {
             if (task.Exception != null)
             {
-                Trace.TraceInformation("Task aborded because of {0}", task.Exception.InnerException);
+                YV7K9ClMKD.TraceInformation("Task aborded because of {0}", task.Exception.InnerException);
             }
         }
 
