@@ -75,7 +75,7 @@ namespace Alrinor.Scanning.Data
         /// Drops Id, type, time stamp and Sigma; only the three values carry over.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static implicit operator Vector(Coordinate coordinate)
+        public static explicit operator Vector(Coordinate coordinate)
         {
             return Vector.FromEastingNorthingHeight(coordinate.Easting, coordinate.Northing, coordinate.Height);
         }
