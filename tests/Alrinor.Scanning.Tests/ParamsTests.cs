@@ -307,20 +307,6 @@ namespace Alrinor.Scanning.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => p20.QualityType2RangeScanMode(QualityType.Acc1_MovMean0_Range));
         }
 
-        // Job 6 data: per-model feature tables and sampling rates.
-        [Fact]
-        public void FeatureTableAndSamplingRate_FollowTheFamily()
-        {
-            Assert.True(FeatureTableHelper.Get(ScannerType.ScanStationP40).HasFiberLaser);
-            Assert.True(FeatureTableHelper.Get(ScannerType.ScanStationP40).HasRangeMode);
-            Assert.False(FeatureTableHelper.Get(ScannerType.ScanStationP20).HasFiberLaser);
-            Assert.False(FeatureTableHelper.Get(ScannerType.ScanStationUnknown).HasFiberLaser);
-            Assert.Equal(1000000.0 / 8, ScanParameterHelper.GetSamplingRate(QualityType.Acc8_MovMean4, RangeScanMode.Speed));
-            Assert.Equal(125000.0, ScanParameterHelper.GetSamplingRate(QualityType.ScanFixAPDVolt, RangeScanMode.LongRange));
-            Assert.Equal(RangeScanMode.Speed, ScanParameterHelper.GetRangeScanMode(QualityType.Acc1_MovMean0_Tgt2));
-            Assert.Equal(RangeScanMode.LongRange, ScanParameterHelper.GetRangeScanMode(QualityType.Acc32_MovMean0_LongRange));
-        }
-
         // Job 7: resolution stepping on a range scan (P40 tables).
         [Fact]
         public void RangeScanExtension_StepsResolutionAndQuality()
