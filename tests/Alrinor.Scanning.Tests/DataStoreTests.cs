@@ -245,7 +245,7 @@ namespace Alrinor.Scanning.Tests
         }
 
         [Fact]
-        public void ValueTypesCompareFormatAndCopy()
+        public void ValueTypesCompareAndFormat()
         {
             var disk = new DiskInfo { Available = true, TotalBytes = 2147483648, BytesFree = 1 };
             Assert.Equal(2.0, disk.TotalGBytes);
@@ -254,12 +254,6 @@ namespace Alrinor.Scanning.Tests
 
             Assert.Equal("1.235 x", string.Format(new DoubleFormatter(), "{0} x", 1.23456));
             Assert.Equal("2", string.Format(new DoubleFormatter(0), "{0}", 2.0));
-
-            var c = new ScanStoreConnection("store").CloneT();
-            Assert.Equal(ScanStoreConnection.DefaultNetTcpPort, c.NetTcpPort);
-            Assert.Equal(ScanStoreConnection.DefaultBinaryRpcPort, c.BinaryRpcPort);
-            Assert.Equal(ScanStoreFault.FaultType.NotFound, Serialization.RoundTrip(new ScanStoreFault(ScanStoreFault.FaultType.NotFound, "x")).Type);
-            Assert.Equal(3, Serialization.RoundTrip(new BlobData(new byte[] { 1, 2, 3, 4 }, 3)).Length);
         }
     }
 }

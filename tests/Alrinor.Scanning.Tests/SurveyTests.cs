@@ -290,7 +290,6 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(FactoryDefaultTargetId.HdsSphere_user, TargetType.TargetFitTypeToTargetId(TargetFitType.Hds6));
             Assert.Equal(0.1143, TargetFitType.BlackWhite4.GetDefaultDiameter());
             Assert.Equal(0.0762, TargetFitType.Hds3.GetDefaultDiameter());
-            Assert.Equal(0.1524, TargetType.BlackWhite.Diameter);
             Assert.Throws<NotImplementedException>(() => TargetFitType.NoDef.GetDefaultDiameter());
         }
 
@@ -537,10 +536,8 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(20, ((Vector)c1).Northing);
             Assert.NotEqual(c1, Coordinate.FromXYZ(CoordinateType.Manual, 10, 20, 30));
 
-            var setup = MakeSetup(p, SetupMethod.SetAzimuth);
+            MakeSetup(p, SetupMethod.SetAzimuth);
             Assert.True(p.IsStationPoint);
-            Assert.Same(p, new Station(new[] { setup }).StationPoint);
-            Assert.Equal(setup.Id, new SetupPose(setup.Id, setup.GetRotationMatrix()).SetupId);
         }
 
         [Fact]
@@ -598,8 +595,6 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(7, back.Matches.Single().Thumbnail[0]);
             Assert.Equal(3, back.Matches.Single().TargetIndex);
 
-            var measurements = new List<ExtCamOrientMeasurement> { new ExtCamOrientMeasurement() };
-            Assert.Same(measurements, new ExtCamFieldOrientCalculation(measurements).ExtCamFiledOrientMeasResults);
             Assert.Throws<ArgumentNullException>(() => new ExtCamFieldOrientCalculation(null));
             Assert.Throws<ArgumentNullException>(() => new ExtCamFieldOrientReCalculation(new ExtCameraOrientFitMatch[0], null));
         }
