@@ -20,11 +20,6 @@ namespace Alrinor.Scanning
             DeltaEl = deltaEl;
         }
 
-        public SensorWindow(SensorVector center, double deltaAz, double deltaEl)
-            : this(center.Direction, deltaAz, deltaEl)
-        {
-        }
-
         [DataMember]
         public SensorDirection Center { get; private set; }
 
@@ -35,10 +30,5 @@ namespace Alrinor.Scanning
         /// <summary>The El-width of the window [radian].</summary>
         [DataMember]
         public double DeltaEl { get; private set; }
-
-        public override string ToString()
-        {
-            return string.Format("Center ({0}) ΔAz:{1} ΔEl:{2}", Center, Angle.FromRadian(DeltaAz), Angle.FromRadian(DeltaEl));
-        }
     }
 }
