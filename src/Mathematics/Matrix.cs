@@ -12,7 +12,7 @@ namespace Alrinor.Scanning.Mathematics
         [DataMember]
         private readonly double[][] rows;
 
-        public Matrix(double[,] values)
+        private Matrix(double[,] values)
         {
             rows = new double[values.GetLength(0)][];
             for (int r = 0; r < rows.Length; r++)
@@ -23,9 +23,9 @@ namespace Alrinor.Scanning.Mathematics
             }
         }
 
-        public int Rows { get { return rows.Length; } }
+        private int Rows { get { return rows.Length; } }
 
-        public int Columns { get { return rows.Length == 0 ? 0 : rows[0].Length; } }
+        private int Columns { get { return rows.Length == 0 ? 0 : rows[0].Length; } }
 
         /// <summary>Zero-based element access.</summary>
         public double this[int row, int column] { get { return rows[row][column]; } }

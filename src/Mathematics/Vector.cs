@@ -1,15 +1,12 @@
 using System;
-using System.Runtime.Serialization;
 
 namespace Alrinor.Scanning.Mathematics
 {
     /// <summary>
     /// A numeric column vector in double precision. The indexer is 1-based.
     /// </summary>
-    [DataContract]
     public class Vector
     {
-        [DataMember]
         private readonly double[] values;
 
         private Vector(double[] values)
@@ -24,11 +21,7 @@ namespace Alrinor.Scanning.Mathematics
 
         public int Length { get { return values.Length; } }
 
-        public double this[int i]
-        {
-            get { return values[i - 1]; }
-            set { values[i - 1] = value; }
-        }
+        public double this[int i] { get { return values[i - 1]; } }
 
         public static Vector operator +(Vector a, Vector b)
         {
