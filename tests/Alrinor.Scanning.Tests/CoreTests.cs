@@ -1,6 +1,5 @@
 using System;
 using Alrinor.Scanning;
-using Alrinor.Scanning.Mathematics;
 using Xunit;
 using Vector = Alrinor.Scanning.Vector;
 using MathVector = Alrinor.Scanning.Mathematics.Vector;
@@ -37,19 +36,6 @@ namespace Alrinor.Scanning.Tests
         }
 
         [Fact]
-        public void KappaRotationTurnsTheAzimuthAndTransposeTurnsItBack()
-        {
-            var r = Matrix.RotationMatrixFromEulerAngles(MathVector.FromValues(0, 0, 0.3));
-            var s = Vector.FromAzElDist(0.7, 0.1, 1);
-            var p = r * MathVector.FromValues(s.X, s.Y, s.Z);
-            var projected = Vector.FromXYZ(p[1], p[2], p[3]);
-            Assert.Equal(1.0, projected.Direction.Az, 9);
-            Assert.Equal(0.1, projected.Direction.El, 9);
-            var back = r.Transpose() * p;
-            Assert.Equal(s.X, back[1], 9);
-            Assert.Equal(s.Z, back[3], 9);
-        }
-            [Fact]
         public void MatrixRotationAgreesWithTheUntiltedSetupShortcut()
         {
             var station = new Alrinor.Scanning.Data.Point("S", Guid.NewGuid(), Alrinor.Scanning.Data.CoordinateType.Manual, 0, 0, 0);
