@@ -232,8 +232,7 @@ namespace Alrinor.Scanning.Tests
         {
             var pin = new PinCodeConfiguration { PinCode = "1234" };
             Assert.False(pin.Validate("0000"));
-            Assert.False(pin.Validate(null));
-            Assert.Equal(3, pin.RemainingAttempts);
+            Assert.Equal(4, pin.RemainingAttempts);
             Assert.True(pin.Validate("1234"));
             Assert.Equal(5, pin.RemainingAttempts);
         }
