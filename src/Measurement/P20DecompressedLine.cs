@@ -10,7 +10,7 @@ namespace Alrinor.Scanning.Measurement {
     /// Represents a scanner line with P20 specific properties
     /// </summary>
     [System.Reflection.Obfuscation(Feature = "controlflow", Exclude = true)]
-    internal class P20DecompressedLine : IP20DecompressedLine, ILineDecompressor {
+    internal class P20DecompressedLine : IP20DecompressedLine {
         public float[][] Coordinates {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get;

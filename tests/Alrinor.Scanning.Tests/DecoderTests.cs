@@ -59,7 +59,7 @@ namespace Alrinor.Scanning.Tests
         static P20DecompressedLine ReadP20(byte[] data, int numEl = 1)
         {
             var line = (P20DecompressedLine)DecompressedLineFactory.Create(BinaryType.P20Range, numEl, 1);
-            ((ILineDecompressor)line).ReadLine(new MemoryStream(data));
+            line.ReadLine(new MemoryStream(data));
             return line;
         }
 
