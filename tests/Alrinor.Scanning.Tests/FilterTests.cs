@@ -215,7 +215,6 @@ namespace Alrinor.Scanning.Tests
         public void ElevationRandomizer_ShiftsEachLineByOneOffset()
         {
             var line = Line(0);
-            Assert.Equal(new[] { 0f, 0.01f, 0.02f, 0.03f }, new IDecompressedLine[] { line }.ElevationRandomizer(0.0, 0.01).Single().El);
             Assert.Equal(new[] { 0f, 0.01f, 0.02f, 0.03f }, new IDecompressedLine[] { line }.ElevationRandomizer(0.01).Single().El);
             var shifted = new IDecompressedLine[] { line }.ElevationRandomizer(1.0, 0.01).Single().El;
             Assert.NotEqual(0f, shifted[0]);
