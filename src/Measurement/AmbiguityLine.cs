@@ -58,11 +58,7 @@ namespace Alrinor.Scanning.Measurement
         public AmbiguityLine(List<IDecompressedLine> lines, int numAz, ScannerType scannerType, int maxRange) : this()
         {
             var window = Enumerable.Range(0, lines.Count).Select(i => i == lines.Count / 2 ? this : new AmbiguityLine()).ToArray();
-            for (int i = 0; i < window.Length; ++i)
-            {
-                window[i].Import((IP20DecompressedLine)lines[i], int.MaxValue, scannerType);
-                MarvinFilter.MapNoise(window[i], scannerType);
-            }
+            ImportAndMapNoise(window, lines, scannerType);
             for (int pass = 0; pass < 2; ++pass)
             {
                 MarvinFilter.AmbiguityFilter(window, LineSpatialIndex, (uint)numAz, scannerType, maxRange);

@@ -63,6 +63,18 @@ namespace Alrinor.Scanning.Measurement
             get { return DependencySpan; }
         }
 
+        /// <summary>
+        /// Imports each of the lines into its slot of a filter window and maps its noise.
+        /// </summary>
+        protected static void ImportAndMapNoise(MixedPixelLine[] window, System.Collections.Generic.IList<IDecompressedLine> lines, ScannerType scannerType)
+        {
+            for (int i = 0; i < window.Length; ++i)
+            {
+                window[i].Import((IP20DecompressedLine)lines[i], int.MaxValue, scannerType);
+                MarvinFilter.MapNoise(window[i], scannerType);
+            }
+        }
+
         #region Methods that must always be called in a specific order: Import-Export
 
         /// <summary>

@@ -42,11 +42,7 @@ namespace Alrinor.Scanning.Measurement
         public SmoothingLine(List<IDecompressedLine> lines, bool xAll, bool xAllInd, bool compensateDueToDilate, float angleDifferenceThreshold, ScannerType scannerType, int numAz, double angleSpacing, bool gaussianSpotSizeFilter, double gaussianSpotSizeParam, int numOfFrontLines, int numOfBackLines, double gaussianSpotSizeParamSigmaFactor) : this()
         {
             var window = lines.Take(numOfFrontLines + 1 + numOfBackLines).Select((l, i) => i == numOfFrontLines ? this : new SmoothingLine()).ToArray();
-            for (int i = 0; i < window.Length; ++i)
-            {
-                window[i].Import((IP20DecompressedLine)lines[i], int.MaxValue, scannerType);
-                MarvinFilter.MapNoise(window[i], scannerType);
-            }
+            ImportAndMapNoise(window, lines, scannerType);
             if (gaussianSpotSizeFilter)
             {
                 MarvinFilter.GaussianFilterSpotSize(window, LineSpatialIndex, (uint)numAz, angleSpacing, gaussianSpotSizeParam, gaussianSpotSizeParamSigmaFactor, scannerType);
