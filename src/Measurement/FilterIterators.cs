@@ -521,7 +521,7 @@ namespace Alrinor.Scanning.Measurement
             return unfilteredLines.BufferedParallelIterator(10, (line) =>
             {
                 var p20Line = (IP20DecompressedLine)line;
-                var wfdPoints = MarvinFilter.ScanningScannerTypeToMarvinFilterScanningType(scanningScannerType) == MarvinFilter.ScannerFamily.P20Family ? p20Line.ArtifactSNR : p20Line.ArtifactDistanceOrMixedPixel;
+                var wfdPoints = WfdFlags(p20Line, scanningScannerType);
                 // make all zero intensity points negative
                 if (scanningScannerType == ScannerType.ScanStationP16)
                 {
@@ -589,6 +589,15 @@ namespace Alrinor.Scanning.Measurement
         }
 
         /// <summary>
+        /// The WFD flags of a line, which the scanner family carries in another artifact array:
+        /// ArtifactSNR on the P20 family, ArtifactDistanceOrMixedPixel otherwise.
+        /// </summary>
+        private static bool[] WfdFlags(IP20DecompressedLine line, ScannerType scannerType)
+        {
+            return MarvinFilter.ScanningScannerTypeToMarvinFilterScanningType(scannerType) == MarvinFilter.ScannerFamily.P20Family ? line.ArtifactSNR : line.ArtifactDistanceOrMixedPixel;
+        }
+
+        /// <summary>
         /// An extension method that invalid point remover.
         /// </summary>
         /// <param name="unfilteredLines">An IEnumerable&lt;IDecompressedLine&gt; to act on.</param>
@@ -614,7 +623,7 @@ namespace Alrinor.Scanning.Measurement
             foreach (var line in unfilteredLines)
             {
                 var p20Line = (IP20DecompressedLine)line;
-                var wfdPoints = MarvinFilter.ScanningScannerTypeToMarvinFilterScanningType(scanningScannerType) == MarvinFilter.ScannerFamily.P20Family ? p20Line.ArtifactSNR : p20Line.ArtifactDistanceOrMixedPixel;
+                var wfdPoints = WfdFlags(p20Line, scanningScannerType);
                 // make all zero intensity points negative
                 if (scanningScannerType == ScannerType.ScanStationP16)
                 {
