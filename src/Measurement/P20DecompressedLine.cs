@@ -343,16 +343,18 @@ namespace Alrinor.Scanning.Measurement {
         /// <summary>Marks the points with an ADC overflow (saturated) invalid.</summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void FilterMarkSaturatedPoints() {
-            for (int i = 0; i < NumPointInLine; i++) {
-                if (ADCOverflow[i]) { Intensity[i] = P20DecompressedLine.InvalidIntensity; }
-            }
+            MarkPointsInvalid(ADCOverflow);
         }
 
         /// <summary>Marks the points with a WFD flag (carried in ArtifactSNR on P20 lines) invalid.</summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void FilterMarkWfdFlaggedPoints() {
+            MarkPointsInvalid(ArtifactSNR);
+        }
+
+        private void MarkPointsInvalid(bool[] flags) {
             for (int i = 0; i < NumPointInLine; i++) {
-                if (ArtifactSNR[i]) { Intensity[i] = P20DecompressedLine.InvalidIntensity; }
+                if (flags[i]) { this.RemovePointAtIndex(i); }
             }
         }
 
