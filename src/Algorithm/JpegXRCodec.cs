@@ -412,6 +412,7 @@ namespace Alrinor.Scanning.Algorithm
                     }
                 }
 
+                if (!toHdr) img = new Texture(Texture.Format.B8G8R8, img.Width, img.Height);
                 img.PixelStorage = (toHdr ? pixels : Convert48bRgbTo24bBgr(pixels));
 
             }

@@ -62,7 +62,7 @@ namespace Alrinor.Scanning.Control
                 try
                 {
                     // cut out tokens and check message type
-                    string[] tok = sentence.Split(new char[] { ',' });
+                    string[] tok = sentence.Split(new char[] { '*' })[0].Split(new char[] { ',' });
                     string messageType = tok[0].Replace(NmeaMessagePrefix, string.Empty).ToUpper();
 
                     switch (messageType)

@@ -170,9 +170,9 @@ namespace Alrinor.Scanning.Measurement
         {
             int headerSize = 54;
 
-            // Rows are stored bottom-up, so row 0 is the last stored row. With Height 10, row 0
-            // maps to stored row 9.
-            int imageRow = Height - row - 1;
+            // Rows are stored bottom-up, so row 0 is the last stored row (with Height 10, row 0
+            // maps to stored row 9), unless a negative Height stores them top-down.
+            int imageRow = Height < 0 ? row : Height - row - 1;
 
             int linearOffset = headerSize + (imageRow * _rowLenghtInBytes) + (column * 3);
 
@@ -186,7 +186,7 @@ namespace Alrinor.Scanning.Measurement
         {
             int headerSize = 54;
 
-            int imageRow = Height - row - 1;
+            int imageRow = Height < 0 ? row : Height - row - 1;
 
             int linearOffset = headerSize + (imageRow * _rowLenghtInBytes) + (column * 3);
 
@@ -202,7 +202,7 @@ namespace Alrinor.Scanning.Measurement
 
             // The result points at the blue byte of the pixel; the offset-based DrawPixel and
             // GetPixel expect this.
-            int imageRow = Height - row - 1;
+            int imageRow = Height < 0 ? row : Height - row - 1;
 
             int linearOffset = headerSize + (imageRow * _rowLenghtInBytes) + (column * 3);
 

@@ -286,7 +286,7 @@ namespace Alrinor.Scanning.Measurement
 
             CCU_ColorParms colorparms = new CCU_ColorParms();
             colorparms.CFAType = CFA.BAYER;
-            colorparms.StartColor = START_COLOR.RED;
+            colorparms.StartColor = startColor;
             colorparms.RedLuminance = 1;
             colorparms.GreenLuminance = 1;
             colorparms.BlueLuminance = 1;

@@ -146,7 +146,7 @@ namespace Alrinor.Scanning.Measurement
         {
             AngularResolution reprojected = resolution.ReprojectDistance(Distance.FromMeters(ReferenceDistance));
             int resolutionIdx = GetResolutionIdx(reprojected);
-            QualityType qualityType = rangeQualityTable[qualityProfile, resolutionIdx];
+            QualityType qualityType = GetQualityTable(rangeScanMode)[qualityProfile, resolutionIdx];
             return qualityType != QualityType.NotDefined;
         }
 

@@ -295,6 +295,7 @@ namespace Alrinor.Scanning.Tests
         [Theory]
         [InlineData("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47", NmeaType.GGA, 48.1173, 11.516667, true)]
         [InlineData("$GPGLL,4916.45,N,12311.12,W,225444,A*31", NmeaType.GLL, 49.274167, -123.185333, true)]
+        [InlineData("$GPGLL,4916.45,N,12311.12,E*63", NmeaType.GLL, 49.274167, 123.185333, true)]
         [InlineData("$GPRMB,A,0.66,L,003,004,4917.24,N,12309.57,W,001.3,052.5,000.5,V*20", NmeaType.RMB, 49.287333, -123.1595, true)]
         [InlineData("$GPRMC,123519,A,4807.038,S,01131.000,E,022.4,084.4,230394,003.1,W*6A", NmeaType.RMC, -48.1173, 11.516667, false)]
         [InlineData("$GPZDA,201530.00,04,07,2002,00,00*60", NmeaType.ZDA, 0.0, 0.0, true)]

@@ -82,6 +82,14 @@ namespace Alrinor.Scanning.Tests
                 Assert.Equal(2, C10Index(decoder.GetLineStream(2)));
                 Assert.Equal(3, C10Index(decoder.GetLineStream(3)));
             }
+
+            // 30000 lines of 4000 points pass 2 GiB; the two whole lines present are still given
+            var big = new MemoryStream();
+            big.Write(C10Header(30000, 4000, 30000).ToArray(), 0, C10ScanHeader.LENGTH);
+            big.SetLength(C10ScanHeader.LENGTH + 2 * C10RangeBlobSliceDecoder.GetBlobLineSize(4000));
+            big.Position = 0;
+            using (var decoder = BlobSliceDecoderFactory.Create<IRangeBlobSliceDecoder>(big, BinaryType.C10Range))
+                Assert.Equal(2, decoder.GetLineStreams().Count());
         }
 
         static int C10Index(Stream lineStream)
@@ -242,7 +250,7 @@ namespace Alrinor.Scanning.Tests
             var texture = new Texture(Texture.Format.R16G16B16, 4, 2);
             for (int x = 0; x < 4; x++)
                 for (int y = 0; y < 2; y++)
-                    texture.SetPixel(x, y, 200 << 6, 100 << 6, 50 << 6);
+                    texture.SetPixel(x, y, (200 - 20 * y) << 6, (100 + 20 * y) << 6, 50 << 6);
             var output = new byte[4096];
             int length;
             Alrinor.Scanning.Algorithm.JpegXRCodec.Encode(texture, output, out length);
@@ -253,6 +261,13 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(-2, image.Height); // top-down
             Assert.InRange(image.BitmapArray[54], 48, 52);     // blue
             Assert.InRange(image.BitmapArray[54 + 2], 198, 202); // red
+            byte r, g, b;
+            image.GetPixel(1, 1, out r, out g, out b); // the second row, top-down
+            Assert.InRange(r, 178, 182);
+            Assert.InRange(g, 118, 122);
+            int tr, tg, tb;
+            Alrinor.Scanning.Algorithm.JpegXRCodec.Decode(jxr, false).GetPixel(1, 1, out tr, out tg, out tb);
+            Assert.Equal(new[] { r, g, b }, new[] { (byte)tr, (byte)tg, (byte)tb });
 
             byte[] scaled = ImageSlice(jxr, BinaryType.P20ImageHdrCompressed).Decode(2, 1);
             Assert.Equal(2, ImageUtils.GetImageWidth(scaled));

@@ -88,25 +88,28 @@ namespace Alrinor.Scanning.Tests
         [Fact]
         public void RawToBmpDemosaicsTheColoursOfTheBayerMosaic()
         {
-            // RGGB from the top left; left half orange (200, 100, 50), right half teal (20, 150, 220)
+            // RGGB (or GRBG) from the top left; left half orange (200, 100, 50), right half teal (20, 150, 220)
             const int w = 8, h = 4;
             var left = new byte[] { 200, 100, 100, 50 };
             var right = new byte[] { 20, 150, 150, 220 };
-            var raw = new byte[w * h];
-            for (int y = 0; y < h; y++)
-                for (int x = 0; x < w; x++)
-                    raw[y * w + x] = (x < w / 2 ? left : right)[(y % 2) * 2 + x % 2];
+            foreach (var start in new[] { START_COLOR.RED, START_COLOR.GREENR })
+            {
+                var raw = new byte[w * h];
+                for (int y = 0; y < h; y++)
+                    for (int x = 0; x < w; x++)
+                        raw[y * w + x] = (x < w / 2 ? left : right)[(y % 2) * 2 + (x + (int)start) % 2];
 
-            var bmp = new BitmapImage(ImageUtils.RawToBmp(raw, w, h));
+                var bmp = new BitmapImage(ImageUtils.RawToBmp(raw, w, h, start));
 
-            Assert.Equal(new[] { w, h }, new[] { bmp.Width, bmp.Height });
-            for (int y = 0; y < h; y++)
-                foreach (var x in new[] { 0, 1, 2, 5, 6, 7 })
-                {
-                    byte r, g, b;
-                    bmp.GetPixel(x, y, out r, out g, out b);
-                    Assert.Equal(x < w / 2 ? new byte[] { 200, 100, 50 } : new byte[] { 20, 150, 220 }, new[] { r, g, b });
-                }
+                Assert.Equal(new[] { w, h }, new[] { bmp.Width, bmp.Height });
+                for (int y = 0; y < h; y++)
+                    foreach (var x in new[] { 0, 1, 2, 5, 6, 7 })
+                    {
+                        byte r, g, b;
+                        bmp.GetPixel(x, y, out r, out g, out b);
+                        Assert.Equal(x < w / 2 ? new byte[] { 200, 100, 50 } : new byte[] { 20, 150, 220 }, new[] { r, g, b });
+                    }
+            }
         }
     }
 }

@@ -292,6 +292,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(QualityType.Acc1_MovMean0_LongRange, p40.RecommendQualityType(QualityType.Acc2_MovMean0_LongRange, highest, RangeScanMode.LongRange));
             var coarse = new AngularResolution(Distance.FromMeters(0.05), Distance.FromMeters(10));
             Assert.False(p40.CheckParameters(QualityType.Acc1_MovMean0_LongRange, coarse, RangeScanMode.LongRange));
+            Assert.False(((P40QualityCalculations)p40).CheckParameters(0, coarse, RangeScanMode.LongRange));
             Assert.Equal(QualityType.NotDefined, p40.RecommendQualityType(QualityType.Acc1_MovMean0_LongRange, coarse, RangeScanMode.LongRange));
 
             IQualityCalulations p20 = QualityCalulationsFactory.Create(ScannerType.ScanStationP20);

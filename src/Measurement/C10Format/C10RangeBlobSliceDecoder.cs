@@ -30,7 +30,7 @@ namespace Alrinor.Scanning.Measurement.C10Format
             BlobBinaryType = binType;
             m_lineSize = (int)GetBlobLineSize(Header.NumEl);
             m_currentPosition = 256;
-            m_totalSize = 256 + m_lineSize * NumLinesInBlobSlice;
+            m_totalSize = 256 + (long)m_lineSize * NumLinesInBlobSlice;
         }
 
         //////////////////////////////////////////////////////////////////////////////////
