@@ -66,7 +66,7 @@ namespace Alrinor.Scanning.Data
     /// <summary>
     /// Class for bundling filter parameters and convert them to ac filters parameters.
     /// </summary>
-    internal class FilterParameters : ICloneable
+    public class FilterParameters : ICloneable
     {
         private uint _numberOfLines;
         private uint _scannedLines;

@@ -36,7 +36,7 @@ namespace Alrinor.Scanning.Measurement
         private CancellationTokenSource _tokenSource;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal bool Initialize(out ulong handle, FilterParameters filterParameters)
+        public bool Initialize(out ulong handle, FilterParameters filterParameters)
         {
             _tokenSource = new CancellationTokenSource();
             _scannerType = filterParameters.AcFilterScannerType;
