@@ -168,31 +168,13 @@ namespace Alrinor.Scanning.Measurement
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void DrawPixel(int column, int row, byte red, byte green, byte blue)
         {
-            int headerSize = 54;
-
-            // Rows are stored bottom-up, so row 0 is the last stored row (with Height 10, row 0
-            // maps to stored row 9), unless a negative Height stores them top-down.
-            int imageRow = Height < 0 ? row : Height - row - 1;
-
-            int linearOffset = headerSize + (imageRow * _rowLenghtInBytes) + (column * 3);
-
-            BitmapArray[linearOffset] = blue;
-            BitmapArray[linearOffset + 1] = green;
-            BitmapArray[linearOffset + 2] = red;
+            DrawPixel(GetPixelOffset(column, row), red, green, blue);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void GetPixel(int column, int row, out byte red, out byte green, out byte blue)
         {
-            int headerSize = 54;
-
-            int imageRow = Height < 0 ? row : Height - row - 1;
-
-            int linearOffset = headerSize + (imageRow * _rowLenghtInBytes) + (column * 3);
-
-            blue = BitmapArray[linearOffset];
-            green = BitmapArray[linearOffset + 1];
-            red = BitmapArray[linearOffset + 2];
+            GetPixel(GetPixelOffset(column, row), out red, out green, out blue);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -201,7 +183,9 @@ namespace Alrinor.Scanning.Measurement
             int headerSize = 54;
 
             // The result points at the blue byte of the pixel; the offset-based DrawPixel and
-            // GetPixel expect this.
+            // GetPixel expect this. Rows are stored bottom-up, so row 0 is the last stored row
+            // (with Height 10, row 0 maps to stored row 9), unless a negative Height stores them
+            // top-down.
             int imageRow = Height < 0 ? row : Height - row - 1;
 
             int linearOffset = headerSize + (imageRow * _rowLenghtInBytes) + (column * 3);
