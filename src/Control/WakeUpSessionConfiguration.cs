@@ -98,11 +98,12 @@ namespace Alrinor.Scanning.Control
         [MethodImpl(MethodImplOptions.NoInlining)]
         public WakeUpSessionConfiguration CloneT()
         {
-            // StationId is not copied, so the clone keeps the constructor's empty string.
+            // StationId is copied along with the other settings.
             WakeUpSessionConfiguration result = new WakeUpSessionConfiguration
             {
                 WakeUpActive = this.WakeUpActive, 
                 MonitoringProject = this.MonitoringProject, 
+                StationId = this.StationId, 
                 StartDate = this.StartDate, 
                 StartTime = this.StartTime, 
                 IntervalTime = this.IntervalTime,
