@@ -11,7 +11,7 @@ namespace Alrinor.Scanning.Data
     /// </summary>
     public static class CaAHelper
     {
-        public const string CaaScanWorld1 = "SW-002";
+        public const string CaaScanWorld1 = "SW-001";
         public const string CaaScanWorld2 = "SW-002";
 
         public static string CaaStation1Name = "Station-001";
