@@ -57,8 +57,8 @@ namespace Alrinor.Scanning.Data
         }
 
         /// <summary>
-        /// This constructor never sets the ppm corrections, so both stay 0, both scale factors stay
-        /// 0 rather than 1, and ApplyToScans is false.
+        /// This constructor sets both ppm corrections to 0, so both scale factors are 1, and
+        /// ApplyToScans is false.
         /// </summary>
         public EnvironmentalCorrection(double temperatureInGradC, double pressureInMilliBar, double groundHeight,
             double userDefGeometricCorrectionInPpm)
@@ -68,6 +68,8 @@ namespace Alrinor.Scanning.Data
             PressureInMilliBar = pressureInMilliBar;
             GroundHeight = groundHeight;
             UserDefGeometricCorrectionInPpm = userDefGeometricCorrectionInPpm;
+            AtmosphericCorrectionInPpm = 0.0;
+            GeometricCorrectionInPpm = 0.0;
         }
         #endregion
 
