@@ -23,7 +23,7 @@ namespace Alrinor.Scanning.Data
         }
 
         /// <summary>
-        /// A null arg that is not a double reaches arg.ToString() and throws.
+        /// A null arg formats as an empty string.
         /// </summary>
         public string Format(string format, object arg, IFormatProvider formatProvider)
         {
@@ -35,7 +35,7 @@ namespace Alrinor.Scanning.Data
                     return ((IFormattable)arg).ToString(format, formatProvider);
                 }
 
-                return arg.ToString();
+                return arg == null ? string.Empty : arg.ToString();
             }
 
             if (string.IsNullOrEmpty(format))
