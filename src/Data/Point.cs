@@ -201,8 +201,9 @@ namespace Alrinor.Scanning.Data
                 IsControlPoint = true;
                 // This must run before CurrentVersion is moved below, so UnadjustedVersion keeps
                 // the version that was current before this traverse coordinate. In the example
-                // above it becomes 1.
-                UnadjustedVersion = CurrentVersion;
+                // above it becomes 1. When the matched version is already current, it is kept.
+                if (version != CurrentVersion)
+                    UnadjustedVersion = CurrentVersion;
             }
             else
             {
@@ -286,10 +287,18 @@ namespace Alrinor.Scanning.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void RevertToUnadjusted()
         {
-            // No change notification is raised here, unlike in AddCoordinate. If no traverse
-            // coordinate was ever added, UnadjustedVersion is 0, which is never a key, so
-            // CurrentCoordinate will throw afterwards.
+            // If no traverse coordinate was ever added, UnadjustedVersion is 0, which is never a
+            // key, so the current version is kept.
+            if (!_Coordinates.ContainsKey(UnadjustedVersion))
+                return;
+
             CurrentVersion = UnadjustedVersion;
+            OnPropertyChanged("CurrentCoordinate");
+            OnPropertyChanged("Northing");
+            OnPropertyChanged("Easting");
+            OnPropertyChanged("Height");
+            OnPropertyChanged("IsMeasuredPoint");
+            OnPropertyChanged("IsUsedForSetupCalculation");
         }
 
         /// <summary>
