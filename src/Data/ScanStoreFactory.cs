@@ -128,7 +128,6 @@ namespace Alrinor.Scanning.Data
             var url = GetServiceUrl(address, port, binding);
 
             var factory = new ChannelFactory<IScanStore>(binding);
-            var src = factory.CreateChannel(new EndpointAddress(url));
 
             foreach (var operation in factory.Endpoint.Contract.Operations)
             {
@@ -138,6 +137,7 @@ namespace Alrinor.Scanning.Data
                 }
             }
 
+            var src = factory.CreateChannel(new EndpointAddress(url));
             var scanStoreItf = (ICommunicationObject)src;
 
             scanStoreItf.Open();
