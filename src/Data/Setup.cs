@@ -358,10 +358,7 @@ namespace Alrinor.Scanning.Data
             // measured 0.4 give Orientation 1.1. Upside down (Phi = pi) mirrors the azimuth, so the
             // user azimuth is negated as in the known-backsight calculation.
             this.Orientation = (backsightScanResult.UpsideDown ? -userDefinedOrientation : userDefinedOrientation) - (backsightScanResult.MeasuredCenter.Direction.Az);
-            if (backsightScanResult.UpsideDown)
-            {
-                this.Phi = Math.PI;
-            }
+            this.Phi = backsightScanResult.UpsideDown ? Math.PI : 0.0;
             // UserDefinedOrientation is set first so the set azimuth is kept alongside the derived
             // offset.
             this.Method = SetupMethod.SetAzimuth;
@@ -543,9 +540,9 @@ namespace Alrinor.Scanning.Data
                 return;
             }
 
-            // The face passed to the calculator comes from the first result, even if that result
-            // was not used.
-            CalcResectionResult result = ResectionCalculator(sensorVectors.ToArray(), coordinates.ToArray(), use6ParameterMethod, backsightScanResults.First().UpsideDown);
+            // The face passed to the calculator comes from the first non-null result, even if that
+            // result was not used.
+            CalcResectionResult result = ResectionCalculator(sensorVectors.ToArray(), coordinates.ToArray(), use6ParameterMethod, backsightScanResults.First(r => r != null).UpsideDown);
 
             // Only the latest coordinate entry of the station point is replaced, at its own key,
             // and it keeps its Id. Earlier entries stay as history.
@@ -566,7 +563,10 @@ namespace Alrinor.Scanning.Data
             {
                 // Scan vectors are recomputed after the station coordinate and all three angles
                 // are updated, because they depend on both.
-                brs.UpdateCenterCoordinates(this);
+                if (brs != null)
+                {
+                    brs.UpdateCenterCoordinates(this);
+                }
             }
         }
 
