@@ -153,7 +153,10 @@ namespace Alrinor.Scanning
             double top    = Math.Min(this.Top, wnd.Top);
             double bottom = Math.Max(this.Bottom, wnd.Bottom);
 
-            return HxWindow.FromLTRB(left, top, right, bottom);
+            // Without overlap the result is an empty (zero-width) window.
+            right = Math.Max(left, right);
+            top   = Math.Max(bottom, top);
+            return new HxWindow((left + right) / 2.0, (top + bottom) / 2.0, right - left, top - bottom);
         }
 
         /// <summary>
