@@ -137,15 +137,21 @@ namespace Alrinor.Scanning.Measurement
                 }, TaskContinuationOptions.OnlyOnFaulted);
                 importLinesTasks.Add(runTask);
 
-                // Busy-polls the result queue until _lineCount lines have been yielded or a task
-                // faults. With _lineCount 1000, the loop ends right after the 1000th yield.
+                // Busy-polls the result queue until _lineCount lines have been yielded, the filter
+                // has finished and its results are drained, or a task faults. With _lineCount
+                // 1000, the loop ends right after the 1000th yield.
                 while ((readCount < _lineCount))
                 {
+                    var runFinished = runTask.Status == TaskStatus.RanToCompletion;
                     IP20DecompressedLine filteredLine;
                     while (_resultQueue.TryDequeue(out filteredLine))
                     {
                         readCount++;
                         yield return filteredLine;
+                    }
+                    if (runFinished)
+                    {
+                        break; // filter finished and all its results have been yielded
                     }
                     if(eachLineHasNoUnrecoverableError)
                     {
