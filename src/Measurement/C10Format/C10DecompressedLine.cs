@@ -63,9 +63,12 @@ namespace Alrinor.Scanning.Measurement.C10Format
         public C10DecompressedLine(C10DecompressedLine other)
         {
             // The arrays are shared, not copied, so decoding into either line changes both.
-            // LineBuffer is not copied and stays null on the new line.
+            // LineBuffer gets its own memory, with the other line's raw points copied into it.
             LineSpatialIndex = other.LineSpatialIndex;
             NumElevations = other.NumElevations;
+            LineBuffer = new PinnedBuffer<HxScanPoint>(NumElevations);
+            if (other.LineBuffer != null)
+                Array.Copy((Byte[])other.LineBuffer, (Byte[])LineBuffer, LineBuffer.LengthInBytes);
             Az = other.Az;
             El = other.El;
             Range = other.Range;
