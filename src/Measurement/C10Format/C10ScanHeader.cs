@@ -111,7 +111,7 @@ namespace Alrinor.Scanning.Measurement.C10Format
             var endMillisecond = rd.ReadUInt16();   //endTimeMillisecond_
             // DateTime throws ArgumentOutOfRangeException on impossible fields, such as an
             // all-zero time block. Day of week is skipped because DateTime derives it.
-            t.EndTime = new DateTime(endYear, endMonth, endDay, endHour, endMinute, endSecond, endMillisecond);
+            t.EndTime = new DateTime(endYear, endMonth, endDay, endHour, endMinute, endSecond, endMillisecond, DateTimeKind.Utc);
 
             // Compensator status takes 4 bytes on disk, not 1, to keep the 256-byte layout.
             t.CompensatorState = rd.ReadInt32() != 0;     //compensatorStatus_
