@@ -160,13 +160,13 @@ namespace Alrinor.Scanning.Measurement.Data
       [MethodImpl(MethodImplOptions.NoInlining)]
       public int CalculatePixelMatrixSizeInBytes()
         {
-            // The product is in int, so large matrices can exceed int range; for example 4000 x
+            // The product is in long, since large matrices can exceed int range in bits; for example 4000 x
             // 4000 RGB_F32 is 1,536,000,000 bits.
-            var matrixSizeInBits = (int)Width*(int)Height*(int)GetPixelSizeInBits(Format);
+            var matrixSizeInBits = (long)Width*Height*GetPixelSizeInBits(Format);
             var hasRemainingBit = !((matrixSizeInBits & 7) == 0);
             // Rounds up to whole bytes: 3 x 3 I_U1 is 9 bits, giving 1 + 1 = 2 bytes.
             var matrixSizeInBytes = (matrixSizeInBits >> 3) + (hasRemainingBit ? 1 : 0);
-            return matrixSizeInBytes;
+            return (int)matrixSizeInBytes;
         }
     }
 
