@@ -77,13 +77,19 @@ namespace Alrinor.Scanning.Measurement
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public long OpenSession()
         {
-            // Handlers are attached only when the first session opens, and only when both sources
-            // are present, so each handler is added once however many sessions follow.
-            if (m_pSessionRepository.Size() == 0 
-             && m_pScanControlEvents != null && m_pMeasurementControlEvents != null)
+            // Handlers are attached only when the first session opens, and only for the sources
+            // that are present, so each handler is added once however many sessions follow.
+            if (m_pSessionRepository.Size() == 0)
             {
-                ConnectToScanControlEvents();
-                ConnectToMeasurementControlEvents();
+                if (m_pScanControlEvents != null)
+                {
+                    ConnectToScanControlEvents();
+                }
+
+                if (m_pMeasurementControlEvents != null)
+                {
+                    ConnectToMeasurementControlEvents();
+                }
             }
 
             // Each new session gets a queue created with 200; the returned id is the handle every
