@@ -103,9 +103,9 @@ namespace Alrinor.Scanning.Measurement
                     int fillStartEnd = Math.Min(maxLineNumber, Math.Max(fillEnd + 1, maxIndexOfFaceTwo - 1));
                     // Example continued: max(24, 17) = 24.
                     int fillStopBegin = Math.Max(fillStartEnd - span, fillEnd + 1);
-                    // The block before face two is added only when more than span indices separate
-                    // it from the first block. Here 7 > 5, so dummies 24..28 are produced.
-                    if ((fillStopBegin - fillEnd - 1) > span)
+                    // The block before face two is added whenever indices remain before the first
+                    // face-II line. Here 24 < 29, so dummies 24..28 are produced.
+                    if (fillStopBegin < fillStartEnd)
                     {
                         for (int i = fillStopBegin; i < fillStartEnd; i++)
                         {
@@ -451,16 +451,22 @@ namespace Alrinor.Scanning.Measurement
                     done = true;
                 }
 
-                if (useCalibration == true)
+                Action noiseRoutine = noiseMappingRoutine;
+                Action estimateRoutine = estimateNumberMixedPixelRoutine;
+                Action cartesianRoutine = sphericalToCartesianRoutine;
+                runTask(() =>
                 {
-                    // Perform noise removal, and count the number of mixed pixels.
-                    runTask(noiseMappingRoutine);
-                }
-                runTask(estimateNumberMixedPixelRoutine);
+                    if (useCalibration == true)
+                    {
+                        // Perform noise removal, and count the number of mixed pixels.
+                        noiseRoutine();
+                    }
+                    estimateRoutine();
 
-                // Encoder data for current line is now complete so we can convert the polar coordinates (r, theta, phi) to
-                // cartesian coordinates (x, y, z) as they are necessary for the point cloud preparation.
-                runTask(sphericalToCartesianRoutine);
+                    // Encoder data for current line is now complete so we can convert the polar coordinates (r, theta, phi) to
+                    // cartesian coordinates (x, y, z) as they are necessary for the point cloud preparation.
+                    cartesianRoutine();
+                });
 
                 mixedPixelLines.Add(mixedPixelLine);
                 // Written only on this thread; tasks read it after a barrier wait.
@@ -670,6 +676,8 @@ namespace Alrinor.Scanning.Measurement
                     {
                         while (barrier > 0)
                             Monitor.Wait(spinningLock);
+                        if (spinningExceptions.Count > 0)
+                            throw new AggregateException(spinningExceptions);
                     }
 
                     foreach (MixedPixelLine mp in mixedPixelLines)
