@@ -110,10 +110,10 @@ namespace Alrinor.Scanning.Measurement
                     int fillStartEnd = Math.Min(maxLineNumber, Math.Max(fillEnd + 1, maxIndexOfFaceTwo - 1));
                     // Same example: fillStopBegin = max(29 - 5, 17) = 24.
                     int fillStopBegin = Math.Max(fillStartEnd - span, fillEnd + 1);
-                    // The second block runs only if more than span indices separate the two filled
-                    // blocks. In the example 24 - 16 - 1 = 7 > 5, so dummies 24..28 are produced,
+                    // The second block runs whenever indices remain before the first face-II line.
+                    // In the example 24 < 29, so dummies 24..28 are produced,
                     // and the middle of a long gap stays unfilled.
-                    if ((fillStopBegin - fillEnd - 1) > span)
+                    if (fillStopBegin < fillStartEnd)
                     {
                         // The upper bound is exclusive, so the first face-II index itself is never
                         // duplicated by a dummy.
@@ -488,16 +488,22 @@ namespace Alrinor.Scanning.Measurement
 
                 // The per-line tasks are started while input is still being read. Their only
                 // synchronisation is the barrier wait before the first neighbourhood stage.
-                if (useCalibration == true)
+                Action mapNoise = noiseMappingRoutine;
+                Action estimateNumber = estimateNumberMixedPixelRoutine;
+                Action toCartesian = sphericalToCartesianRoutine;
+                runTask(() =>
                 {
-                    // Perform noise removal, and count the number of mixed pixels.
-                    runTask(noiseMappingRoutine);
-                }
-                runTask(estimateNumberMixedPixelRoutine);
+                    if (useCalibration == true)
+                    {
+                        // Perform noise removal, and count the number of mixed pixels.
+                        mapNoise();
+                    }
+                    estimateNumber();
 
-                // Encoder data for current line is now complete so we can convert the polar coordinates (r, theta, phi) to
-                // cartesian coordinates (x, y, z) as they are necessary for the point cloud preparation.
-                runTask(sphericalToCartesianRoutine);
+                    // Encoder data for current line is now complete so we can convert the polar coordinates (r, theta, phi) to
+                    // cartesian coordinates (x, y, z) as they are necessary for the point cloud preparation.
+                    toCartesian();
+                });
 
                 mixedPixelLines.Add(mixedPixelLine);
                 // The lookup table and the maximum index are updated on the enumerating thread.
@@ -750,6 +756,11 @@ namespace Alrinor.Scanning.Measurement
                         {
                             Monitor.Wait(spinningLock);
                         }
+                    }
+
+                    if (spinningExceptions.Count > 0)
+                    {
+                        throw new AggregateException(spinningExceptions);
                     }
 
                     // Lines are yielded in arrival order, including lines skipped by some stages,
