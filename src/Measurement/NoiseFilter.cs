@@ -65,11 +65,11 @@ namespace Alrinor.Scanning.Measurement
         };
 
         // Look-up tables selected by the hardware revision
-        private static float[,] _activeAccuracyTable;
+        private float[,] _activeAccuracyTable;
         /// <summary>
-        /// These are static, so each constructor call replaces the active tables for all instances.
+        /// These belong to each instance and are selected once by its constructor.
         /// </summary>
-        private static float[] _activeIntensitySteps;
+        private float[] _activeIntensitySteps;
 
         // Fields used in score filtering
         private IDecompressedLine[] _lines;
@@ -341,17 +341,17 @@ namespace Alrinor.Scanning.Measurement
             while (NoiseFilter._rangeSteps[x + 1] < meanRange) { x++; }
             int y = 0;
             // y picks the intensity interval the same way in the active intensity steps.
-            while (NoiseFilter._activeIntensitySteps[y + 1] < meanIntesity) { y++; }
+            while (this._activeIntensitySteps[y + 1] < meanIntesity) { y++; }
             for (int i = y; i <= y + 1; i++)
             {
                 // Linear interpolation along range for the two bracketing intensity rows, using
                 // the precomputed slopes.
-                this._accuracyAtRange[i] = NoiseFilter._activeAccuracyTable[i, x] + this._accuracySlopes[i, x] * (meanRange - NoiseFilter._rangeSteps[x]);
+                this._accuracyAtRange[i] = this._activeAccuracyTable[i, x] + this._accuracySlopes[i, x] * (meanRange - NoiseFilter._rangeSteps[x]);
             }
-            this._intensitySlope = (this._accuracyAtRange[y + 1] - this._accuracyAtRange[y]) / (NoiseFilter._activeIntensitySteps[y + 1] - NoiseFilter._activeIntensitySteps[y]);
+            this._intensitySlope = (this._accuracyAtRange[y + 1] - this._accuracyAtRange[y]) / (this._activeIntensitySteps[y + 1] - this._activeIntensitySteps[y]);
             // This is linear interpolation along intensity. Example with the default tables: range
             // 4 and intensity 0.6 give x = 1, y = 2 and an accuracy equal to table[3,2] = 0.0020.
-            this._accuracy = this._intensitySlope * (meanIntesity - NoiseFilter._activeIntensitySteps[y]) + this._accuracyAtRange[y];
+            this._accuracy = this._intensitySlope * (meanIntesity - this._activeIntensitySteps[y]) + this._accuracyAtRange[y];
 
             // For that example with quality factor 1, the threshold is 0.0020 * 5 / 1 = 0.01; a
             // factor of 2 makes it 0.005.
