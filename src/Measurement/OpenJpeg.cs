@@ -158,9 +158,13 @@ namespace Alrinor.Scanning.Measurement
                 }
             }
 
-            // The return value is not checked; enc.length is read as the encoded size after this
-            // call.
-            DotNetEncode(ref enc, true);
+            // On success enc.length holds the encoded size after this call; on failure the native
+            // image is freed before throwing.
+            if (!DotNetEncode(ref enc, true))
+            {
+                DotNetFree(ref enc);
+                throw new ArgumentException("The image could not be encoded as JPEG 2000");
+            }
 
             var size = enc.length;
             var j2K = new byte[size];
