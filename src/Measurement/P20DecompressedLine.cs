@@ -326,7 +326,7 @@ namespace Alrinor.Scanning.Measurement {
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool IsDummy() {
-            return Intensity.All(x => Math.Abs(x - P20DecompressedLine.DummyLineIntensity) < 0.001);
+            return Intensity.Take(NumPointInLine).All(x => Math.Abs(x - P20DecompressedLine.DummyLineIntensity) < 0.001);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
