@@ -144,6 +144,7 @@ namespace Alrinor.Scanning.Measurement
                             myEncoderParameters.Param[0] = new EncoderParameter(myEncoder, 100L);
                             MemoryStream retStream = new MemoryStream(5 * 1024 * 1024); // Requires Memory
                             bitmapImage.Save(retStream, myImageCodecInfo, myEncoderParameters);
+                            bitmapImage.Dispose();
                             // Length is held at the bytes actually written (capacity stays at the
                             // preallocated 5 MB). The stream is rewound so readers start at the
                             // first JPEG byte.
@@ -186,6 +187,7 @@ namespace Alrinor.Scanning.Measurement
                 myEncoderParameters.Param[0] = new EncoderParameter(myEncoder, 100L);
                 MemoryStream retStream = new MemoryStream(5 * 1024 * 1024); // Requires Memory
                 bitmapImage.Save(retStream, myImageCodecInfo, myEncoderParameters);
+                bitmapImage.Dispose();
                 retStream.SetLength(retStream.Position);
                 retStream.Position = 0;
                 return retStream;
@@ -212,6 +214,7 @@ namespace Alrinor.Scanning.Measurement
 
                 MemoryStream memoryStream = new MemoryStream();
                 scaledBitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                scaledBitmap.Dispose();
                 // Released only after Save, since bitmapImage still reads from the stream until
                 // then.
                 KillPictureStream();
@@ -316,15 +319,29 @@ namespace Alrinor.Scanning.Measurement
 
                 jxrTexture = jxrcodec.DecodeThreadSafe(bytes, noLocking);
 
-                // Pinned so the GC cannot move PixelStorage while the Bitmap below wraps its
-                // address. GDI+ does not copy the pixels, so the pin has to last until the scaled
-                // copy has been saved.
+                // Pinned so the GC cannot move PixelStorage while its rows are copied into the
+                // Bitmap below.
                 handle = GCHandle.Alloc(jxrTexture.PixelStorage, GCHandleType.Pinned);
 
                 IntPtr pinnedBits = handle.AddrOfPinnedObject();
 
-                // bgr24: each pixel is 3 bytes, the stride is the width of a single row of pixels.
-                bitmapImage = new Bitmap(jxrTexture.Width, jxrTexture.Height, 3 * jxrTexture.Width, PixelFormat.Format24bppRgb, pinnedBits);
+                // bgr24: each pixel is 3 bytes. The Bitmap pads its rows to four bytes, so the
+                // rows are copied one at a time.
+                bitmapImage = new Bitmap(jxrTexture.Width, jxrTexture.Height, PixelFormat.Format24bppRgb);
+                BitmapData bitmapData = bitmapImage.LockBits(new Rectangle(0, 0, jxrTexture.Width, jxrTexture.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+                try
+                {
+                    byte[] row = new byte[3 * jxrTexture.Width];
+                    for (int y = 0; y < jxrTexture.Height; y++)
+                    {
+                        Marshal.Copy(IntPtr.Add(pinnedBits, y * row.Length), row, 0, row.Length);
+                        Marshal.Copy(row, 0, IntPtr.Add(bitmapData.Scan0, y * bitmapData.Stride), row.Length);
+                    }
+                }
+                finally
+                {
+                    bitmapImage.UnlockBits(bitmapData);
+                }
 
                 // We need to scale in another step
                 scaledBitmap = new Bitmap(bitmapImage, width, height);
