@@ -74,7 +74,12 @@ namespace Alrinor.Scanning.Measurement
 
                 while (remainingBytesToRead > 0)
                 {
-                    remainingBytesToRead -= _blobSliceStreamReader.Read(buffer, 0, (int) Math.Min(remainingBytesToRead, buffer.Length));
+                    int readBytes = _blobSliceStreamReader.Read(buffer, 0, (int) Math.Min(remainingBytesToRead, buffer.Length));
+                    if (readBytes == 0)
+                    {
+                        throw new EndOfStreamException();
+                    }
+                    remainingBytesToRead -= readBytes;
                 }
             }
         }
