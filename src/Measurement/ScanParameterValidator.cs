@@ -91,7 +91,7 @@ namespace Alrinor.Scanning.Measurement
                 }
 
                 // if QualityType is not the fastest, then change the quality type (decreasing number of accumulation)
-                if (qualityType != fixedQuality)
+                if (qualityType != fixedQuality && !IsSingleAccumulation(qualityType))
                 {
                     // While the fastest quality has not been reached, only a speed that is too low
                     // triggers a change. Each step halves the accumulation count, for example Acc8
@@ -411,6 +411,14 @@ namespace Alrinor.Scanning.Measurement
                 Log.TraceEvent(TraceEventType.Verbose, 0, "Window is too small to give a proper estimation");
                 result = result.Set(ValidationStatus.WindowTooSmall);
             }
+        }
+
+        private static bool IsSingleAccumulation(QualityType qualityType)
+        {
+            return qualityType == QualityType.Acc1_MovMean0 ||
+                   qualityType == QualityType.Acc1_MovMean0_Range ||
+                   qualityType == QualityType.Acc1_MovMean0_MediumRange ||
+                   qualityType == QualityType.Acc1_MovMean0_LongRange;
         }
 
         private bool CalibratingStatus(QualityType qualityType, RangeScanMode scanMode)
