@@ -228,7 +228,9 @@ namespace Alrinor.Scanning
                 if (matches.Success)
                 {
                     lastTime = DateTime.ParseExact(matches.Groups[1].Value, "HH:mm:ss.fff", CultureInfo.InvariantCulture);
-                    bm = ulong.Parse(matches.Groups[2].Value, NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
+                    if (!double.TryParse(matches.Groups[2].Value, NumberStyles.AllowThousands | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out double parsedMemory))
+                        continue;
+                    bm = (ulong)parsedMemory;
                     ret.Add(new MemoryEntry(lastTime, bm, ActivityType.None));
                 }
                 else if (text.Contains("START BLOCK"))
@@ -342,8 +344,8 @@ namespace Alrinor.Scanning
             int x1 = (int)((TimeInterval - (currEndTime - one.Timestamp).TotalSeconds) * pixelPerSec);
             int x2 = (int)((TimeInterval - (currEndTime - another.Timestamp).TotalSeconds) * pixelPerSec);
 
-            int y1 = Math.Max(0, (int)((_maximumMemory - one.Memory) * byteToPix));
-            int y2 = Math.Max(0, (int)((_maximumMemory - another.Memory) * byteToPix));
+            int y1 = Math.Max(0, (int)(((double)_maximumMemory - one.Memory) * byteToPix));
+            int y2 = Math.Max(0, (int)(((double)_maximumMemory - another.Memory) * byteToPix));
 
             drawLine(ref image, x1, y1, x2, y2, color);
         }
