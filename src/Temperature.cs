@@ -19,9 +19,9 @@ namespace Alrinor.Scanning
 
         public static Temperature FromCelsius(double celsius)
         {
-            // The cast truncates toward zero, so a product landing just below a whole number loses
-            // one unit. The int range limits values to about ±2147 °C.
-            var t = new Temperature{_encoding = (int)(1e6 * celsius)};
+            // The product is rounded to the nearest unit before the cast, so a product landing just
+            // below a whole number keeps that whole number. The int range limits values to about ±2147 °C.
+            var t = new Temperature{_encoding = (int)System.Math.Round(1e6 * celsius)};
             return t;
         }
 
