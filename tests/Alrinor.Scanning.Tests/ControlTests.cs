@@ -79,6 +79,12 @@ namespace Alrinor.Scanning.Tests
 
             service.CloseSession(session);
             Assert.Null(service.PullEvents(session));
+
+            var scanOnly = new EventService(source, null);
+            long only = scanOnly.OpenSession();
+            long handle = scanOnly.SubscribeNotificationEvent(only);
+            source.Raise(args[0]);
+            Assert.Equal(new[] { handle }, scanOnly.PullEvents(only).Select(e => e.SubscriptionHandle));
         }
 
         [Fact]

@@ -254,6 +254,7 @@ namespace Alrinor.Scanning.Tests
 
             Assert.Equal("1.235 x", string.Format(new DoubleFormatter(), "{0} x", 1.23456));
             Assert.Equal("2", string.Format(new DoubleFormatter(0), "{0}", 2.0));
+            Assert.Equal(" x", string.Format(new DoubleFormatter(), "{0} x", (object)null));
         }
     }
 }

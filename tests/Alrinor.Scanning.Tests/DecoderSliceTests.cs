@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Alrinor.Scanning.Mathematics;
 using Alrinor.Scanning.Measurement;
 using Alrinor.Scanning.Measurement.C10Format;
@@ -42,6 +43,9 @@ namespace Alrinor.Scanning.Tests
                 Assert.Equal(new[] { 10, 11 }, decoder.GetLineStreams().Select(P20Index).ToArray());
                 Assert.Equal(10, P20Index(decoder.GetLineStream(10)));
             }
+
+            var cut = Task.Run(() => BlobSliceDecoderFactory.Create<IRangeBlobSliceDecoder>(new MemoryStream(ms.ToArray(), 0, 38), BinaryType.P20Range));
+            Assert.IsType<EndOfStreamException>(Assert.Throws<AggregateException>(() => cut.Wait(10000)).InnerException);
         }
 
         static C10ScanHeader C10Header(int numAz, int numEl, int firstBackScanLine)
@@ -271,6 +275,9 @@ namespace Alrinor.Scanning.Tests
 
             byte[] scaled = ImageSlice(jxr, BinaryType.P20ImageHdrCompressed).Decode(2, 1);
             Assert.Equal(2, ImageUtils.GetImageWidth(scaled));
+
+            Alrinor.Scanning.Algorithm.JpegXRCodec.Encode(new Texture(Texture.Format.R16G16B16, 5, 2), output, out length);
+            Assert.Equal(2, ImageUtils.GetImageWidth(ImageSlice(output.Take(length).ToArray(), BinaryType.P20ImageHdrCompressed).Decode(2, 1)));
         }
     }
 }

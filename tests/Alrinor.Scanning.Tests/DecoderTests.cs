@@ -200,7 +200,8 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(2f, line.Range[0]);
             Assert.False(line.DecodePoint(1));
 
-            new C10DecompressedLine(line).Dispose();
+            using (var copy = new C10DecompressedLine(line))
+                Assert.True(copy.BackLine);
             line.Dispose();
         }
 

@@ -71,6 +71,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(new[] { 0, 1, 2, 3, 4 }, Indices(filled));
             Assert.Equal(4, filled[4].NumPointInLine);
             Assert.Equal(new[] { 0, 1 }, Indices(filled.WithoutDummyLines()));
+            Assert.Equal(new[] { 0, 5, 1, 2, 3, 6, 7 }, Indices(new IDecompressedLine[] { Line(0), Line(5, Face.II) }.FillUp(1, 10)));
             var untilMax = new IDecompressedLine[] { Line(0), Line(3, Face.II) }.FillUpUntilMaxLineNumber(5).ToList();
             Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, Indices(untilMax));
             Assert.Equal(Face.II, untilMax[5].LineFace);
@@ -240,6 +241,12 @@ namespace Alrinor.Scanning.Tests
             Assert.True(result.Item2.qs[4] > 1);
             Assert.Equal(-1f, result.Item1.Intensity[0]);
             Assert.Equal(10.002f, lines[3].Range[4]);
+
+            // a filter made later for another revision leaves this filter's tables alone
+            lines[3].Range[5] = 10.012f;
+            var filter = new NoiseFilter(QualityType.Acc1_MovMean4, 9, null);
+            new NoiseFilter(QualityType.Acc1_MovMean4, 9, new Version(1, 1, 0));
+            Assert.Equal(1f, filter.FilterRangeInLine(lines).Item2.qs[5]);
         }
 
         [Fact]

@@ -268,6 +268,11 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(QualityType.Acc2_MovMean0_LongRange, quality);
             Assert.True(validator.CalculateElevationSpeedInHz(el, quality, RangeScanMode.LongRange) >= 3.0);
 
+            az = el = new AngularResolution(Distance.FromMeters(0.00001), Distance.FromMeters(10));
+            quality = QualityType.Acc2_MovMean0_Range;
+            validator.GetValidTargetScanParameters(RangeScanMode.Range, 0.0, ref az, ref el, ref quality);
+            Assert.Equal(QualityType.Acc1_MovMean0_Range, quality);
+
             quality = QualityType.Acc4_MovMean0_Range;
             Assert.Throws<Exception>(() => validator.GetValidTargetScanParameters(RangeScanMode.Speed, 0.0, ref az, ref el, ref quality));
         }

@@ -38,6 +38,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(1.0, Distance.FromInches(12).Feet, 9);
             Assert.True(Distance.FromMeters(0.25) * 2 == Distance.FromMilliMeters(500));
             Assert.True(Temperature.FromCelsius(21.5) < Temperature.FromCelsius(22));
+            Assert.Equal(8.2, Temperature.FromCelsius(8.2).Celsius, 9);
 
             var fine = new AngularResolution(Angle.FromDegree(180), 181);
             var coarse = new AngularResolution(Angle.FromDegree(2));
@@ -100,6 +101,7 @@ namespace Alrinor.Scanning.Tests
             var part = window.Intersect(HxWindow.FromLTRB(Deg(355), Deg(10), Deg(365), Deg(-30)));
             Assert.Equal(Deg(10), part.DeltaAz, 9);
             Assert.Equal(Deg(30), part.DeltaEl, 9);
+            Assert.Equal(0, window.Intersect(HxWindow.FromLTRB(Deg(30), Deg(10), Deg(40), Deg(-10))).DeltaAz);
         }
 
         [Fact]
@@ -186,7 +188,7 @@ namespace Alrinor.Scanning.Tests
             {
                 "10:00:00.000 SYSTEM Creating System",
                 "10:01:40.000 SYSTEM FreeVirtualMemory - 100 MB; GetTotalMemory - 5 MB",
-                "10:03:20.000 SYSTEM FreeVirtualMemory - 150 MB; GetTotalMemory - 5 MB",
+                "10:03:20.000 SYSTEM FreeVirtualMemory - 150.0 MB; GetTotalMemory - 5 MB",
                 "START BLOCK",
                 "10:05:00.000 SCAN started",
                 "10:06:40.000 SYSTEM FreeVirtualMemory - 50 MB; GetTotalMemory - 5 MB",

@@ -94,6 +94,9 @@ namespace Alrinor.Scanning.Tests
             SetupResult(hanging, new[] { down }, null).Recalculate(1.5, new[] { down }, new Coordinate[0]);
             Assert.Equal(PI, hanging.Phi);
             Assert.Equal(1.5, (down.Center - st.CurrentCoordinate).Direction.Az, 6);
+            var upright = Scan(hanging, SensorVector.FromAzElDist(0.4, 0, 10), "B");
+            SetupResult(hanging, new[] { upright }, null).Recalculate(1.5, new[] { upright }, new Coordinate[0]);
+            Assert.Equal(0, hanging.Phi);
 
             // a scan of another setup is refused
             var foreign = Scan(MakeSetup(st, SetupMethod.SetAzimuth), SensorVector.FromAzElDist(0.4, 0, 10));
@@ -161,6 +164,13 @@ namespace Alrinor.Scanning.Tests
                 Assert.All(result.Backsights, b => Assert.Equal(0, b.Delta.Distance, 6));
                 Assert.Equal(CalculateSetupResultState.OK, result.CalculateSetupResultState);
             }
+
+            // a missing scan result is skipped, also when it comes first
+            var gap = Pt("G", 0, 0, 0);
+            var withGap = MakeSetup(gap, SetupMethod.Resection);
+            var gapScans = new TargetScanResult[] { null }.Concat(known.Select(c => Scan(withGap, Aim(c.Easting - 100, c.Northing - 200, c.Height - 50, kappa)))).ToArray();
+            withGap.CalculateResection(gapScans, new[] { known[0] }.Concat(known).ToArray(), new[] { true, true, true, true }, false);
+            Assert.Equal(100, gap.Easting, 6);
 
             // one target is too few: the station stays and the result says a target is missing
             var lone = Pt("L", 0, 0, 0);
@@ -526,6 +536,12 @@ namespace Alrinor.Scanning.Tests
             p.AddCoordinate(CoordinateType.TraverseCalculated, 1.05, 2, 3);
             Assert.Equal(4, p.Coordinates.Count());
             Assert.Equal(1.05, p.Easting);
+            p.AddCoordinate(CoordinateType.TraverseCalculated, 1.05, 2, 3);
+            p.RevertToUnadjusted();
+            Assert.Equal(1.1, p.Easting);
+            var plain = Pt("Q", 1, 2, 3);
+            plain.RevertToUnadjusted();
+            Assert.Equal(1, plain.Easting);
 
             var c1 = Coordinate.FromEastingNorthingHeight(CoordinateType.Manual, 10, 20, 30);
             var c2 = Coordinate.FromXYZ(CoordinateType.Manual, 7, 16, 30);
@@ -558,6 +574,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(100f, lsa.CalculateRealRangeMeter(100f, true));
             // the short constructor leaves no correction, and no zero factor reaches the range
             Assert.Equal(100f, new EnvironmentalCorrection(20, 1000, 0, 0).CalculateRealRangeMeter(100f, true));
+            Assert.Equal(1f, new EnvironmentalCorrection(20, 1000, 0, 0).GeometricScaleFactor);
 
             Assert.False(new EnvironmentalCorrection(60, 1013, 0, 0).IsValid());
             Assert.False(new EnvironmentalCorrection(12, 1013, 5000, 0).IsValid());
