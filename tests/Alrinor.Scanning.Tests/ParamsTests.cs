@@ -28,7 +28,7 @@ namespace Alrinor.Scanning.Tests
             return rs;
         }
 
-        // Job 1: field of view, windows, change notification, equality and clone.
+        // Field of view, windows, change notification, equality and clone.
         [Fact]
         public void ScanParameter_WindowsNotificationEqualityAndClone()
         {
@@ -75,7 +75,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Throws<InvalidEnumArgumentException>(() => sp.GetScanSetting((ScanSettingType)7));
         }
 
-        // Job 1: the three scan settings and their own rules.
+        // The three scan settings and their own rules.
         [Fact]
         public void ScanSetting_ClampChangeAndCloneT()
         {
@@ -102,7 +102,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Throws<InvalidEnumArgumentException>(() => copy.NeededScanControlState);
         }
 
-        // Job 2: activities from parameters, range scan first.
+        // Activities from parameters, range scan first.
         [Fact]
         public void CreateActivities_RangeThenImage()
         {
@@ -137,7 +137,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Throws<NotSupportedException>(() => sp.CreateRangeScanActivity(0, ScanSettingType.Standard, false, false));
         }
 
-        // Job 2: narrow windows are widened and written back into the parameters.
+        // Narrow windows are widened and written back into the parameters.
         [Fact]
         public void StretchWindow_AndGetValidWindow_WidenNarrowWindows()
         {
@@ -161,7 +161,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Same(wide, small.GetValidWindow(wide));
         }
 
-        // Job 3: parameters rebuilt from an activity group.
+        // Parameters rebuilt from an activity group.
         [Fact]
         public void CreateScanParameter_FromGroup_SetsTaskTypeAndSettings()
         {
@@ -187,7 +187,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(CameraType.ExternalCamera, imageOnly.CameraType);
         }
 
-        // Job 3: only the 360° settings count.
+        // Only the 360° settings count.
         [Fact]
         public void EqualsRegardingField360_ComparesStandardSettingOnly()
         {
@@ -200,7 +200,7 @@ namespace Alrinor.Scanning.Tests
             Assert.False(sp.EqualsRegardingField360(other));
         }
 
-        // Job 4: validation of settings and activities, one case per flag.
+        // Validation of settings and activities, one case per flag.
         [Fact]
         public void Validator_ReportsEachFlag()
         {
@@ -233,7 +233,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(ValidationStatus.WindowTooSmall, validator.ValidateActivity(image));
         }
 
-        // Job 5: a range scan is adjusted until it validates.
+        // A range scan is adjusted until it validates.
         [Fact]
         public void GetValidRangeScanParameters_AdjustsUntilValid()
         {
@@ -250,7 +250,7 @@ namespace Alrinor.Scanning.Tests
             Assert.False(validator.GetValidRangeScanParameters(Scan(0.1, 0.005, QualityType.Acc4_MovMean0_Range)));
         }
 
-        // Job 5: target scan parameters; LongRange keeps its own fastest quality.
+        // Target scan parameters; LongRange keeps its own fastest quality.
         [Fact]
         public void GetValidTargetScanParameters_LowersQualityThenCoarsensSteps()
         {
@@ -277,7 +277,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Throws<Exception>(() => validator.GetValidTargetScanParameters(RangeScanMode.Speed, 0.0, ref az, ref el, ref quality));
         }
 
-        // Job 6: quality tables per family.
+        // Quality tables per family.
         [Fact]
         public void QualityCalculations_FactoryAndLookups()
         {
@@ -313,7 +313,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => p20.QualityType2RangeScanMode(QualityType.Acc1_MovMean0_Range));
         }
 
-        // Job 7: resolution stepping on a range scan (P40 tables).
+        // Resolution stepping on a range scan (P40 tables).
         [Fact]
         public void RangeScanExtension_StepsResolutionAndQuality()
         {
@@ -339,7 +339,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(0.002, rs.ElResolution);
         }
 
-        // Job 7: a window too small for two samples becomes three angular steps wide.
+        // A window too small for two samples becomes three angular steps wide.
         [Fact]
         public void IncreaseWindow_WidensToThreeAngularSteps()
         {
@@ -354,7 +354,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(Angle.FromDegreeMinSec(0, 1, 0).Radian, far.Window.DeltaAz, 9);
         }
 
-        // Job 8: range-mode limits.
+        // Range-mode limits.
         [Fact]
         public void RangeScanModeExtension_Limits()
         {
@@ -367,7 +367,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => ((RangeScanMode)9).IsExtendedMode());
         }
 
-        // Job 9: scale factor on a sensor vector.
+        // Scale factor on a sensor vector.
         [Fact]
         public void EnvironmentalCorrection_ScalesAndUnscales()
         {
@@ -382,7 +382,7 @@ namespace Alrinor.Scanning.Tests
             Assert.Null(((EnvironmentalCorrection)null).GetUnscaledMeasuredCenter(back));
         }
 
-        // Job 9: target centres with and without the scale factor.
+        // Target centres with and without the scale factor.
         [Fact]
         public void TargetScanCenters_WithAndWithoutScaleFactor()
         {
