@@ -130,17 +130,16 @@ namespace Alrinor.Scanning
                 // Sizes are whole megabytes, truncated by integer division.
                 sb.Append("GetTotalMemory - " + CircaMeg((ulong)(GC.GetTotalMemory(false) / 1024 / 1024)));
                 var all = new[] { "ServiceH" };
-                var runes = Process.GetProcesses().ToArray();
-                foreach (var s in all)
+                var processes = Process.GetProcesses();
+                foreach (var name in all)
                 {
-                    var name = s;
                     // Prefix match: the first process whose name starts with the entry counts, so
                     // several matching processes report only one.
-                    var rune = runes.FirstOrDefault(r => r.ProcessName.StartsWith(name));
-                    if (rune != null)
+                    var process = processes.FirstOrDefault(r => r.ProcessName.StartsWith(name));
+                    if (process != null)
                     {
                         // c is the current working set, m the peak working set.
-                        sb.Append(" ;" + rune.ProcessName + " - c: " + CircaMeg((uint)(rune.WorkingSet64 / 1024 / 1024)) + " / m: " + CircaMeg((uint)(rune.PeakWorkingSet64 / 1024 / 1024)));
+                        sb.Append(" ;" + process.ProcessName + " - c: " + CircaMeg((uint)(process.WorkingSet64 / 1024 / 1024)) + " / m: " + CircaMeg((uint)(process.PeakWorkingSet64 / 1024 / 1024)));
                     }
                     else
                     {

@@ -84,7 +84,7 @@ namespace Alrinor.Scanning.Measurement
 
                 // Set only by the continuations of a faulted task. The read loop then cancels the
                 // filter and stops early instead of waiting for lines that will never arrive.
-                var eachLineHasNoUnrecoverableError = false;
+                var taskFaulted = false;
                 var importLinesTask = Task.Factory.StartNew(() =>
                 {
                     foreach (var line in unfilteredLines)
@@ -104,7 +104,7 @@ namespace Alrinor.Scanning.Measurement
 
                 importLinesTask.ContinueWith(task =>
                 {
-                    eachLineHasNoUnrecoverableError = true;
+                    taskFaulted = true;
                     if (task.Exception != null)
                     {
                         // Cancelling the token releases ReadNextLine if it is blocked in Take on
@@ -129,7 +129,7 @@ namespace Alrinor.Scanning.Measurement
 
                 runTask.ContinueWith(task =>
                 {
-                    eachLineHasNoUnrecoverableError = true;
+                    taskFaulted = true;
                     if (task.Exception != null)
                     {
                         TraceSource.TraceEvent(TraceEventType.Error, Id, "Filter lines failed\n" + task.Exception);
@@ -153,7 +153,7 @@ namespace Alrinor.Scanning.Measurement
                     {
                         break; // filter finished and all its results have been yielded
                     }
-                    if(eachLineHasNoUnrecoverableError)
+                    if(taskFaulted)
                     {
                         AcFilters.Cancel(handle); // no more callbacks, this should unlock the blocking operation takte in ReadNextLine and WriteNextLine           
                         break; // exit the while loop

@@ -33,10 +33,9 @@ namespace Alrinor.Scanning.Measurement
             // elevations and zero returns.
             int numElevs = 0;
             int numReturns = 0;
-            int minIndexOfFaceOne = 0;
-            // -1 means no face-II line has been seen yet. In practice this variable holds the
-            // smallest face-II index, which is the first line of face two.
-            int maxIndexOfFaceTwo = -1;
+            int lastIndexOfFaceTwo = 0;
+            // -1 means no face-II line has been seen yet.
+            int firstIndexOfFaceTwo = -1;
             int maxIndexOfFaceOne = 0;
             bool multiFace = false;
 
@@ -59,13 +58,12 @@ namespace Alrinor.Scanning.Measurement
                 {
                     multiFace = true;
                     // Keeps the smallest face-II index seen so far, whatever the input order.
-                    if (maxIndexOfFaceTwo == -1 || line.LineSpatialIndex < maxIndexOfFaceTwo)
+                    if (firstIndexOfFaceTwo == -1 || line.LineSpatialIndex < firstIndexOfFaceTwo)
                     {
-                        maxIndexOfFaceTwo = line.LineSpatialIndex;
+                        firstIndexOfFaceTwo = line.LineSpatialIndex;
                     }
-                    // Although named for face one, this tracks the largest face-II index. The
-                    // trailing fill after face two starts from it.
-                    minIndexOfFaceOne = Math.Max(minIndexOfFaceOne, line.LineSpatialIndex);
+                    // The trailing fill after face two starts from the largest face-II index.
+                    lastIndexOfFaceTwo = Math.Max(lastIndexOfFaceTwo, line.LineSpatialIndex);
                 }
                 else
                 {
@@ -80,19 +78,19 @@ namespace Alrinor.Scanning.Measurement
             // End of fillup is defined by first line of face two.
             // In single face case data of second face is not available at this stage, therefore we just count to max 
             // number of lines reported by the device so far.
-            // Likewise for the end: In multiface case start is defined by minIndexOfFaceOne and in 
+            // Likewise for the end: In multiface case start is defined by lastIndexOfFaceTwo and in 
             // single face case by maxLineNumber.
             if (multiFace)
             {
                 // Gap fill between the faces happens only when at least one index lies strictly
                 // between them, e.g. 10 and 12 leave index 11.
-                if (maxIndexOfFaceOne + 1 < maxIndexOfFaceTwo)
+                if (maxIndexOfFaceOne + 1 < firstIndexOfFaceTwo)
                 {
                     // Worked example: face-I max 10, first face-II 30, span 5. fillStart is 11 and
                     // fillEnd is min(29, 16) = 16, so dummies 11..16 are produced; the loop is
                     // inclusive, giving span + 1 lines.
-                    int fillStart = Math.Min(maxIndexOfFaceTwo - 1, maxIndexOfFaceOne + 1);
-                    int fillEnd = Math.Min(maxIndexOfFaceTwo - 1, fillStart + span);
+                    int fillStart = Math.Min(firstIndexOfFaceTwo - 1, maxIndexOfFaceOne + 1);
+                    int fillEnd = Math.Min(firstIndexOfFaceTwo - 1, fillStart + span);
                     for (int i = fillStart; i <= fillEnd; i++)
                     {
                         // Dummy lines are created without setting LineFace, so they keep whatever
@@ -107,7 +105,7 @@ namespace Alrinor.Scanning.Measurement
                     }
                     // Same example with maxLineNumber >= 29: fillStartEnd = min(maxLineNumber,
                     // max(17, 29)) = 29.
-                    int fillStartEnd = Math.Min(maxLineNumber, Math.Max(fillEnd + 1, maxIndexOfFaceTwo - 1));
+                    int fillStartEnd = Math.Min(maxLineNumber, Math.Max(fillEnd + 1, firstIndexOfFaceTwo - 1));
                     // Same example: fillStopBegin = max(29 - 5, 17) = 24.
                     int fillStopBegin = Math.Max(fillStartEnd - span, fillEnd + 1);
                     // The second block runs whenever indices remain before the first face-II line.
@@ -135,9 +133,9 @@ namespace Alrinor.Scanning.Measurement
                 // Trailing fill after the last face-II line, capped at maxLineNumber. Worked
                 // example: largest face-II index 40, span 5, maxLineNumber 100 gives dummies
                 // 41..46.
-                if (minIndexOfFaceOne + 1 < maxLineNumber)
+                if (lastIndexOfFaceTwo + 1 < maxLineNumber)
                 {
-                    int fillStart = Math.Min(maxLineNumber, minIndexOfFaceOne + 1);
+                    int fillStart = Math.Min(maxLineNumber, lastIndexOfFaceTwo + 1);
                     int fillEnd = Math.Min(maxLineNumber, fillStart + span);
                     for (int i = fillStart; i <= fillEnd; i++)
                     {

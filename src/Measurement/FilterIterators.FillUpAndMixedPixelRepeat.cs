@@ -31,10 +31,9 @@ namespace Alrinor.Scanning.Measurement
             // an empty input.
             int numElevs = 0;
             int numReturns = 0;
-            int minIndexOfFaceOne = 0;
-            // -1 marks that no face-II line has been seen. The variable ends up holding the
-            // smallest face-II index.
-            int maxIndexOfFaceTwo = -1;
+            int lastIndexOfFaceTwo = 0;
+            // -1 marks that no face-II line has been seen.
+            int firstIndexOfFaceTwo = -1;
             int maxIndexOfFaceOne = 0;
             bool multiFace = false;
 
@@ -55,13 +54,12 @@ namespace Alrinor.Scanning.Measurement
                 else if (line.LineFace == Face.II)
                 {
                     multiFace = true;
-                    if (maxIndexOfFaceTwo == -1 || line.LineSpatialIndex < maxIndexOfFaceTwo)
+                    if (firstIndexOfFaceTwo == -1 || line.LineSpatialIndex < firstIndexOfFaceTwo)
                     {
-                        maxIndexOfFaceTwo = line.LineSpatialIndex;
+                        firstIndexOfFaceTwo = line.LineSpatialIndex;
                     }
-                    // Despite the name, this holds the largest face-II index, which is where the
-                    // trailing fill starts.
-                    minIndexOfFaceOne = Math.Max(minIndexOfFaceOne, line.LineSpatialIndex);
+                    // The trailing fill starts after the largest face-II index.
+                    lastIndexOfFaceTwo = Math.Max(lastIndexOfFaceTwo, line.LineSpatialIndex);
                 }
                 else
                 {
@@ -76,17 +74,17 @@ namespace Alrinor.Scanning.Measurement
             // End of fillup is defined by first line of face two.
             // In single face case data of second face is not available at this stage, therefore we just count to max 
             // number of lines reported by the device so far.
-            // Likewise for the end: In multiface case start is defined by minIndexOfFaceOne and in 
+            // Likewise for the end: In multiface case start is defined by lastIndexOfFaceTwo and in 
             // single face case by maxLineNumber.
             if (multiFace)
             {
                 // The gap fill needs at least one free index between the faces.
-                if (maxIndexOfFaceOne + 1 < maxIndexOfFaceTwo)
+                if (maxIndexOfFaceOne + 1 < firstIndexOfFaceTwo)
                 {
                     // Example: face-I max 10, first face-II 30, span 5. This gives the inclusive
                     // range 11..16, which is span + 1 dummies.
-                    int fillStart = Math.Min(maxIndexOfFaceTwo - 1, maxIndexOfFaceOne + 1);
-                    int fillEnd = Math.Min(maxIndexOfFaceTwo - 1, fillStart + span);
+                    int fillStart = Math.Min(firstIndexOfFaceTwo - 1, maxIndexOfFaceOne + 1);
+                    int fillEnd = Math.Min(firstIndexOfFaceTwo - 1, fillStart + span);
                     for (int i = fillStart; i <= fillEnd; i++)
                     {
                         // LineFace is not set on these dummies.
@@ -100,7 +98,7 @@ namespace Alrinor.Scanning.Measurement
                     }
                     // Example continued, with maxLineNumber >= 29: min(maxLineNumber, max(17, 29))
                     // = 29.
-                    int fillStartEnd = Math.Min(maxLineNumber, Math.Max(fillEnd + 1, maxIndexOfFaceTwo - 1));
+                    int fillStartEnd = Math.Min(maxLineNumber, Math.Max(fillEnd + 1, firstIndexOfFaceTwo - 1));
                     // Example continued: max(24, 17) = 24.
                     int fillStopBegin = Math.Max(fillStartEnd - span, fillEnd + 1);
                     // The block before face two is added whenever indices remain before the first
@@ -124,9 +122,9 @@ namespace Alrinor.Scanning.Measurement
                 }
                 // Trailing fill after the largest face-II index. Example: 40, span 5 and
                 // maxLineNumber 100 give dummies 41..46.
-                if (minIndexOfFaceOne + 1 < maxLineNumber)
+                if (lastIndexOfFaceTwo + 1 < maxLineNumber)
                 {
-                    int fillStart = Math.Min(maxLineNumber, minIndexOfFaceOne + 1);
+                    int fillStart = Math.Min(maxLineNumber, lastIndexOfFaceTwo + 1);
                     int fillEnd = Math.Min(maxLineNumber, fillStart + span);
                     for (int i = fillStart; i <= fillEnd; i++)
                     {
