@@ -20,7 +20,7 @@ namespace Alrinor.Scanning.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static String GetServiceUrl(String address, Binding b)
         {
-            var port = b is WebHttpBinding ? 14845 : 10000;
+            var port = b is WebHttpBinding ? 14845 : ScanStoreConnection.DefaultNetTcpPort;
             return GetServiceUrl(address, port, b);
         }
 
@@ -112,7 +112,7 @@ namespace Alrinor.Scanning.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IScanStore Create(String address)
         {
-            return Create(address, 10000);
+            return Create(address, ScanStoreConnection.DefaultNetTcpPort);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -65,7 +65,7 @@ namespace Alrinor.Scanning.Data
         {
             m_scanStoreUri = address;
             // The store is created once and used for every call for the lifetime of this proxy.
-            m_scanStore = ScanStoreFactory.Create(address, /* timeout */ 10000);
+            m_scanStore = ScanStoreFactory.Create(address, ScanStoreConnection.DefaultNetTcpPort);
             // The version is read once here and cached. IsFastDataTransferSupported decides on
             // this cached value, while GetScanStoreVersion asks the store again on every call. If
             // this call fails, the constructor fails and no proxy is built.
@@ -308,9 +308,9 @@ namespace Alrinor.Scanning.Data
                 tc.Client.ReceiveBufferSize = 1024 * 1024 * 2;
                 // m_scanStoreUri is used here as a host name for the socket. The same string is
                 // given to ScanStoreFactory, so it must work both as the WCF address and as a
-                // resolvable host. The direct channel always uses port 10001, whatever port the
+                // resolvable host. The direct channel always uses the default binary RPC port, whatever port the
                 // WCF endpoint uses.
-                tc.Connect(m_scanStoreUri, 10001);
+                tc.Connect(m_scanStoreUri, ScanStoreConnection.DefaultBinaryRpcPort);
                 var ns = tc.GetStream();
                 var bw = new BinaryWriter(ns);
                 bw.Write(magic);
@@ -429,7 +429,7 @@ namespace Alrinor.Scanning.Data
             {
                 const ulong magic = 0x11223344556677ul;
                 var tc = new TcpClient{ Client = { ReceiveBufferSize = 1024 * 1024 * 2 }}; // Large transfers needs large buffer
-                tc.Connect(m_scanStoreUri, 10001);
+                tc.Connect(m_scanStoreUri, ScanStoreConnection.DefaultBinaryRpcPort);
                 var ns = tc.GetStream();
                 var bw = new BinaryWriter(ns);
                 bw.Write(magic);
@@ -459,7 +459,7 @@ namespace Alrinor.Scanning.Data
                 const ulong magic = 0x11223344556677ul;
                 var tc = new TcpClient();
                 tc.Client.ReceiveBufferSize = 1024 * 1024 * 2;
-                tc.Connect(m_scanStoreUri, 10001);
+                tc.Connect(m_scanStoreUri, ScanStoreConnection.DefaultBinaryRpcPort);
                 var ns = tc.GetStream();
                 var bw = new BinaryWriter(ns);
                 bw.Write(magic);

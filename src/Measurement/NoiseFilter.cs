@@ -203,11 +203,11 @@ namespace Alrinor.Scanning.Measurement
             {
                 // A negative intensity is the invalid marker tested in the loop above; here it
                 // flags the edge points.
-                this._filteredIntensity[i] = -1;
+                this._filteredIntensity[i] = P20DecompressedLine.InvalidIntensity;
             }
             for (int i = this._filteredIntensity.Length - 1; i >= this._filteredIntensity.Length - 3; i--)
             {
-                this._filteredIntensity[i] = -1;
+                this._filteredIntensity[i] = P20DecompressedLine.InvalidIntensity;
             }
 
             var aggIline = lines[3];

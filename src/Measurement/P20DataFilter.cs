@@ -178,10 +178,10 @@ namespace Alrinor.Scanning.Measurement
             for (int i = P20DataFilter.CenterIdx; i < lines[P20DataFilter.CenterIdx].NumPointInLine - CenterIdx; i++)
             {
                 if (centerLine.SNRDomain[i] < _snrDensity)
-                    newI[i] = -1.0f;
+                    newI[i] = P20DecompressedLine.InvalidIntensity;
 
                 if (centerLine.ADCOverflow[i] && _filterSaturated)
-                    newI[i] = -1.0f;
+                    newI[i] = P20DecompressedLine.InvalidIntensity;
 
                 if (centerLine.ArtifactSNR[i] && _filterArtifact)
                 {
@@ -201,11 +201,11 @@ namespace Alrinor.Scanning.Measurement
                         }
                         // 49 is the full 7x7 window, MovingFilterSize squared.
                         if (sum / 49.0f < 0.7f)
-                            newI[i] = -1f;
+                            newI[i] = P20DecompressedLine.InvalidIntensity;
                     }
                     else
                     {
-                        newI[i] = -1f;
+                        newI[i] = P20DecompressedLine.InvalidIntensity;
                     }  
                 }
           
@@ -240,13 +240,13 @@ namespace Alrinor.Scanning.Measurement
             for (int i = 0; i < CenterIdx; ++i)
             {
                 if (centerLine.SNRDomain[i] < _snrDensity || (centerLine.ADCOverflow[i] && _filterSaturated) || (centerLine.ArtifactSNR[i] && _filterArtifact))
-                    newI[i] = -1f;
+                    newI[i] = P20DecompressedLine.InvalidIntensity;
             }
 
             for (int i = newI.Length - 1; i >= newI.Length - CenterIdx; --i)
             {
                 if (centerLine.SNRDomain[i] < _snrDensity || (centerLine.ADCOverflow[i] && _filterSaturated) || (centerLine.ArtifactSNR[i] && _filterArtifact))
-                    newI[i] = -1f;
+                    newI[i] = P20DecompressedLine.InvalidIntensity;
             }
 
             // Only range and intensity are replaced; everything else comes from the centre line's
