@@ -278,7 +278,7 @@ namespace Alrinor.Scanning
         private void PadCircle(ref BitmapImage image, MemoryEntry prevMemory, Color color = Color.Yellow, int size = 20)
         {
             int xL = (int)((TimeInterval - (currEndTime - prevMemory.Timestamp).TotalSeconds) * pixelPerSec);
-            int yL = Math.Max(0, (int)((_maximumMemory - prevMemory.Memory) * byteToPix));
+            int yL = Math.Max(0, (int)(((double)_maximumMemory - prevMemory.Memory) * byteToPix));
             formCircle(ref image, xL, yL, color, size);
         }
 
@@ -313,7 +313,7 @@ namespace Alrinor.Scanning
         private void DrawTriangle_Sprite(ref BitmapImage image, MemoryEntry entry, Color color = Color.White, int size = 20)
         {
             int xL = (int)((TimeInterval - (currEndTime - entry.Timestamp).TotalSeconds) * pixelPerSec);
-            int yL = Math.Max(0, (int)((_maximumMemory - entry.Memory) * byteToPix));
+            int yL = Math.Max(0, (int)(((double)_maximumMemory - entry.Memory) * byteToPix));
 
             for (int i = 0; i < 3; i++)
             {
