@@ -86,11 +86,10 @@ namespace Alrinor.Scanning
 				// All ones for negative values and zero otherwise. This wraps the magnitude and
 				// then restores the sign, so the result keeps the input's sign. Example: -(2^32 +
 				// 5) gives -5.
-				long num1 = _encoding >> 63;
-				long num2 = (_encoding ^ num1) - num1;
-				long num3 = num2 & uint.MaxValue;
-				long num4 = (num3 ^ num1) - num1;
-				return new Angle(num4);
+				long signMask = _encoding >> 63;
+				long magnitude = (_encoding ^ signMask) - signMask;
+				long wrapped = magnitude & uint.MaxValue;
+				return new Angle((wrapped ^ signMask) - signMask);
 			}
 		}
 
@@ -103,13 +102,12 @@ namespace Alrinor.Scanning
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				long num1 = _encoding >> 63;
+				long signMask = _encoding >> 63;
 				// The -1 bias and the later +1 make the arithmetic shift round toward zero instead
 				// of down.
-				long num2 = _encoding + num1;
-				int num3 = (int)(num2 >> 32);
-				int num4 = num3 - (int)num1;
-				return num4;
+				long biased = _encoding + signMask;
+				int turns = (int)(biased >> 32);
+				return turns - (int)signMask;
 			}
 		}
 

@@ -188,9 +188,9 @@ namespace Alrinor.Scanning
             var builder = new StringBuilder();
             foreach (var val in vals)
             {
-                var sysMemKey = GetValuePair(dict, val);
+                var pair = GetValuePair(dict, val);
                 if(!string.IsNullOrWhiteSpace(val))
-                    builder.Append((builder.Length > 0 ? "; " : "") + sysMemKey);
+                    builder.Append((builder.Length > 0 ? "; " : "") + pair);
             }
             return builder.ToString();
         }

@@ -275,10 +275,10 @@ namespace Alrinor.Scanning
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void PadCircle(ref BitmapImage image, MemoryEntry prevMemory, Color color = Color.Yellow, int size = 20)
+        private void PadCircle(ref BitmapImage image, MemoryEntry entry, Color color = Color.Yellow, int size = 20)
         {
-            int xL = (int)((TimeInterval - (currEndTime - prevMemory.Timestamp).TotalSeconds) * pixelPerSec);
-            int yL = Math.Max(0, (int)(((double)_maximumMemory - prevMemory.Memory) * byteToPix));
+            int xL = (int)((TimeInterval - (currEndTime - entry.Timestamp).TotalSeconds) * pixelPerSec);
+            int yL = Math.Max(0, (int)(((double)_maximumMemory - entry.Memory) * byteToPix));
             formCircle(ref image, xL, yL, color, size);
         }
 

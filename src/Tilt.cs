@@ -85,11 +85,11 @@ namespace Alrinor.Scanning
         /// </summary>
         public Tilt RotateBy(Angle azimuth)
         {
-            double zero = azimuth.Radian;
-            double cosZero = Math.Cos(zero);
-            double sinZero = Math.Sin(zero);
-            double newLenCompValue = this.Length * cosZero - this.Cross * sinZero;
-            double newCrossCompValue = this.Length * sinZero + this.Cross * cosZero;
+            double angle = azimuth.Radian;
+            double cosAngle = Math.Cos(angle);
+            double sinAngle = Math.Sin(angle);
+            double newLenCompValue = this.Length * cosAngle - this.Cross * sinAngle;
+            double newCrossCompValue = this.Length * sinAngle + this.Cross * cosAngle;
 
             return new Tilt(this.Status, this.TimeStamp, newLenCompValue, newCrossCompValue, this.Azimuth + azimuth.Radian);
         }

@@ -185,7 +185,7 @@ namespace Alrinor.Scanning.Algorithm
 
         #region private java methods
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void DecRefInNewThread()
+        private static void CollectGarbageIfLowOnMemory()
         {
             ulong virtMemInKb;
             bool triggeredBefore = false;
@@ -233,10 +233,10 @@ namespace Alrinor.Scanning.Algorithm
 
             // This is a byte offset from the start of the data, not a count. BinaryReader always
             // reads little-endian, as the II byte order requires.
-            int numberOfIFDs = reader.ReadInt32(); // Pointer to start of first IFD
+            int firstIfdOffset = reader.ReadInt32(); // Pointer to start of first IFD
 
             // IFD
-            reader.BaseStream.Seek(numberOfIFDs, SeekOrigin.Begin); // Move te Stream to first IFD
+            reader.BaseStream.Seek(firstIfdOffset, SeekOrigin.Begin); // Move te Stream to first IFD
             short numberOfIFDEntries = reader.ReadInt16();
             isValid &= numberOfIFDEntries < 100;
             if (!isValid)
@@ -363,7 +363,7 @@ namespace Alrinor.Scanning.Algorithm
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Texture Decode(byte[] data, bool toHdr)
         {
-            DecRefInNewThread();
+            CollectGarbageIfLowOnMemory();
 
             // get the width and heightfrom data, create image from that
             Texture img = GetImageDataFromJpegXRHeader(data);

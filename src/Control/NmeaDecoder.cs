@@ -54,7 +54,7 @@ namespace Alrinor.Scanning.Control
             NmeaType type = NmeaType.Unknown;
             Angle northing = Angle.FromDegree(0.0);
             Angle easting = Angle.FromDegree(0.0);
-            bool checksum = false;
+            bool validChecksum = false;
 
             // check if sentence type supported
             if (sentence.StartsWith(NmeaMessagePrefix))
@@ -93,7 +93,7 @@ namespace Alrinor.Scanning.Control
                             break;
                     }
 
-                    checksum = IsNmeaChecksumValid(sentence);
+                    validChecksum = IsNmeaChecksumValid(sentence);
                 }
                 catch (System.IndexOutOfRangeException)
                 {
@@ -109,7 +109,7 @@ namespace Alrinor.Scanning.Control
                 }
             }
 
-            return new NmeaResult(type, northing, easting, checksum);
+            return new NmeaResult(type, northing, easting, validChecksum);
         }
 
 
@@ -124,10 +124,10 @@ namespace Alrinor.Scanning.Control
             double minutesSec = Convert.ToDouble(angleInput.Substring(posDecimal - 2), CultureInfo.InvariantCulture);
 
             // south and west are negative
-            int positive = (positionIndicator == "N" || positionIndicator == "E") ? 1 : -1;
+            int sign = (positionIndicator == "N" || positionIndicator == "E") ? 1 : -1;
 
             // convert
-            Angle a = positive * Angle.FromDegreeMinSec(degree, minutesSec, 0.0);
+            Angle a = sign * Angle.FromDegreeMinSec(degree, minutesSec, 0.0);
 
             return a;
         }

@@ -82,9 +82,9 @@ namespace Alrinor.Scanning.Control
             // Starts empty and is filled in the order the extension yields the activities.
             var result = new ActivityGroup("Wake Up Session", new Activity[] { });
             // Always passes LSA correction, whatever the session holds.
-            foreach (Activity tacheActivity in ScanParameterExtension.CreateActivities(ScanParameter, currentAz, EnvironmentalCorrection.LsaCorrection, lookupTablesAvailable, cubemapAvailable, name))
+            foreach (Activity activity in ScanParameterExtension.CreateActivities(ScanParameter, currentAz, EnvironmentalCorrection.LsaCorrection, lookupTablesAvailable, cubemapAvailable, name))
             {
-                result.Add(tacheActivity);
+                result.Add(activity);
             }
             return result;
         }

@@ -424,7 +424,7 @@ namespace Alrinor.Scanning.Data
 
             // The face of the first result sets the sign for every backsight, so all results are
             // expected to share one face.
-            double upsideDown = backsightScanResults[0].UpsideDown ? -1.0 : 1.0;
+            double azimuthSign = backsightScanResults[0].UpsideDown ? -1.0 : 1.0;
            
             List<double> deltaAzList = new List<double>();
             for(int i = 0; i < backsightScanResults.Length; i++)
@@ -441,7 +441,7 @@ namespace Alrinor.Scanning.Data
                         throw new ArgumentException("BackSight Coordinate has the same x/y values like station point");
                     }
 
-                    var desiredAz = upsideDown * vecStationPointToBacksight.Direction.Az;
+                    var desiredAz = azimuthSign * vecStationPointToBacksight.Direction.Az;
                     var deltaAz = desiredAz - (backsightScanResult.MeasuredCenter.Direction.Az);
                     // Each delta is wrapped to the signed range before averaging. Example: desired
                     // 0.1 and measured 6.2 give -6.1, which wraps to about 0.183.

@@ -35,7 +35,7 @@ namespace Alrinor.Scanning.Measurement
             int filterBufferSize = 14;
             var lineCatalogue = new Dictionary<int, IDecompressedLine[]>();
             // This starts true so that the loop runs and launches the first filter task.
-            bool exporterBufferIsFull = true;
+            bool moreInputLines = true;
             EventWaitHandle waitForSinkNotBusy = new EventWaitHandle(false, EventResetMode.AutoReset);
             EventWaitHandle waitForNoNewDataAvailable = new EventWaitHandle(true, EventResetMode.AutoReset);
             //-------------------------------------------------------------------------------
@@ -55,17 +55,16 @@ namespace Alrinor.Scanning.Measurement
                 // Each run reads a fresh batch and rebuilds the catalogue, so its result also
                 // decides whether the consumer loop keeps starting runs; false means the source is
                 // exhausted.
-                exporterBufferIsFull = FillLineCatalogue(unfilteredLinesEnumerator, lineCatalogue, filterBufferSize);
+                moreInputLines = FillLineCatalogue(unfilteredLinesEnumerator, lineCatalogue, filterBufferSize);
                 Parallel.ForEach(lineCatalogue, lineCatalogueItem =>
                 {
-                    IDecompressedLine[] lastLine = lineCatalogueItem.Value;
+                    IDecompressedLine[] neighbours = lineCatalogueItem.Value;
                     // A line gets filtered only when all seven slots are filled. The first three
                     // and last three lines of each batch lack neighbours, so with a batch of 14
                     // only lines 3 to 10 pass this check.
-                    bool Result = lastLine.Contains(null) == false;
-                    if (Result)
+                    if (!neighbours.Contains(null))
                     {
-                        IDecompressedLine filteredMarvinLine = filter.FilterLine(lastLine);
+                        IDecompressedLine filteredMarvinLine = filter.FilterLine(neighbours);
                         LineSpatialIndexList.Add(filteredMarvinLine.LineSpatialIndex);
                         outputBuffer.Enqueue(filteredMarvinLine);
                         outputBufferDataAvailableEvent.Set();
@@ -77,7 +76,7 @@ namespace Alrinor.Scanning.Measurement
                     {
                         // Slot 3 is the line itself; the other slots are its neighbours, and only
                         // they can be null.
-                        IDecompressedLine tmp = lastLine[3];
+                        IDecompressedLine tmp = neighbours[3];
 
                         // PSTP preScan line.
                         // This line should be skipped; create an empty line to use in its place.
@@ -105,16 +104,16 @@ namespace Alrinor.Scanning.Measurement
             var registerAndContinueHandles = new WaitHandle[] { waitForSinkNotBusy, outputBufferDataAvailableEvent, waitForNoNewDataAvailable };
             // The loop keeps going while the source may still have lines or queued results are
             // still waiting; it ends only when both are exhausted.
-            while (exporterBufferIsFull || !outputBuffer.IsEmpty)
+            while (moreInputLines || !outputBuffer.IsEmpty)
             {
                 //If the buffer has enough items there is no need to start more filtering.
                 if (outputBuffer.Count < 5)
                 {
                     // Only one filter task runs at a time. This wait makes sure the previous batch
-                    // has finished before exporterBufferIsFull is read and the shared enumerator
+                    // has finished before moreInputLines is read and the shared enumerator
                     // and catalogue are reused.
                     enumeratorTask.Wait();
-                    if (exporterBufferIsFull) //previous filtering task ran to completion.
+                    if (moreInputLines) //previous filtering task ran to completion.
                     {
                         // This handle is reset before the new task starts and set again by its
                         // completion continuation. A WaitAny below therefore wakes when the run
@@ -130,7 +129,7 @@ namespace Alrinor.Scanning.Measurement
                             TaskContinuationOptions.OnlyOnRanToCompletion);
                     }
                 }
-                if (outputBuffer.IsEmpty && exporterBufferIsFull)
+                if (outputBuffer.IsEmpty && moreInputLines)
                 {
                     // Blocks until a line is queued or the running batch completes;
                     // waitForSinkNotBusy is never set in this code.
@@ -145,7 +144,7 @@ namespace Alrinor.Scanning.Measurement
                 // If a completed batch queued nothing, for example when every line lacked
                 // neighbours and preScan is off, the batch is enlarged by 14 lines so a later run
                 // can yield complete lines. This grows the batch without a limit.
-                if (outputBuffer.IsEmpty && exporterBufferIsFull)
+                if (outputBuffer.IsEmpty && moreInputLines)
                 {
                     filterBufferSize += 14;
                     Trace.TraceEvent(TraceEventType.Verbose, 0, "TraceFilterLines: Increasing filter buffer size to {0} lines", filterBufferSize);

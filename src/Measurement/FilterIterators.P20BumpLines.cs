@@ -95,7 +95,7 @@ namespace Alrinor.Scanning.Measurement
                 }
                 // Set whenever a line changed state in this pass. Any progress means another pass
                 // follows at once instead of waiting or growing the cache.
-                bool revertToMonitorWait = false;
+                bool madeProgress = false;
                 foreach (var bl in T)
                 {
                     switch (bl.State)
@@ -117,7 +117,7 @@ namespace Alrinor.Scanning.Measurement
                                     // share a LineSpatialIndex.
                                     Tx.Add(bl.LineSpatialIndex, bl);
                                     bl.State = BumpLine.States.UnfilteredLineImported;
-                                    revertToMonitorWait = true;
+                                    madeProgress = true;
                                 }
                             }
                             break;
@@ -128,7 +128,7 @@ namespace Alrinor.Scanning.Measurement
                                 MarvinFilter.MapNoise(bl, scannerType);
                                 bl.State = BumpLine.States.NoiseMappingDone;
                             }));
-                            revertToMonitorWait = true;
+                            madeProgress = true;
                             break;
                         case BumpLine.States.NoiseMappingDone:
                             const uint minLinesAfterBaseLine = 50;
@@ -141,7 +141,7 @@ namespace Alrinor.Scanning.Measurement
                                     MarvinFilter.GaussianFilter(n, bl.LineSpatialIndex, minLinesAfterBaseLine, angleSpacing, scannerType);
                                     bl.State = BumpLine.States.SmoothingDone;
                                 }));
-                                revertToMonitorWait = true;
+                                madeProgress = true;
                             }
                             break;
                         case BumpLine.States.SmoothingDone:
@@ -155,7 +155,7 @@ namespace Alrinor.Scanning.Measurement
                                     MarvinFilter.CalculateFirstDerivatives(n1st, bl.LineSpatialIndex, minLinesAfterBaseLine1st);
                                     bl.State = BumpLine.States.FirstDerivativesCalculated;
                                 }));
-                                revertToMonitorWait = true;
+                                madeProgress = true;
                             }
                             break;
                         case BumpLine.States.FirstDerivativesCalculated:
@@ -169,7 +169,7 @@ namespace Alrinor.Scanning.Measurement
                                     MarvinFilter.CalculateFA(nFA, bl.LineSpatialIndex, minLinesAfterBaseLineFA);
                                     bl.State = BumpLine.States.FACalculated;
                                 }));
-                                revertToMonitorWait = true;
+                                madeProgress = true;
                             }
                             break;
                         case BumpLine.States.FACalculated:
@@ -183,7 +183,7 @@ namespace Alrinor.Scanning.Measurement
                                     MarvinFilter.FASmoothing(nFAS, bl.LineSpatialIndex, minLinesAfterBaseLineFAS);
                                     bl.State = BumpLine.States.SmoothingFADone;
                                 }));
-                                revertToMonitorWait = true;
+                                madeProgress = true;
                             }
                             break;
                         case BumpLine.States.SmoothingFADone:
@@ -197,7 +197,7 @@ namespace Alrinor.Scanning.Measurement
                                     MarvinFilter.BumpFilter(n1stFAS, bl.LineSpatialIndex, minLinesAfterBaseLine1stFAS, scannerType);
                                     bl.State = BumpLine.States.BumpsFiltered;
                                 }));
-                                revertToMonitorWait = true;
+                                madeProgress = true;
                             }
                             break;
                         case BumpLine.States.BumpsFiltered:
@@ -213,7 +213,7 @@ namespace Alrinor.Scanning.Measurement
                                     x.DecreaseDependencyCounter();
                                 }
                                 bl.State = BumpLine.States.DependencyCountersDecreased;
-                                revertToMonitorWait = true;
+                                madeProgress = true;
                             }
                             break;
                         case BumpLine.States.DependencyCountersDecreased:
@@ -233,7 +233,7 @@ namespace Alrinor.Scanning.Measurement
                             // slot that is about to be reused.
                             Tx.Remove(bl.LineSpatialIndex);
                             bl.Empty();
-                            revertToMonitorWait = true;
+                            madeProgress = true;
                             break;
                         case BumpLine.States.ImportingUnfilteredLine:
                         case BumpLine.States.MappingNoise:
@@ -258,12 +258,12 @@ namespace Alrinor.Scanning.Measurement
 
                 // Without progress, the running stages are awaited before the cache grows or ends.
                 tasks.RemoveAll(t => t.IsCompleted);
-                if (!revertToMonitorWait && tasks.Count > 0)
+                if (!madeProgress && tasks.Count > 0)
                 {
                     Task.WaitAny(tasks.ToArray());
                     continue;
                 }
-                if (!revertToMonitorWait)
+                if (!madeProgress)
                 {
                     lock (locker)
                     {

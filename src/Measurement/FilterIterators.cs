@@ -17,7 +17,6 @@ namespace Alrinor.Scanning.Measurement
     {
         /// <summary>The trace source of the filter iterators.</summary>
         private static readonly TraceSource Trace = new TraceSource("FilterIterators");
-        private static TraceSource YV7K9ClMKD { get { return Trace; } }
 
         /// <summary>
         /// An extension method that applies a scale factor.
@@ -1469,7 +1468,7 @@ namespace Alrinor.Scanning.Measurement
         {
             if (task.Exception != null)
             {
-                YV7K9ClMKD.TraceEvent(TraceEventType.Error, 0, task.Exception.ToString());
+                Trace.TraceEvent(TraceEventType.Error, 0, task.Exception.ToString());
             }
         }
 
@@ -1486,7 +1485,7 @@ namespace Alrinor.Scanning.Measurement
         {
             if (task.Exception != null)
             {
-                YV7K9ClMKD.TraceInformation("Task aborded because of {0}", task.Exception.InnerException);
+                Trace.TraceInformation("Task aborded because of {0}", task.Exception.InnerException);
             }
         }
 

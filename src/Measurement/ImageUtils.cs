@@ -603,17 +603,17 @@ namespace Alrinor.Scanning.Measurement
 
             // The rectangle is clipped to the image so the per-row position function is only
             // called for rows that exist.
-            int lowImageBorder = Math.Max(y, 0);
-            int carIndex = Math.Min(y + height, imgheight);
+            int firstRow = Math.Max(y, 0);
+            int endRow = Math.Min(y + height, imgheight);
 
-            int rightImageBorder = Math.Max(x, 0);
-            int colWidth = Math.Min(x + width, imgright);
+            int firstColumn = Math.Max(x, 0);
+            int endColumn = Math.Min(x + width, imgright);
 
-            for (int i = lowImageBorder; i < carIndex; i++)
+            for (int i = firstRow; i < endRow; i++)
             {
-                int tmpI = CalculatePosition(i, rightImageBorder);
+                int tmpI = CalculatePosition(i, firstColumn);
 
-                for (int j = rightImageBorder; j < colWidth; j++)
+                for (int j = firstColumn; j < endColumn; j++)
                 {
                     try
                     {
@@ -815,8 +815,8 @@ namespace Alrinor.Scanning.Measurement
             {
                 // The grid is drawn before the image is copied, so the image covers the grid
                 // wherever they overlap.
-                RenderVerticalGrid(canvas_array, vertSpacing);
-                RenderHorizontalGrid(canvas_array, hzSpacing);
+                RenderRowGrid(canvas_array, vertSpacing);
+                RenderColumnGrid(canvas_array, hzSpacing);
             }
 
             // Only the part of the image that lies inside the canvas is copied; a negative
@@ -851,7 +851,7 @@ namespace Alrinor.Scanning.Measurement
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        static void RenderHorizontalGrid(byte[] canvas_array, int hzSpacing)
+        static void RenderColumnGrid(byte[] canvas_array, int hzSpacing)
         {
             // A spacing of 0 or 1 is ignored. It would otherwise cover every pixel, or loop
             // forever at 0.
@@ -863,8 +863,7 @@ namespace Alrinor.Scanning.Measurement
             for (int h = 0; h < imgheight; h++)
             {
                 int tmpCanvas = CalculatePositionCanvas(h, 0);
-                // Despite the name, this marks every hzSpacing-th column on each row, which draws
-                // vertical lines.
+                // Marks every hzSpacing-th column on each row, which draws vertical lines.
                 for (int w = 0; w < imgright; w = w + hzSpacing)
                 {
                     try
@@ -884,7 +883,7 @@ namespace Alrinor.Scanning.Measurement
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        static void RenderVerticalGrid(byte[] canvas_array, int vertSpacing)
+        static void RenderRowGrid(byte[] canvas_array, int vertSpacing)
         {
             if (vertSpacing <= 1) { return; }
             var CalculatePositionCanvas = GetCalculatePosition(canvas_array);

@@ -254,8 +254,7 @@ namespace Alrinor.Scanning.Measurement
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static ScannerFamily ScanningScannerTypeToMarvinFilterScanningType(ScannerType scanningScannerType)
         {
-            IFeatureTable ForField = FeatureTableHelper.Get(scanningScannerType);
-            return (ForField.HasFiberLaser ? ScannerFamily.P40Family:ScannerFamily.P20Family);
+            return (FeatureTableHelper.Get(scanningScannerType).HasFiberLaser ? ScannerFamily.P40Family:ScannerFamily.P20Family);
         }
 
         /// <summary>

@@ -282,11 +282,11 @@ namespace Alrinor.Scanning.Measurement
         /// </summary>
         /// <param name="lines">Input line.</param>
         /// <param name="n">Position of a single value.</param>
-        /// <param name="filterSize">Weighting matrix of the filter size.</param>
+        /// <param name="weightingMatrix">Weighting matrix of the filter size.</param>
         /// <returns> The weighting matrix.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
 
-        private float[,] CreateMaterialMatrix(P20DecompressedLine[] lines, int n, float[,] filterSize)
+        private float[,] CreateMaterialMatrix(P20DecompressedLine[] lines, int n, float[,] weightingMatrix)
         {
             // -1 marks a cell that is not yet decided. A cell already set to 0 by the mirror rule
             // below stays 0 on its own visit.
@@ -318,7 +318,7 @@ namespace Alrinor.Scanning.Measurement
                         lines[j].SNRDomain[n - CenterIdx + i] >= _snrDensity &&
                         !lines[j].ArtifactSNR[n - CenterIdx + i] &&
                         !lines[j].ADCOverflow[n - CenterIdx + i] &&
-                        filterSize[j, i] > 0f &&
+                        weightingMatrix[j, i] > 0f &&
                         Math.Abs(lines[j].Range[n - CenterIdx + i] - valueRange) < _proximtyMaterialRange)
                     {
                         sameMaterialMatrix[j, i] = 1f;

@@ -315,9 +315,9 @@ namespace Alrinor.Scanning.Measurement
                 // GetBuffer returns the internal array without copying.
                 byte[] bytes = memoryStream.GetBuffer();
 
-                const bool noLocking = false; // as we clone the instance in the call itself!
+                const bool toHdr = false; // the 24-bit result
 
-                jxrTexture = jxrcodec.DecodeThreadSafe(bytes, noLocking);
+                jxrTexture = jxrcodec.DecodeThreadSafe(bytes, toHdr);
 
                 // Pinned so the GC cannot move PixelStorage while its rows are copied into the
                 // Bitmap below.
@@ -397,11 +397,11 @@ namespace Alrinor.Scanning.Measurement
             Alrinor.Scanning.Algorithm.JpegXRCodec jxrcodec = Alrinor.Scanning.Algorithm.JpegXRCodec.GetInstance();
             Texture jxrtexture;
 
-            const bool noLocking = false; // as we need unpinned memory!
+            const bool toHdr = false; // the 24-bit result
 
             byte[] bytes = memoryStream.GetBuffer();
 
-            jxrtexture = jxrcodec.DecodeThreadSafe(bytes, noLocking);
+            jxrtexture = jxrcodec.DecodeThreadSafe(bytes, toHdr);
 
             // The negative height is required here to keep the image from being flipped.
             BitmapImage ret = new BitmapImage(jxrtexture.Width, -jxrtexture.Height);

@@ -190,10 +190,9 @@ namespace Alrinor.Scanning.Measurement
         public static int GetQualityProfile(QualityType qualityType, ResolutionType resolutionType)
         {
             int resIdx = Array.IndexOf(ResolutionTypesTable, resolutionType);
-            // This is the row count, not the last index, so the loop covers every profile.
-            int maxQualityProfile = qualityTable.GetLength(0);
+            int qualityProfileCount = qualityTable.GetLength(0);
 
-            for (int i = 0; i < maxQualityProfile; i++)
+            for (int i = 0; i < qualityProfileCount; i++)
             {
                 if (qualityTable[i, resIdx] == qualityType)
                     return i;

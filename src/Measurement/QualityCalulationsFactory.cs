@@ -58,8 +58,7 @@ namespace Alrinor.Scanning.Measurement
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IQualityCalulations Create(ScannerType scannerType)
         {
-            var calculation = GetScanSettingsFamily(scannerType);
-            switch (calculation)
+            switch (GetScanSettingsFamily(scannerType))
             {
                     // The P20 family uses the V2 calculations.
                     case ScanSettingsFamily.ScanSettingsFamilyP20 :

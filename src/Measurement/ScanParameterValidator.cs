@@ -379,7 +379,7 @@ namespace Alrinor.Scanning.Measurement
             var q = qualityType.Value;
 
             // The mismatch is flagged, but the speed checks still run.
-            if (!CalibratingStatus(q, scanMode))
+            if (!IsScanModeOfQuality(q, scanMode))
             {
                 result = result.Set(ValidationStatus.InconsistentScanMode);
             }
@@ -421,7 +421,7 @@ namespace Alrinor.Scanning.Measurement
                    qualityType == QualityType.Acc1_MovMean0_LongRange;
         }
 
-        private bool CalibratingStatus(QualityType qualityType, RangeScanMode scanMode)
+        private bool IsScanModeOfQuality(QualityType qualityType, RangeScanMode scanMode)
         {
             return ScanParameterHelper.GetRangeScanMode(qualityType) == scanMode;
         }

@@ -174,13 +174,13 @@ namespace Alrinor.Scanning.Measurement.C10Format
             LineSpatialIndex = BitConverter.ToInt32(LineBuffer.Buffer, 0);
 
             //read the the rest of the line byte by byte to the internal buffer
-            for (Int32 numPointsWritten = 0; numPointsWritten != LineBuffer.LengthInBytes; )
+            for (Int32 numBytesRead = 0; numBytesRead != LineBuffer.LengthInBytes; )
             {
-                Int32 n = lineStream.Read((Byte[])LineBuffer, numPointsWritten, LineBuffer.LengthInBytes - numPointsWritten);
+                Int32 n = lineStream.Read((Byte[])LineBuffer, numBytesRead, LineBuffer.LengthInBytes - numBytesRead);
                 // A return of 0 means the stream ended mid-line.
                 if (n == 0)
                     throw new InvalidDataException("could not read a full line");
-                numPointsWritten += n;
+                numBytesRead += n;
             }
         }
 

@@ -146,7 +146,7 @@ namespace Alrinor.Scanning.Measurement.C10Format
             using ( Image image = new Bitmap( new MemoryStream( Decode().BitmapArray ) ) )
             {
                 ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
-                ImageCodecInfo jpegEncoder = encoders.Where( @enum => @enum.MimeType == "image/jpeg" ).FirstOrDefault();
+                ImageCodecInfo jpegEncoder = encoders.Where( codec => codec.MimeType == "image/jpeg" ).FirstOrDefault();
 
                 EncoderParameters parms = new EncoderParameters();
                 parms.Param[0] = new EncoderParameter( System.Drawing.Imaging.Encoder.Quality, 100L );

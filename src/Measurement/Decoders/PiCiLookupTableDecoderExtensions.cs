@@ -252,11 +252,11 @@ namespace Alrinor.Scanning.Measurement.Decoders
 
             points = new PiCiLookupPoint[numOfPoints];
             decoder.BaseStream.Seek(offset, SeekOrigin.Begin);
-            PiCiLookupScanLineHeader pointPiCiLookupPointHeader;
-            decoder.Decode(out pointPiCiLookupPointHeader);
+            PiCiLookupScanLineHeader scanLineHeader;
+            decoder.Decode(out scanLineHeader);
             // The loop runs to the count stored in the stream, not to numOfPoints, so the two must
             // agree or the array index goes out of range.
-            for (int i = 0; i < pointPiCiLookupPointHeader.NumberOfPoints; i++)
+            for (int i = 0; i < scanLineHeader.NumberOfPoints; i++)
             {
                 decoder.Decode(out points[i]);
             }
