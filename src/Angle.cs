@@ -49,8 +49,7 @@ namespace Alrinor.Scanning
 			if (degree < 0.0 || arcMin < 0.0 || arcSec < 0.0)
 				throw new ArgumentException("Negative values are not allowed");
 			// Example: 1, 30, 36 gives 1 + 0.5 + 0.01 = 1.51 degrees.
-			double degree1 = degree + arcMin * (1.0 / 60.0) + arcSec * (1.0 / 3600.0);
-			return FromDegree(degree1);
+			return FromDegree(degree + arcMin * (1.0 / 60.0) + arcSec * (1.0 / 3600.0));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -132,8 +131,7 @@ namespace Alrinor.Scanning
 			degree = Math.Truncate(d1);
 			double d2 = (d1 - degree) * 60.0;
 			arcMinunte = Math.Truncate(d2);
-			double d3 = (d2 - arcMinunte) * 60.0;
-			arcSecond = d3;
+			arcSecond = (d2 - arcMinunte) * 60.0;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -194,15 +192,13 @@ namespace Alrinor.Scanning
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Angle operator +(Angle a, Angle b)
 		{
-			long num = a._encoding + b._encoding;
-			return new Angle(num);
+			return new Angle(a._encoding + b._encoding);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Angle operator -(Angle a, Angle b)
 		{
-			long num = a._encoding - b._encoding;
-			return new Angle(num);
+			return new Angle(a._encoding - b._encoding);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -215,8 +211,7 @@ namespace Alrinor.Scanning
 		public static Angle operator *(Angle angle, double scalar)
 		{
 			// The result is truncated toward zero and does not wrap.
-			long encoding = (long)(angle._encoding * scalar);
-			return new Angle(encoding);
+			return new Angle((long)(angle._encoding * scalar));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -228,8 +223,7 @@ namespace Alrinor.Scanning
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Angle operator /(Angle angle, double scalar)
 		{
-			long encoding = (long)(angle._encoding / scalar);
-			return new Angle(encoding);
+			return new Angle((long)(angle._encoding / scalar));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -285,7 +285,7 @@ namespace Alrinor.Scanning
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void formCircle(ref BitmapImage image, int xL, int yL, Color color, int size)
         {
-            int sx = Math.Min(Math.Min((int)(size * pixelPerSec), (int)(_width / 40)), size);
+            int sx = Math.Min(Math.Min((int)(size * pixelPerSec), _width / 40), size);
             int y = 0;
             int d = 0;
 
@@ -324,7 +324,7 @@ namespace Alrinor.Scanning
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void fillTriangle(ref BitmapImage image, int xL, int yL, Color color, int size)
         {
-            int s = Math.Min(Math.Min((int)(size * pixelPerSec), (int)(_width / 40)), size);
+            int s = Math.Min(Math.Min((int)(size * pixelPerSec), _width / 40), size);
             int x1 = xL - s;
             int y1 = yL - s;
             int x2 = xL + s;

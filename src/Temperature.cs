@@ -21,8 +21,7 @@ namespace Alrinor.Scanning
         {
             // The product is rounded to the nearest unit before the cast, so a product landing just
             // below a whole number keeps that whole number. The int range limits values to about ±2147 °C.
-            var t = new Temperature{_encoding = (int)System.Math.Round(1e6 * celsius)};
-            return t;
+            return new Temperature{_encoding = (int)System.Math.Round(1e6 * celsius)};
         }
 
         public double Celsius { [MethodImpl(MethodImplOptions.NoInlining)]get { return _encoding * 1e-6; } }

@@ -46,9 +46,7 @@ namespace Alrinor.Scanning
 
                     // Example: 1500 reaches 1E3, giving (1.5, "k"). A value of 1E27 gives (1000,
                     // "Y").
-                    Tuple<double, string> result = Tuple.Create(number / power, prefix);
-
-                    return result;
+                    return Tuple.Create(number / power, prefix);
                 }
             }
 

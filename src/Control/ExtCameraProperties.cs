@@ -77,8 +77,7 @@ namespace Alrinor.Scanning.Control
         {
             // Hashes the same four fields Equals compares, so equal records always hash alike; a
             // field added to Equals must be added here too.
-            bool manualExposure = this.ManualExposure;
-            int num = manualExposure.GetHashCode();
+            int num = this.ManualExposure.GetHashCode();
             num = ((num * 0x18d) ^ this.Calibrated.GetHashCode());
             // A null UserName contributes 0, matching Equals treating two nulls as equal.
             num = ((num * 0x18d) ^ ((this.UserName != null) ? this.UserName.GetHashCode() : 0));

@@ -127,9 +127,7 @@ namespace Alrinor.Scanning.Control
             int sign = (positionIndicator == "N" || positionIndicator == "E") ? 1 : -1;
 
             // convert
-            Angle a = sign * Angle.FromDegreeMinSec(degree, minutesSec, 0.0);
-
-            return a;
+            return sign * Angle.FromDegreeMinSec(degree, minutesSec, 0.0);
         }
 
         #endregion

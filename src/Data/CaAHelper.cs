@@ -71,8 +71,7 @@ namespace Alrinor.Scanning.Data
             var activityId = Guid.NewGuid();
             var sensorDataId = Guid.Empty;
             var begin = DateTime.Now;
-            var result1 = new CaACalculateSetupResult(id, sensorDataId, setup, activityId, begin, result) { State = ResultState.Finished, Setup = setup, Name = name };
-            return result1;
+            return new CaACalculateSetupResult(id, sensorDataId, setup, activityId, begin, result) { State = ResultState.Finished, Setup = setup, Name = name };
         }
 
         /// <summary>
@@ -113,8 +112,7 @@ namespace Alrinor.Scanning.Data
             SensorDirection direction1 = result.MeasuredCenterFaceI.Direction;
             SensorDirection direction2 = result.MeasuredCenterFaceII.Direction;
             //Two-face deviation between the scans
-            double deviationInAzimuth = Math.Abs((direction1.Az - direction2.Az) * Math.Cos(direction1.El));
-            caAResult.TwoFaceDeviationInAzimuth = deviationInAzimuth;
+            caAResult.TwoFaceDeviationInAzimuth = Math.Abs((direction1.Az - direction2.Az) * Math.Cos(direction1.El));
             caAResult.TwoFaceDeviationInElevation = Math.Abs(direction1.El - direction2.El);
             // Only the elevation deviation decides this flag. The limit is 60 arcsec, about
             // 2.909e-4 rad.

@@ -121,10 +121,9 @@ namespace Alrinor.Scanning.Data {
 				return false;
 			}
 
-			var scan = backsight.Scan;
 			// The scan is changed in place before the setup is recalculated, so the change is kept
 			// even when Setup is null and false is returned.
-			scan.ChangeTargetHeight(Setup, newTargetHeight);
+			backsight.Scan.ChangeTargetHeight(Setup, newTargetHeight);
 
 			TargetScanResult[] scans = Backsights.Select(b => b.Scan).ToArray();
 			Coordinate[] orgCoords = Backsights.Select(b => b.OrgCoordinates).ToArray();

@@ -230,9 +230,8 @@ namespace Alrinor.Scanning.Data
         /// </summary>
         public EnvironmentalCorrection CloneT()
         {
-            var additional = new EnvironmentalCorrection(TemperatureInGradC, PressureInMilliBar, GroundHeight,
+            return new EnvironmentalCorrection(TemperatureInGradC, PressureInMilliBar, GroundHeight,
                 UserDefGeometricCorrectionInPpm, AtmosphericCorrectionInPpm, GeometricCorrectionInPpm, ApplyToScans);
-            return additional;
         }
 
         public override string ToString()

@@ -55,9 +55,7 @@ namespace Alrinor.Scanning.Data
             var stream = new MemoryStream(bytes);
             // Throws if the file content does not match this contract; the cast assumes the root
             // object is a NamedIntensityMap.
-            var result = (NamedIntensityMap)Serializer.ReadObject(stream);
-
-            return result;
+            return (NamedIntensityMap)Serializer.ReadObject(stream);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -161,7 +161,7 @@ namespace Alrinor.Scanning.Data
             Name = name;
             // Takes a private copy only when the correction is significant; a null or
             // insignificant correction is stored as null.
-            EnvironmentalCorrection = environmentalCorrection != null && environmentalCorrection.IsSignificant ? (EnvironmentalCorrection)environmentalCorrection.CloneT() : null;
+            EnvironmentalCorrection = environmentalCorrection != null && environmentalCorrection.IsSignificant ? environmentalCorrection.CloneT() : null;
             DoubleScan = false;
             CubeMap = false;
 

@@ -309,10 +309,9 @@ namespace Alrinor.Scanning.Data
                 return null;
 
             Coordinate stationPoint = setup.StationPoint.CurrentCoordinate;
-            Boolean upsideDown = this.UpsideDown;
             // The ground vector is added to the current station coordinate. It always uses the
             // scale factor and this result's UpsideDown setting.
-            Vector stationToMeasuredPoint = stationPoint + GetVectorToTargetGround(setup, measuredCenter, true, upsideDown);
+            Vector stationToMeasuredPoint = stationPoint + GetVectorToTargetGround(setup, measuredCenter, true, this.UpsideDown);
 
             // The existing Id is reused so that a recalculated coordinate keeps its identity. A
             // new Guid is created only the first time. The timestamp is renewed on every call.

@@ -32,8 +32,7 @@ namespace Alrinor.Scanning.Measurement
             {
                 // The subscription id travels inside the event data so the client can tell which
                 // of its subscriptions produced it.
-                EventData createdEventData = args.CreateEventData(subscription);
-                session.EventQueue.Push(createdEventData);
+                session.EventQueue.Push(args.CreateEventData(subscription));
             }
         }
 

@@ -267,8 +267,8 @@ namespace Alrinor.Scanning.Measurement
                                 {
                                     item.Item1.State = DoubleScanMergerLine.States.ImportingUnfilteredLine;
                                     item.Item2.State = DoubleScanMergerLine.States.ImportingUnfilteredLine;
-                                    ((MixedPixelLine)item.Item1).Import((IP20DecompressedLine)firstPassEnumerator.Current, (uint)maxSpatialIndex, currentType);
-                                    ((MixedPixelLine)item.Item2).Import((IP20DecompressedLine)secondPassEnumerator.Current, (uint)maxSpatialIndex, currentType);
+                                    ((MixedPixelLine)item.Item1).Import((IP20DecompressedLine)firstPassEnumerator.Current, maxSpatialIndex, currentType);
+                                    ((MixedPixelLine)item.Item2).Import((IP20DecompressedLine)secondPassEnumerator.Current, maxSpatialIndex, currentType);
                                     // Add throws if a line with the same spatial index is already
                                     // in flight. An index can be reused only after its pair is
                                     // exported and emptied.

@@ -195,7 +195,7 @@ namespace Alrinor.Scanning.Measurement
 
             // Height may be negative to mark a top-down image, so its absolute value is used for
             // the size.
-            int bitmap_size = Math.Abs(pad * (int)(Math.Abs(height)));
+            int bitmap_size = Math.Abs(pad * Math.Abs(height));
 
             Array.Copy(new byte[] { 0x42, 0x4d }, 0, bmp_file_header, 0, 2); //magic number for bmp ('BM')                                                           
             // The file size is the 54 header bytes plus the pixel data. For 640x480 that is 54 +
@@ -204,7 +204,7 @@ namespace Alrinor.Scanning.Measurement
             Array.Copy(new byte[] { 0x20, 0x20, 0x20, 0x20 }, 0, bmp_file_header, 6, 4); //reserved 
             // Pixel data starts right after the two headers, at offset 54, because no palette is
             // written.
-            Array.Copy(BitConverter.GetBytes((int)(bmp_file_header.Length + bmp_dib_header.Length)), 0, bmp_file_header, 10, 4);  //offset to start of data
+            Array.Copy(BitConverter.GetBytes(bmp_file_header.Length + bmp_dib_header.Length), 0, bmp_file_header, 10, 4);  //offset to start of data
 
             Array.Copy(BitConverter.GetBytes(bmp_dib_header.Length), 0, bmp_dib_header, 0, 4);//size of the header
             Array.Copy(BitConverter.GetBytes(width), 0, bmp_dib_header, 4, 4); //width

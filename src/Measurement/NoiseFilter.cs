@@ -299,7 +299,7 @@ namespace Alrinor.Scanning.Measurement
         {
             // Factors grow by sqrt(2) per step (0.5, 0.707, 1, 1.414, 2, 2.828) and divide the
             // threshold, so a factor of 2 halves it and 0.5 doubles it.
-            switch ((QualityType)a)
+            switch (a)
             {
                 case QualityType.Acc1_MovMean0:
                 case QualityType.LaserPointerOff:

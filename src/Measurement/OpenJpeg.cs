@@ -61,7 +61,7 @@ namespace Alrinor.Scanning.Measurement
 
             enc.length = tileSize;
             DotNetAllocEncoded(ref enc);
-            Marshal.Copy(j2k, offset, enc.encoded, (int)tileSize);
+            Marshal.Copy(j2k, offset, enc.encoded, tileSize);
             // A tile with at least one component is accepted here, so grey and colour tiles both
             // pass.
             EnsureDecoded(ref enc, DotNetDecode(ref enc), 1);

@@ -221,8 +221,7 @@ namespace Alrinor.Scanning.Measurement
             // Abs keeps a negative custom distance from producing a negative angular step.
             // StretchWindow may also write the widened window back into the scan parameters.
             HxWindow window = scanParameter.StretchWindow(Math.Abs(distance), hzRes, vRes, currentAz);
-            var scanMode = scanSetting.RangeScanMode;
-            var scan = new RangeScan(window, scanParameter.FieldOfViewType, scanSetting.ResolutionType, scanMode, distance, hzRes, vRes, environmentalCorrection, name);
+            var scan = new RangeScan(window, scanParameter.FieldOfViewType, scanSetting.ResolutionType, scanSetting.RangeScanMode, distance, hzRes, vRes, environmentalCorrection, name);
             // Double scan is decided from scanParameter.TaskType, not from the CurrentScanSetting
             // task type used in CreateActivities.
             scan.SetDoubleScan(scanParameter.IsDoubleScanTask());
@@ -433,8 +432,7 @@ namespace Alrinor.Scanning.Measurement
                     {
                         sp.FieldOfViewType = imageScan.FieldOfViewType;
                         sp.CameraType = CameraType.InternalCamera;
-                        var camSetting = new Alrinor.Scanning.Control.CameraSetting(imageScan.ExposureTime, imageScan.ImagingMode);
-                        sp.CameraSettingInternal = camSetting;
+                        sp.CameraSettingInternal = new Alrinor.Scanning.Control.CameraSetting(imageScan.ExposureTime, imageScan.ImagingMode);
                         // The picture height is cast straight back to ImageResolution, since
                         // CreateImagingActivity passes the resolution as both width and height.
                         sp.ImageResolution = (ImageResolution)imageScan.PictureHeight;

@@ -275,22 +275,21 @@ namespace Alrinor.Scanning.Measurement
 
         private ValidationStatus Validate(RangeScan activity)
         {
-            var action = activity;
             var validationResult = ValidationStatus.Valid;
             // A negative distance is flagged, but the checks below still run with that distance.
-            if (action.Distance < 0)
+            if (activity.Distance < 0)
             {
                 // No classic validation possible. Just check window distance
                 validationResult = validationResult.Set(ValidationStatus.UndefinedDistance);
             }
-            Validate(action.Window, ref validationResult);
-            Validate(action.NumAz, action.NumEl, ref validationResult);
+            Validate(activity.Window, ref validationResult);
+            Validate(activity.NumAz, activity.NumEl, ref validationResult);
             Validate(
-                action.AzResolution,
-                action.ElResolution,
-                action.Distance,
-                action.QualityType,
-                action.RangeScanMode,
+                activity.AzResolution,
+                activity.ElResolution,
+                activity.Distance,
+                activity.QualityType,
+                activity.RangeScanMode,
                 ref validationResult);
             return validationResult;
         }
@@ -512,8 +511,7 @@ namespace Alrinor.Scanning.Measurement
 
         private static QualityType GetIntenseQualityType(QualityType qualityType)
         {
-            var returnValue = qualityType;
-            switch (returnValue)
+            switch (qualityType)
             {
                 case QualityType.Acc2_MovMean0:
                     return QualityType.Acc1_MovMean0;
