@@ -62,16 +62,16 @@ namespace Alrinor.Scanning.Data
         }
 
         /// <summary>
-        /// The result is marked Finished as soon as it is created, with no sensor data id and the
+        /// The result is marked Finished as soon as it is created, with an empty execution context and the
         /// current local time as its begin.
         /// </summary>
         public static CaACalculateSetupResult CreateTargetScanSetupResult(string name, Setup setup, IEnumerable<CaATargetScanResult> result)
         {
             var id = Guid.NewGuid();
             var activityId = Guid.NewGuid();
-            var sensorDataId = Guid.Empty;
+            var executionContext = Guid.Empty;
             var begin = DateTime.Now;
-            return new CaACalculateSetupResult(id, sensorDataId, setup, activityId, begin, result) { State = ResultState.Finished, Setup = setup, Name = name };
+            return new CaACalculateSetupResult(id, executionContext, setup, activityId, begin, result) { State = ResultState.Finished, Setup = setup, Name = name };
         }
 
         /// <summary>

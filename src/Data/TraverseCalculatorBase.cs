@@ -229,18 +229,17 @@ namespace Alrinor.Scanning.Data
         /// <returns>Horizontal error in meters</returns>
         private Vector GetTraverseControlPointError()
         {
-            // Get the unadjusted coordinates array
-            Vector[] unadjustedCoordinates = GetAdjustedCoordinates();
+            Vector[] adjustedCoordinates = GetAdjustedCoordinates();
 
             // Version 3.5.2 excludes Foresight at control point for closed traverse during adjustment
-            int length = IsClosedLoopTraverse() ? unadjustedCoordinates.Length : unadjustedCoordinates.Length - 1;
+            int length = IsClosedLoopTraverse() ? adjustedCoordinates.Length : adjustedCoordinates.Length - 1;
 
             // Each leg vector is subtracted, so the sum is the negative of the accumulated
             // measured path.
             Vector error = Vector.FromXYZ(0, 0, 0);
             for (int ii = 0; ii < length; ii++)
             {
-                error -= unadjustedCoordinates[ii];
+                error -= adjustedCoordinates[ii];
             }
 
             if (IsClosedLoopTraverse())
@@ -509,7 +508,7 @@ namespace Alrinor.Scanning.Data
                 Point point = station.StationPoint;
 
                 // The measured coordinates of the last traverse point, which was marked as control point, is stored in the "MeasuredCoordinates".
-                // Not the CurrentCoordinate. This is for the control point correction. Fix bug #18671 (CollectCrack\TraverseManually).
+                // Not the CurrentCoordinate. This is for the control point correction.
                 if (station.IsLastStation && station.IsTraverseControlPoint)
                 {
                     adjustedPositions[ii] = point.LastMeasuredCoordinates + error;
@@ -589,7 +588,7 @@ namespace Alrinor.Scanning.Data
         /// <returns>An array of <see cref="Vector" /> arrays, where each array has 2 values describing how the traverse moved</returns>
         private Vector[] GetAdjustedCoordinates()
         {
-            int iterations = GetStationCount();
+            int stationCount = GetStationCount();
             Vector[] adjustedCoordinates = new Vector[Stations.Count];
 
             for (int ii = 0; ii < Stations.Count; ii++)
@@ -597,7 +596,7 @@ namespace Alrinor.Scanning.Data
                 Coordinate center = GetCoordinateCenter(ii);
                 // The azimuth correction grows along the traverse: with a DeltaAz of 0.01 rad over
                 // 4 stations, station 0 turns by 0.0025 and station 3 by 0.01.
-                double deltaAz = (ii + 1) * Traverse.DeltaAz / iterations;
+                double deltaAz = (ii + 1) * Traverse.DeltaAz / stationCount;
 
                 Vector measured = Stations[ii].ForesightScan.Center - center;
                 // The distance from ii+1 is the leg leaving station ii; on the last station it
