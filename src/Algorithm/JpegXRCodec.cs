@@ -346,7 +346,7 @@ namespace Alrinor.Scanning.Algorithm
             // Each 6 input bytes give 3 output bytes, with channel order reversed. For example, 12
             // input bytes (2 pixels) give 6 output bytes. The input length is expected to be a
             // multiple of 6.
-            for (int i = 0; i < length; i += 3)
+            for (int i = 0; i < length; i += Depth)
             {
                 UInt16 t1 = reader.ReadUInt16();
                 UInt16 t2 = reader.ReadUInt16();

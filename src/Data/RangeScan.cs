@@ -113,7 +113,7 @@ namespace Alrinor.Scanning.Data
             EnvironmentalCorrection.LsaCorrection,
             false,
             0.0,
-            1200,
+            RangeFilter.AbsoluteMaxRange,
             name
             )
         {
@@ -133,7 +133,7 @@ namespace Alrinor.Scanning.Data
             environmentalCorrection,
             false,
             0.0,
-            1200,
+            RangeFilter.AbsoluteMaxRange,
             name
             )
         {
@@ -156,7 +156,7 @@ namespace Alrinor.Scanning.Data
             ApplyRangeLimiterFilter = applyRangeFilter;
             // A NaN limit falls back to the default bounds of 0 and 1200.
             MinRange = Double.IsNaN(minimumRange) ? 0 : minimumRange;
-            MaxRange = Double.IsNaN(maximumRange) ? 1200 : maximumRange;
+            MaxRange = Double.IsNaN(maximumRange) ? RangeFilter.AbsoluteMaxRange : maximumRange;
             ApplyTraceFilter = false;
             Name = name;
             // Takes a private copy only when the correction is significant; a null or
@@ -197,7 +197,7 @@ namespace Alrinor.Scanning.Data
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetRangeLimiterFilter(bool applyFilter, double minRange = 0, double maxRange = 1200)
+        public void SetRangeLimiterFilter(bool applyFilter, double minRange = 0, double maxRange = RangeFilter.AbsoluteMaxRange)
         {
             ApplyRangeLimiterFilter = applyFilter;
             MinRange = minRange;

@@ -164,13 +164,13 @@ namespace Alrinor.Scanning.Data
             // SliderConfig 3 turns off ambiguity filtering, and it also turns off bump filtering
             // below.
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return SliderConfig != 3; }
+            get { return SliderConfig != (int)MixedPixelFilterSetting.BumpOffAmbiguityOff; }
         }
 
         public bool FilterBumps
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return SliderConfig != 4 && SliderConfig != 3; }
+            get { return SliderConfig != (int)MixedPixelFilterSetting.BumpOff && SliderConfig != (int)MixedPixelFilterSetting.BumpOffAmbiguityOff; }
         }
 
         public uint LineCount
@@ -184,7 +184,7 @@ namespace Alrinor.Scanning.Data
         public bool UseMixedPixelWfdFlag
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return SliderConfig == 2; }
+            get { return SliderConfig == (int)MixedPixelFilterSetting.High; }
         }
 
         public double ThreshFValue

@@ -315,7 +315,7 @@ namespace Alrinor.Scanning.Data
                 var bw = new BinaryWriter(ns);
                 bw.Write(magic);
                 bw.Write((ushort)1); // Version
-                bw.Write((ushort)0); // Function
+                bw.Write((ushort)ScanStoreBinaryRpc.MethodType.GetBlobSlice); // Function
 
 
                 // Each Guid goes out as its 16 raw bytes with no length prefix, project first,
@@ -434,7 +434,7 @@ namespace Alrinor.Scanning.Data
                 var bw = new BinaryWriter(ns);
                 bw.Write(magic);
                 bw.Write((ushort)1); // Version
-                bw.Write((ushort)1); // Function
+                bw.Write((ushort)ScanStoreBinaryRpc.MethodType.GetFileSlice); // Function
                 // BinaryWriter writes the path as a 7-bit-encoded length prefix followed by UTF-8
                 // bytes. The server has to read it the same way. An empty path is sent as a single
                 // zero length byte.
@@ -464,7 +464,7 @@ namespace Alrinor.Scanning.Data
                 var bw = new BinaryWriter(ns);
                 bw.Write(magic);
                 bw.Write((ushort)1); // Version
-                bw.Write((ushort)0); // Function
+                bw.Write((ushort)ScanStoreBinaryRpc.MethodType.GetBlobSlice); // Function
 
                 bw.Write(projectId.ToByteArray());
                 bw.Write(sliceId.ToByteArray());

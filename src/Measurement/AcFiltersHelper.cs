@@ -35,7 +35,7 @@ namespace Alrinor.Scanning.Measurement
             var version = AcFilters.GetVersion();
             // Only API level 12 is accepted; any other level reported by the native library makes
             // this return false.
-            return version.ApiLevel == 12u;
+            return version.ApiLevel == AcFilters.ApiLevel;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -139,7 +139,7 @@ namespace Alrinor.Scanning.Measurement
 
             var metaDataType = archiveReader.ReadByte();
             // The type is read before the size is checked, so a size of 0 still consumes one byte.
-            if (metaDataType != 0x00)
+            if (metaDataType != (byte)MetaDataType.Path)
             {
                 throw new ArchiveMalformedException("Unsupported metadata type.");
             }

@@ -42,7 +42,7 @@ namespace Alrinor.Scanning.Measurement
         public static long CalculateImageHeaderSize()
         {
             // 14 bytes of file header plus 40 bytes of info header.
-            return 54;
+            return ImageUtils.BitmapHeaderSize;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -61,7 +61,7 @@ namespace Alrinor.Scanning.Measurement
         public BitmapImage(byte[] bitmapArray)
         {
             // An array of 54 bytes or fewer cannot hold the headers plus any pixel data.
-            if (bitmapArray.Length <= 54)
+            if (bitmapArray.Length <= ImageUtils.BitmapHeaderSize)
             {
                 throw new ArgumentException("The array does not contain a valid image");
             }
@@ -113,8 +113,8 @@ namespace Alrinor.Scanning.Measurement
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void FillInHeaders()
         {
-            var imageHeader = new byte[14];
-            var bitmapInfoHeader = new byte[40];
+            var imageHeader = new byte[ImageUtils.BitmapFileHeader];
+            var bitmapInfoHeader = new byte[ImageUtils.BitmapDibHeader];
 
             // This is the padded body size, not a single row length.
             int rowSize = _rowLenghtInBytes * Height;
@@ -180,7 +180,7 @@ namespace Alrinor.Scanning.Measurement
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public int GetPixelOffset(int column, int row)
         {
-            int headerSize = 54;
+            int headerSize = ImageUtils.BitmapHeaderSize;
 
             // The result points at the blue byte of the pixel; the offset-based DrawPixel and
             // GetPixel expect this. Rows are stored bottom-up, so row 0 is the last stored row

@@ -23,7 +23,7 @@ namespace Alrinor.Scanning.Measurement
 
             // Writes all six faces, each as an entry named by its FaceId, which Decode parses back
             // into the face index.
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < CubeMap.NumOfFaces; i++)
             {
                 using (MemoryStream faceStream = new MemoryStream())
                 {

@@ -88,7 +88,7 @@ namespace Alrinor.Scanning.Measurement
                             // keeps the original line's length and spatial index but carries no
                             // measurement.
                             range[i] = -1;
-                            intensity[i] = -1;
+                            intensity[i] = P20DecompressedLine.InvalidIntensity;
                         }
                         var line = tmp.ShallowCopy();
                         line.Range = range;

@@ -203,7 +203,7 @@ namespace Alrinor.Scanning.Measurement
                         case BumpLine.States.BumpsFiltered:
                             // This line may be released only when up to 50 following lines have
                             // also finished bump filtering.
-                            var tsup2d = getNext(bl.LineSpatialIndex, 50, s => s == BumpLine.States.BumpsFiltered);
+                            var tsup2d = getNext(bl.LineSpatialIndex, BumpLine.DependencySpan, s => s == BumpLine.States.BumpsFiltered);
                             if (tsup2d != null)
                             {
                                 // The Where check means only neighbours that have themselves

@@ -428,7 +428,7 @@ namespace Alrinor.Scanning.Measurement
                 // own range.
                 default:
                     {
-                        float[,] sameMaterialMatrix = new float[7, 7];
+                        float[,] sameMaterialMatrix = new float[MovingFilterSize, MovingFilterSize];
                         sameMaterialMatrix[CenterIdx, CenterIdx] = 1f;
                         return sameMaterialMatrix;
 

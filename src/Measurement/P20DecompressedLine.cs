@@ -276,7 +276,7 @@ namespace Alrinor.Scanning.Measurement {
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public virtual bool DecodePoint(int resultPointIndex) {
-            if (-1 == LineSpatialIndex) {
+            if (InvalidLineIndex == LineSpatialIndex) {
                 DecodeLine();
             }
             return (Intensity[resultPointIndex] >= MinimumValidIntensity);
@@ -360,7 +360,7 @@ namespace Alrinor.Scanning.Measurement {
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public virtual void DecodeLine(bool calculateStatistics = true) {
-            if (-1 != LineSpatialIndex) { // line is already decoded
+            if (InvalidLineIndex != LineSpatialIndex) { // line is already decoded
                 return;
             }
             if (null == _compressedLineBuffer || _lineLengthInBytes < sizeof(uint) || _lineLengthInBytes > _compressedLineBuffer.LengthInBytes) {

@@ -229,7 +229,7 @@ namespace Alrinor.Scanning.Measurement
         private void SeekToNextMagic()
         {
             var lineSyncMagicWord = _blobSliceStreamReader.ReadUInt32();
-            uint knownMagic = 4275878552;
+            uint knownMagic = P20DecompressedLine.SyncMagic;
             while (lineSyncMagicWord != knownMagic)
             {
                 lineSyncMagicWord = lineSyncMagicWord >> 8 | (uint)_blobSliceStreamReader.ReadByte() << 24;
@@ -251,11 +251,11 @@ namespace Alrinor.Scanning.Measurement
             }
 
             var lineSyncMagicWord = _blobSliceStreamReader.ReadUInt32();
-            if (_lineFormatWithProtectionHeader && lineSyncMagicWord != 4275878552)
+            if (_lineFormatWithProtectionHeader && lineSyncMagicWord != P20DecompressedLine.SyncMagic)
             {
                 throw new InvalidDataException("Stream out of sync");
             }
-            if (lineSyncMagicWord == 4275878552)
+            if (lineSyncMagicWord == P20DecompressedLine.SyncMagic)
             {
                 _lineFormatWithProtectionHeader = true;
                 return GetNextLineWithProtectionHeader();
@@ -296,7 +296,7 @@ namespace Alrinor.Scanning.Measurement
                 byte[] data = new byte[lineLengthPayload + 4 + 4 + 4 + 1];
                 BinaryWriter dataWriter = new BinaryWriter(new MemoryStream(data));
                 dataWriter.BaseStream.SetLength(data.Length);
-                dataWriter.Write((uint)4275878552);
+                dataWriter.Write(P20DecompressedLine.SyncMagic);
                 dataWriter.Write(lineLengthPayload);
                 dataWriter.Write(chksum8);
                 dataWriter.Write(timestamp_sec_since_1970);

@@ -42,7 +42,7 @@ namespace Alrinor.Scanning.Measurement
 
                 case RangeScanMode.MediumRange:
                 case RangeScanMode.LongRange:
-                    return 0.00625;
+                    return ScanSetting.ExtendedRangeLowestResolution;
 
                 default:
                     throw new ArgumentOutOfRangeException("rangeScanMode");
@@ -60,10 +60,10 @@ namespace Alrinor.Scanning.Measurement
                 case RangeScanMode.Speed:
                 case RangeScanMode.Range:
                 case RangeScanMode.MediumRange:
-                    return 0.00078;
+                    return ScanSetting.HighestResolution;
 
                 case RangeScanMode.LongRange:
-                    return 0.00156;
+                    return ScanSetting.SecondHighestResolution;
 
                 default:
                     throw new ArgumentOutOfRangeException("rangeScanMode");

@@ -29,8 +29,8 @@ namespace Alrinor.Scanning.Measurement.C10Format
             Header = C10ScanHeader.FromStream(m_stream);
             BlobBinaryType = binType;
             m_lineSize = (int)GetBlobLineSize(Header.NumEl);
-            m_currentPosition = 256;
-            m_totalSize = 256 + (long)m_lineSize * NumLinesInBlobSlice;
+            m_currentPosition = C10ScanHeader.LENGTH;
+            m_totalSize = C10ScanHeader.LENGTH + (long)m_lineSize * NumLinesInBlobSlice;
         }
 
         //////////////////////////////////////////////////////////////////////////////////
@@ -60,7 +60,7 @@ namespace Alrinor.Scanning.Measurement.C10Format
             int backAzSize = Header.NumAz - Header.FirstBackScanLine;
             bool is_pass1;
             int azTimeIndex = LinePosTransform.LineSpatialIndexToTimeIndex(lineNumber, Header.NumAz, backAzSize, out is_pass1);
-            long newPos = 256L + (long)azTimeIndex * m_lineSize;
+            long newPos = C10ScanHeader.LENGTH + (long)azTimeIndex * m_lineSize;
             m_currentPosition = m_stream.BaseStream.Seek(newPos, SeekOrigin.Begin);
             return NextSegment();
         }
@@ -175,7 +175,7 @@ namespace Alrinor.Scanning.Measurement.C10Format
         public static long GetFileSize(int numAz, int numEl)
         {
             // currently still requires a constant terminating sequence.
-            return 256L + numAz * GetBlobLineSize(numEl) + 68L;
+            return C10ScanHeader.LENGTH + numAz * GetBlobLineSize(numEl) + 68L;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Alrinor.Scanning.Measurement.Decoders
             using (var stream = new MemoryStream(HeaderSize + cubeMap.RawDataSizeInBytes()))
             {
                 var encoder = new PixelMatrixCodec(stream);
-                for (var i = 0; i < 6; i++)
+                for (var i = 0; i < Data.CubeMap.NumOfFaces; i++)
                 {
                     encoder.Encode(cubeMap.Face(i));
                 }
@@ -29,7 +29,7 @@ namespace Alrinor.Scanning.Measurement.Decoders
         {
             var map = new Data.CubeMap();
             var decoder = new PixelMatrixCodec(stream);
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Data.CubeMap.NumOfFaces; i++)
             {
                 decoder.Decode(map.Face(i));
             }
