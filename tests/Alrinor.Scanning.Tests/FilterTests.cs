@@ -278,7 +278,7 @@ namespace Alrinor.Scanning.Tests
         }
     }
 
-    // Issue 9: the filters that run through the native Marvin filter stand-in.
+    // The filters that run through the native Marvin filter stand-in.
     public class MarvinFilterTests
     {
         private static List<IDecompressedLine> Lines(int count)
