@@ -295,7 +295,6 @@ namespace Alrinor.Scanning.Measurement
             {
                 throw new InvalidOperationException("Stream no longer available");
             }
-            System.Runtime.InteropServices.GCHandle handle = new System.Runtime.InteropServices.GCHandle();
             // A MemoryStream source is read in place without a copy; any other stream is copied
             // into a new MemoryStream first.
             MemoryStream memoryStream = pictureStream as MemoryStream;
@@ -319,23 +318,16 @@ namespace Alrinor.Scanning.Measurement
 
                 jxrTexture = jxrcodec.DecodeThreadSafe(bytes, toHdr);
 
-                // Pinned so the GC cannot move PixelStorage while its rows are copied into the
-                // Bitmap below.
-                handle = GCHandle.Alloc(jxrTexture.PixelStorage, GCHandleType.Pinned);
-
-                IntPtr pinnedBits = handle.AddrOfPinnedObject();
-
                 // bgr24: each pixel is 3 bytes. The Bitmap pads its rows to four bytes, so the
                 // rows are copied one at a time.
                 bitmapImage = new Bitmap(jxrTexture.Width, jxrTexture.Height, PixelFormat.Format24bppRgb);
                 BitmapData bitmapData = bitmapImage.LockBits(new Rectangle(0, 0, jxrTexture.Width, jxrTexture.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
                 try
                 {
-                    byte[] row = new byte[3 * jxrTexture.Width];
+                    int rowLength = 3 * jxrTexture.Width;
                     for (int y = 0; y < jxrTexture.Height; y++)
                     {
-                        Marshal.Copy(IntPtr.Add(pinnedBits, y * row.Length), row, 0, row.Length);
-                        Marshal.Copy(row, 0, IntPtr.Add(bitmapData.Scan0, y * bitmapData.Stride), row.Length);
+                        Marshal.Copy(jxrTexture.PixelStorage, y * rowLength, IntPtr.Add(bitmapData.Scan0, y * bitmapData.Stride), rowLength);
                     }
                 }
                 finally
@@ -355,10 +347,6 @@ namespace Alrinor.Scanning.Measurement
                 // When the source was a MemoryStream, this disposes it. KillPictureStream then
                 // disposes it again, which MemoryStream tolerates.
                 memoryStream.Dispose();
-                if (handle.IsAllocated)
-                {
-                    handle.Free();
-                }
                 KillPictureStream();
                 if (bitmapImage != null)
                 {
