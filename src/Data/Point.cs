@@ -218,13 +218,7 @@ namespace Alrinor.Scanning.Data
                     return version;
             }
 
-            CurrentVersion = version;
-            OnPropertyChanged("CurrentCoordinate");
-            OnPropertyChanged("Northing");
-            OnPropertyChanged("Easting");
-            OnPropertyChanged("Height");
-            OnPropertyChanged("IsMeasuredPoint");
-            OnPropertyChanged("IsUsedForSetupCalculation");
+            MakeCurrent(version);
 
             return version;
         }
@@ -292,7 +286,16 @@ namespace Alrinor.Scanning.Data
             if (!_Coordinates.ContainsKey(UnadjustedVersion))
                 return;
 
-            CurrentVersion = UnadjustedVersion;
+            MakeCurrent(UnadjustedVersion);
+        }
+
+        /// <summary>
+        /// Makes the version current and announces every property that reads the current coordinate.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void MakeCurrent(int version)
+        {
+            CurrentVersion = version;
             OnPropertyChanged("CurrentCoordinate");
             OnPropertyChanged("Northing");
             OnPropertyChanged("Easting");
