@@ -62,14 +62,8 @@ namespace Alrinor.Scanning.Data
         /// </summary>
         public EnvironmentalCorrection(double temperatureInGradC, double pressureInMilliBar, double groundHeight,
             double userDefGeometricCorrectionInPpm)
+            : this(temperatureInGradC, pressureInMilliBar, groundHeight, userDefGeometricCorrectionInPpm, 0.0, 0.0, false)
         {
-            Id = Guid.NewGuid();
-            TemperatureInGradC = temperatureInGradC;
-            PressureInMilliBar = pressureInMilliBar;
-            GroundHeight = groundHeight;
-            UserDefGeometricCorrectionInPpm = userDefGeometricCorrectionInPpm;
-            AtmosphericCorrectionInPpm = 0.0;
-            GeometricCorrectionInPpm = 0.0;
         }
         #endregion
 
