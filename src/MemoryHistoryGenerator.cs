@@ -278,7 +278,7 @@ namespace Alrinor.Scanning
         private void PadCircle(ref BitmapImage image, MemoryEntry entry, Color color = Color.Yellow, int size = 20)
         {
             int xL = (int)((TimeInterval - (currEndTime - entry.Timestamp).TotalSeconds) * pixelPerSec);
-            int yL = Math.Max(0, (int)(((double)_maximumMemory - entry.Memory) * byteToPix));
+            int yL = GetMemoryRow(entry.Memory);
             formCircle(ref image, xL, yL, color, size);
         }
 
@@ -313,7 +313,7 @@ namespace Alrinor.Scanning
         private void DrawTriangle_Sprite(ref BitmapImage image, MemoryEntry entry, Color color = Color.White, int size = 20)
         {
             int xL = (int)((TimeInterval - (currEndTime - entry.Timestamp).TotalSeconds) * pixelPerSec);
-            int yL = Math.Max(0, (int)(((double)_maximumMemory - entry.Memory) * byteToPix));
+            int yL = GetMemoryRow(entry.Memory);
 
             for (int i = 0; i < 3; i++)
             {
@@ -344,10 +344,20 @@ namespace Alrinor.Scanning
             int x1 = (int)((TimeInterval - (currEndTime - one.Timestamp).TotalSeconds) * pixelPerSec);
             int x2 = (int)((TimeInterval - (currEndTime - another.Timestamp).TotalSeconds) * pixelPerSec);
 
-            int y1 = Math.Max(0, (int)(((double)_maximumMemory - one.Memory) * byteToPix));
-            int y2 = Math.Max(0, (int)(((double)_maximumMemory - another.Memory) * byteToPix));
+            int y1 = GetMemoryRow(one.Memory);
+            int y2 = GetMemoryRow(another.Memory);
 
             drawLine(ref image, x1, y1, x2, y2, color);
+        }
+
+        /// <summary>
+        /// The pixel row of a memory value. The difference is taken in double, so a value above
+        /// the maximum memory gives row 0 instead of wrapping.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private int GetMemoryRow(ulong memory)
+        {
+            return Math.Max(0, (int)(((double)_maximumMemory - memory) * byteToPix));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
