@@ -229,8 +229,7 @@ namespace Alrinor.Scanning.Measurement
         private void SeekToNextMagic()
         {
             var lineSyncMagicWord = _blobSliceStreamReader.ReadUInt32();
-            uint knownMagic = P20DecompressedLine.SyncMagic;
-            while (lineSyncMagicWord != knownMagic)
+            while (lineSyncMagicWord != P20DecompressedLine.SyncMagic)
             {
                 lineSyncMagicWord = lineSyncMagicWord >> 8 | (uint)_blobSliceStreamReader.ReadByte() << 24;
             }
