@@ -95,7 +95,6 @@ namespace Alrinor.Scanning.Data
             var url = GetServiceUrl(address, binding);
 
             var factory = new ChannelFactory<IStorageService>(binding);
-            var src = factory.CreateChannel(new EndpointAddress(url));
 
             foreach (var operation in factory.Endpoint.Contract.Operations)
             {
@@ -105,6 +104,7 @@ namespace Alrinor.Scanning.Data
                 }
             }
 
+            var src = factory.CreateChannel(new EndpointAddress(url));
             var storageServiceItf = (ICommunicationObject)src;
 
             storageServiceItf.Open();
