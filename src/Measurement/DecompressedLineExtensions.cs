@@ -8,8 +8,8 @@ namespace Alrinor.Scanning.Measurement
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static float[] X(this IDecompressedLine decompressedLine)
         {
-            // Range, El and Az must hold at least NumElevations entries each, or indexing throws.
-            int count = decompressedLine.NumElevations;
+            // Range, El and Az must hold at least NumPointInLine entries each, or indexing throws.
+            int count = decompressedLine.NumPointInLine;
 
             var result = new float[count];
 
@@ -27,7 +27,7 @@ namespace Alrinor.Scanning.Measurement
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static float[] Y(this IDecompressedLine decompressedLine)
         {
-            int count = decompressedLine.NumElevations;
+            int count = decompressedLine.NumPointInLine;
 
             var result = new float[count];
 
@@ -45,7 +45,7 @@ namespace Alrinor.Scanning.Measurement
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static float[] Z(this IDecompressedLine decompressedLine)
         {
-            int count = decompressedLine.NumElevations;
+            int count = decompressedLine.NumPointInLine;
 
             var result = new float[count];
 

@@ -153,6 +153,11 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(10f, line.X()[0], 4);
             Assert.Equal(3f, line.Y()[2], 4);
             Assert.Equal(2f, line.Z()[1], 4);
+            // Every return of every elevation is converted.
+            var twoReturns = new P20DecompressedLine(1, 2);
+            twoReturns.Range[1] = 4f;
+            twoReturns.El[1] = (float)(Math.PI / 2);
+            Assert.Equal(4f, twoReturns.Z()[1], 4);
             Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 1, DateTimeKind.Utc).AddTicks(1000),
                 line.InterpolatePointTimeStamp(1));
         }
