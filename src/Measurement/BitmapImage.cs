@@ -116,8 +116,9 @@ namespace Alrinor.Scanning.Measurement
             var imageHeader = new byte[ImageUtils.BitmapFileHeader];
             var bitmapInfoHeader = new byte[ImageUtils.BitmapDibHeader];
 
-            // This is the padded body size, not a single row length.
-            int rowSize = _rowLenghtInBytes * Height;
+            // This is the padded body size, not a single row length; a negative (top-down) height
+            // counts its rows as well.
+            int rowSize = _rowLenghtInBytes * Math.Abs(Height);
 
             ///Fill in BITMAPFILEHEADER
             //File type is always "BM"
@@ -212,8 +213,8 @@ namespace Alrinor.Scanning.Measurement
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public BitmapImage Rescale(int width, int height)
         {
-            // A negative source height is made positive for the new image, since the constructor
-            // writes a positive, bottom-up header.
+            // A negative (top-down) source height gives the new image a negative height too, so
+            // both store their rows in the same order.
             var image = Height < 0
                             ? new BitmapImage(width, -height)
                             : new BitmapImage(width, height);
@@ -245,7 +246,7 @@ namespace Alrinor.Scanning.Measurement
             {
                 // Nearest-neighbour rows: destination row i takes source row floor(i*heightRatio).
                 // The destination offset moves down by stride, and both images share the same
-                // bottom-up order.
+                // row order.
                 int srcOffset = headerSize + (int)(heightRatio * i) * srcStride;
                 int dstPixelOffset = dstOffset;
                 for (int j = 0; j < width; j++)   //each col

@@ -264,6 +264,14 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(new byte[] { 11, 12, 13 }, new[] { r, g, b }); // source pixel 1
             small.GetPixel(3, 0, out r, out g, out b);
             Assert.Equal(new byte[] { 41, 42, 43 }, new[] { r, g, b }); // source pixel 4
+
+            // A top-down image rescales into a top-down image whose header counts the bytes it has.
+            var topDown = new BitmapImage(2, -2);
+            topDown.DrawPixel(0, 0, 7, 8, 9);
+            var scaled = topDown.Rescale(1, 2);
+            scaled.GetPixel(0, 0, out r, out g, out b);
+            Assert.Equal(new byte[] { 7, 8, 9 }, new[] { r, g, b });
+            Assert.Equal(scaled.BitmapArray.Length, BitConverter.ToInt32(scaled.BitmapArray, 2));
         }
 
         static byte[] Pixel(byte[] bmp, int line, int column)
