@@ -59,10 +59,10 @@ namespace Alrinor.Scanning.Remote
                     // back to that port.
                     UdpClient udpclient = new UdpClient(new IPEndPoint(host, 0));// use an available port
                     udpclient.EnableBroadcast = true; // enable the system to send broadcast stuff
-                    udpclient.Send(sendbuf, sendbuf.Length, ep);
                     IPEndPoint receiveEndpoint = new IPEndPoint(IPAddress.None, 0);
                     try
                     {
+                        udpclient.Send(sendbuf, sendbuf.Length, ep);
                         bool questionActive = true;
                         // The listening time is restarted after every answer, so the total wait
                         // can exceed listeningTime while scanners keep replying.

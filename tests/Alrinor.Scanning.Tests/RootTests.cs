@@ -285,6 +285,10 @@ namespace Alrinor.Scanning.Tests
         [Fact]
         public void Discovery_FindsEachScannerOnce()
         {
+            // A send that fails on an adapter ends the search there, not the discovery.
+            UDPDiscovery.DiscoveryAddress = IPAddress.IPv6Loopback;
+            Assert.Empty(UDPDiscovery.GetDevices(TimeSpan.Zero));
+
             UDPDiscovery.DiscoveryAddress = IPAddress.Loopback;
             Dictionary<SystemInfo, IPEndPoint> devices;
             using (new ScannerResponder(Scanner("1001"), Scanner("1002")))
