@@ -12,7 +12,7 @@ namespace Alrinor.Scanning.Data
     /// only from the stored members. PropertyChanged is not serialized and is null after loading.
     /// </summary>
     [DataContract]
-    public class Traverse
+    public class Traverse : INotifyPropertyChanged
     {
         [DataMember]
         private string _name;

@@ -360,6 +360,8 @@ namespace Alrinor.Scanning.Tests
             Func<double, double, Coordinate> c = (e, n) => Coordinate.FromXYZ(CoordinateType.Measured, e, n, 0);
             Guid s0 = Guid.NewGuid(), s1 = Guid.NewGuid(), s2 = Guid.NewGuid(), s3 = Guid.NewGuid();
             var t = new Traverse(Pid, "T");
+            var changed = new List<string>();
+            ((System.ComponentModel.INotifyPropertyChanged)t).PropertyChanged += (o, e) => changed.Add(e.PropertyName);
             t.AddTraverseSetupWithoutForesight(s0, c(0, 0));
             Assert.False(t.CanMove());
             Assert.True(t.CanAbort());
@@ -367,6 +369,7 @@ namespace Alrinor.Scanning.Tests
             Assert.True(t.CanMove());
             t.Move();
             Assert.True(t.IsMoved);
+            Assert.Contains("CurrentStationIdx", changed);
             Assert.False(t.CanMove());
             t.AddTraverseSetup(s1, Guid.NewGuid(), c(3, 4), false);
             Assert.Equal(5, t.Distance, 9);
