@@ -328,10 +328,12 @@ namespace Alrinor.Scanning.Measurement
         //----------------------------------------------------------------------
         void PullEventsLoop()
         {
-            // CloseSession resets the handle, so the loop keeps the one it pulls for.
+            // CloseSession resets the handle and OpenSession replaces the source, so the loop keeps
+            // the ones it pulls for.
             long session = this.sessionHandle;
+            CancellationToken cancelled = this.cancelPulling.Token;
             // Runs until CloseSession cancels; the check happens only between PullEvents calls.
-            while (!this.cancelPulling.IsCancellationRequested)
+            while (!cancelled.IsCancellationRequested)
             {
                 // Blocks until the service returns a batch; a null result would throw on Length
                 // below.

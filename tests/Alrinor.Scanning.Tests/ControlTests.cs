@@ -91,7 +91,8 @@ namespace Alrinor.Scanning.Tests
         public void ClientEventManagerDeliversUntilUnsubscribed()
         {
             var source = new ScannerEventSource();
-            var client = new ClientEventManager(new EventService(source, source));
+            var recorder = new CloseRecorder(new EventService(source, source));
+            var client = new ClientEventManager((IEventService)recorder.GetTransparentProxy());
             client.OpenSession();
             Assert.True(client.SessionAvailable);
 
@@ -120,6 +121,25 @@ namespace Alrinor.Scanning.Tests
 
             client.CloseSession();
             Assert.False(client.SessionAvailable);
+
+            // Reopened at once, the old session's loop still ends and closes that session.
+            client.OpenSession();
+            Assert.True(SpinWait.SpinUntil(() => { lock (recorder.Closed) return recorder.Closed.Count == 1; }, 5000));
+            client.CloseSession();
+        }
+
+        // Hands every call on to the service and records the sessions closed on it.
+        class CloseRecorder : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            readonly IEventService service;
+            public readonly List<long> Closed = new List<long>();
+            public CloseRecorder(IEventService service) : base(typeof(IEventService)) { this.service = service; }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                if (call.MethodName == "CloseSession") lock (Closed) Closed.Add((long)call.Args[0]);
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(call.MethodBase.Invoke(service, call.Args), null, 0, call.LogicalCallContext, call);
+            }
         }
 
         [Fact]
