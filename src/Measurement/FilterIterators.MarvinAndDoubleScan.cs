@@ -116,13 +116,13 @@ namespace Alrinor.Scanning.Measurement
                     if (moreInputLines) //previous filtering task ran to completion.
                     {
                         // This handle is reset before the new task starts and set again by its
-                        // completion continuation. A WaitAny below therefore wakes when the run
-                        // ends, even if it produced no lines.
+                        // completion or fault continuation. A WaitAny below therefore wakes when
+                        // the run ends, even if it produced no lines.
                         waitForNoNewDataAvailable.Reset();
                         enumeratorTask = new Task(filterAction);
                         enumeratorTask.Start();
                         enumeratorTask.ContinueWith(
-                            task => { filterException = task.Exception; },
+                            task => { filterException = task.Exception; waitForNoNewDataAvailable.Set(); },
                             TaskContinuationOptions.OnlyOnFaulted);
                         enumeratorTask.ContinueWith(
                             task => { waitForNoNewDataAvailable.Set(); },

@@ -256,6 +256,11 @@ namespace Alrinor.Scanning.Tests
             var filtered = FilterIterators.FilterMarvinRangeIntensityLines(lines, true, true, false, 0).ToList();
             Assert.Equal(Enumerable.Range(3, 8), Indices(filtered).OrderBy(i => i));
             Assert.All(filtered, l => Assert.Equal(10f + 4, l.Range[4], 3));
+
+            // A source that fails ends the enumeration with its error instead of a wait without end.
+            IEnumerable<IDecompressedLine> Failing() { yield return Line(0); throw new System.IO.InvalidDataException("cut"); }
+            var run = System.Threading.Tasks.Task.Run(() => FilterIterators.FilterMarvinRangeIntensityLines(Failing(), true, true, false, 0).ToList());
+            Assert.IsType<System.IO.InvalidDataException>(Assert.Throws<AggregateException>(() => run.Wait(10000)).InnerException);
         }
 
         [Fact]
