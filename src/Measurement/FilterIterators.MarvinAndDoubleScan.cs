@@ -34,6 +34,7 @@ namespace Alrinor.Scanning.Measurement
             var outputBufferDataAvailableEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
             int filterBufferSize = 14;
             var lineCatalogue = new Dictionary<int, IDecompressedLine[]>();
+            var batchLines = new List<IDecompressedLine>();
             // This starts true so that the loop runs and launches the first filter task.
             bool moreInputLines = true;
             EventWaitHandle waitForSinkNotBusy = new EventWaitHandle(false, EventResetMode.AutoReset);
@@ -55,13 +56,13 @@ namespace Alrinor.Scanning.Measurement
                 // Each run reads a fresh batch and rebuilds the catalogue, so its result also
                 // decides whether the consumer loop keeps starting runs; false means the source is
                 // exhausted.
-                moreInputLines = FillLineCatalogue(unfilteredLinesEnumerator, lineCatalogue, filterBufferSize);
+                moreInputLines = FillLineCatalogue(unfilteredLinesEnumerator, lineCatalogue, batchLines, filterBufferSize);
                 Parallel.ForEach(lineCatalogue, lineCatalogueItem =>
                 {
                     IDecompressedLine[] neighbours = lineCatalogueItem.Value;
-                    // A line gets filtered only when all seven slots are filled. The first three
-                    // and last three lines of each batch lack neighbours, so with a batch of 14
-                    // only lines 3 to 10 pass this check.
+                    // A line gets filtered only when all seven slots are filled. Only the first
+                    // three and last three lines of the scan lack neighbours, since each batch
+                    // keeps the lines at its edges for the next one.
                     if (!neighbours.Contains(null))
                     {
                         IDecompressedLine filteredMarvinLine = filter.FilterLine(neighbours);
@@ -141,9 +142,9 @@ namespace Alrinor.Scanning.Measurement
                     // thread, so the enumeration fails at the caller instead of stalling.
                     throw filterException.InnerException;
                 }
-                // If a completed batch queued nothing, for example when every line lacked
-                // neighbours and preScan is off, the batch is enlarged by 14 lines so a later run
-                // can yield complete lines. This grows the batch without a limit.
+                // If a completed batch queued nothing while more input follows, the batch is
+                // enlarged by 14 lines so a later run can yield complete lines. This grows the
+                // batch without a limit.
                 if (outputBuffer.IsEmpty && moreInputLines)
                 {
                     filterBufferSize += 14;
@@ -408,15 +409,17 @@ namespace Alrinor.Scanning.Measurement
         }
         //-------------------------------------------------------------------------------
 
-        // Reads up to the given number of lines and catalogues each of them together with its
-        // three neighbours on both sides; neighbours that are not available are null.
+        // Reads up to the given number of lines and catalogues each one not catalogued before
+        // together with its three neighbours on both sides; neighbours that are not available
+        // are null.
         // Returns false when the unfiltered lines are exhausted.
-        static bool FillLineCatalogue(IEnumerator<IDecompressedLine> unfilteredLinesEnumerator, Dictionary<int, IDecompressedLine[]> lineCatalogue, int linesToRead)
+        static bool FillLineCatalogue(IEnumerator<IDecompressedLine> unfilteredLinesEnumerator, Dictionary<int, IDecompressedLine[]> lineCatalogue, List<IDecompressedLine> lines, int linesToRead)
         {
-            // Lines from earlier batches are discarded, so neighbours never cross a batch
-            // boundary.
             lineCatalogue.Clear();
-            var lines = new List<IDecompressedLine>();
+            // The last six lines of the previous batch stay as neighbours across the batch
+            // boundary; the first three of them were catalogued with that batch.
+            int first = lines.Count == 0 ? 0 : 3;
+            lines.RemoveRange(0, Math.Max(0, lines.Count - 6));
             bool moreLines = true;
             // The short-circuit stops MoveNext from being called once linesToRead is reached.
             // moreLines then stays true, because more lines may still follow.
@@ -424,7 +427,9 @@ namespace Alrinor.Scanning.Measurement
             {
                 lines.Add(unfilteredLinesEnumerator.Current);
             }
-            for (int i = 0; i < lines.Count; ++i)
+            // While more lines follow, the last three wait for their neighbours in the next batch.
+            int end = moreLines ? lines.Count - 3 : lines.Count;
+            for (int i = first; i < end; ++i)
             {
                 var neighbours = new IDecompressedLine[7];
                 for (int j = 0; j < neighbours.Length; ++j)

@@ -257,6 +257,10 @@ namespace Alrinor.Scanning.Tests
             Assert.Equal(Enumerable.Range(3, 8), Indices(filtered).OrderBy(i => i));
             Assert.All(filtered, l => Assert.Equal(10f + 4, l.Range[4], 3));
 
+            // The lines at the edges between batches are filtered with neighbours from both.
+            var twenty = Enumerable.Range(0, 20).Select(i => (IDecompressedLine)Line(i, Face.I, 9)).ToList();
+            Assert.Equal(Enumerable.Range(3, 14), Indices(FilterIterators.FilterMarvinRangeIntensityLines(twenty, true, true, false, 0)).OrderBy(i => i));
+
             // A source that fails ends the enumeration with its error instead of a wait without end.
             IEnumerable<IDecompressedLine> Failing() { yield return Line(0); throw new System.IO.InvalidDataException("cut"); }
             var run = System.Threading.Tasks.Task.Run(() => FilterIterators.FilterMarvinRangeIntensityLines(Failing(), true, true, false, 0).ToList());
